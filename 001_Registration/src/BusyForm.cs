@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Windows.Forms;
+using BRIVOBEXCoreCLR;
+
+namespace Registration
+{
+    /// <summary>
+    /// Modal progress window. Bars sweep while a ThreadJob runs, and the window closes itself once
+    /// the job reports Finished.
+    /// </summary>
+    public class BusyForm : Form
+    {
+        private ThreadJob m_ThreadJob;
+        private Timer m_Timer = new Timer();
+        private List<Panel> m_Bars = new List<Panel>();
+
+        private const int m_BarWidth = 20;
+        private const int m_BarHighlightWidth = 100;
+        private const int m_BarGap = 4;
+        private const int m_BarBorder = 4;
+        private const int m_Speed = 1000;
+        private Color m_BarColour1 = SystemColors.Control;
+        private Color m_BarColour2 = Color.Orange;
+        private int m_StartTime;
+
+        private System.ComponentModel.IContainer components;
+
+        /// <summary>
+        /// Blocks until TimerTick sees the job finished and closes the form, then returns the job's
+        /// Result.
+        /// </summary>
+        public static object Show(string message, string title, ThreadJob thread_job, bool topmost)
+        {
+            BusyForm busy_form = new BusyForm(message, title, thread_job, topmost);
+            busy_form.ShowDialog();
+
+            return busy_form.m_ThreadJob.Result;
+        }
+
+        public static object Show(string message, string title, ThreadJobMain thread_job_main)
+        {
+            ThreadJob thread_job = new ThreadJob(thread_job_main, null);
+            return Show(message, title, thread_job, false);
+        }
+
+        public static object Show(string message, string title, ThreadJobMain thread_job_main, object arg)
+        {
+            ThreadJob thread_job = new ThreadJob(thread_job_main, arg);
+            return Show(message, title, thread_job, false);
+        }
+
+        public static object ShowTopMost(string message, string title, ThreadJobMain thread_job_main, object arg)
+        {
+            ThreadJob thread_job = new ThreadJob(thread_job_main, arg);
+            return Show(message, title, thread_job, true);
+        }
+
+        private BusyForm(string message, string title, ThreadJob thread_job, bool topmost)
+        {
+            InitializeComponent();
+
+            // Set form title
+            this.Text = title;
+
+            this.TopMost = topmost;
+
+            CreateBars();
+
+            this.Text += " : " + message;
+
+            m_ThreadJob = thread_job;
+
+            m_StartTime = System.Environment.TickCount;
+
+            // The interval reuses m_BarHighlightWidth, so the bars are recoloured every 100 ms.
+            m_Timer.Interval = m_BarHighlightWidth;
+            m_Timer.Tick += new EventHandler(TimerTick);
+            m_Timer.Start();
+
+            thread_job.Run();
+        }
+
+        private void CreateBars()
+        {
+            // With the 438-pixel client width this makes 21 bars, and the first bar starts at x =
+            // (438 - 420) / 2 = 9.
+            int count = this.ClientSize.Width / m_BarWidth;
+            int x = (this.ClientSize.Width - count * m_BarWidth) / 2;
+
+            for (int i = 0; i < count; i++)
+            {
+                Panel panel = new Panel();
+                panel.BackColor = Color.Orange;
+                panel.Location = new Point(x, m_BarBorder);
+                panel.Size = new Size(m_BarWidth, this.ClientSize.Height - 2 * m_BarBorder);
+                this.Controls.Add(panel);
+                m_Bars.Add(panel);
+
+                x += m_BarWidth + m_BarGap;
+            }
+        }
+
+        private void TimerTick(object sender, EventArgs e)
+        {
+            // The form closes only from here, so a job that never sets Finished keeps the dialog
+            // open.
+            if (m_ThreadJob.Finished)
+            {
+                m_Timer.Stop();
+                this.Close();
+                return;
+            }
+
+            // t bounces between 0 and m_Speed over a 2000 ms cycle. For example, 1300 ms elapsed
+            // gives t = 1300, which folds back to 700.
+            int t = (System.Environment.TickCount - m_StartTime) % (m_Speed * 2);
+
+            if (t > m_Speed)
+                t = m_Speed * 2 - t;
+
+            // Maps t onto the client width, so pos sweeps from 0 to 438 and back.
+            int pos = t * this.ClientSize.Width / m_Speed;
+            foreach (Panel panel in m_Bars)
+            {
+                // The distance from the bar centre to pos is clamped to 100 and then scaled to
+                // 0..1. A bar 25 pixels away gets 0.25, which is mostly orange. Bars 100 or more
+                // pixels away get the plain control colour.
+                float temp = (float)(Math.Min(Math.Abs(panel.Location.X + panel.Width / 2 - pos), m_BarHighlightWidth));
+                temp /= 100f;
+                panel.BackColor = Color.FromArgb(
+                    (int)Lerp(m_BarColour2.R, m_BarColour1.R, temp),
+                    (int)Lerp(m_BarColour2.G, m_BarColour1.G, temp),
+                    (int)Lerp(m_BarColour2.B, m_BarColour1.B, temp));
+
+            }
+        }
+
+        /// <summary>
+        /// Returns a when t is 0 and b when t is 1.
+        /// </summary>
+        private static float Lerp(float a, float b, float t)
+        {
+            return a + (b - a) * t;
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            m_Timer.Stop();
+            // Stops further ticks once the form is closing, so Close is not requested again.
+            m_Timer.Tick -= new EventHandler(TimerTick);
+            base.OnClosing(e);
+        }
+
+        /// <summary>
+        /// Clean up any resources being used.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(BusyForm));
+            this.SuspendLayout();
+            // 
+            // BusyForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(438, 48);
+            this.ControlBox = false;
+            this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Name = "BusyForm";
+            this.ShowInTaskbar = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.UseWaitCursor = true;
+            this.ResumeLayout(false);
+
+        }
+    }
+}

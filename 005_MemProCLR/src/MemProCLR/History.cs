@@ -1,0 +1,41 @@
+using System;
+
+namespace MemProCLR
+{
+	public class History : IDisposable
+	{
+		private unsafe ElroTia.MemPro.History* mp_History;
+
+		public unsafe History(ElroTia.MemPro.History* p_history)
+		{
+			this.mp_History = p_history;
+		}
+
+		private unsafe void ReleaseNativeHistory()
+		{
+			ElroTia.MemPro.History* history = this.mp_History;
+			if (history != null)
+			{
+				Module1.xc(history);
+				Module1.delete((void*)history, 48ul);
+				// Clearing the pointer makes later Dispose calls skip the release, so the native
+				// object is never freed twice.
+				this.mp_History = null;
+			}
+		}
+
+		protected virtual void Dispose(bool p_bool)
+		{
+			if (p_bool)
+			{
+				this.ReleaseNativeHistory();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

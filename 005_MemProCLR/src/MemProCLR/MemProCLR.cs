@@ -1,0 +1,478 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace MemProCLR
+{
+    public class CallstackGraph
+    {
+        public int m_CallstackID;
+        public float m_SuspectLeakCondifence;
+        public float m_GradientScore;
+        public float m_DecelerationScore;
+        public float m_AgeDistributionScore;
+        public float m_SizeScore;
+        public long m_UnreferencedAllocCount;
+        public long m_UnreferencedAllocSize;
+        public long m_OutstandingAllocCount;
+        public long m_OutstandingMemory;
+        public CallstackGraphAlloc[] Allocs;
+    }
+
+    public partial class MemPro
+    {
+        /// <summary>
+        /// Runs once, before the first static member of MemPro is used. Every wrapper below can
+        /// therefore assume Initialise has already run.
+        /// </summary>
+        static MemPro()
+        {
+            Initialise();
+        }
+
+        public static void Create()
+        {
+            Module1.ShutdownMemPro();
+        }
+        public static void Destroy()
+        {
+            Module1.StopRecording();
+        }
+
+        public static void CancelConnect()
+        {
+            Module1.CancelConnect();
+        }
+
+        public static void Disconnect()
+        {
+            Module1.ResetBuffers();
+        }
+
+        public static MemProCLR.ReadResult LastReadResult
+        {
+            get
+            {
+                return (MemProCLR.ReadResult)Module1.ReadMemoryResult();
+            }
+        }
+
+        public static void Clear()
+        {
+            Module1.ResetStateD();
+        }
+
+        public static int MakeSnapshot(int ms, bool capture_memory)
+        {
+            return Module1.MakeSnapshot(ms, capture_memory);
+        }
+
+        /// <summary>
+        /// Both arguments must be non-null, because the native pointers are read from them before
+        /// the native call. The result wraps whatever native snapshot the diff returns.
+        /// </summary>
+        public unsafe static Snapshot DiffSnapshots(Snapshot p_snapshot_a, Snapshot p_snapshot_b)
+        {
+            ElroTia.MemPro.Snapshot* a = p_snapshot_a.GetNativeSnapshot();
+            ElroTia.MemPro.Snapshot* b = p_snapshot_b.GetNativeSnapshot();
+            return new Snapshot(Module1.DiffSnapshots(a, b));
+        }
+
+        public static int SnapshotCount
+        {
+            get
+            {
+                return Module1.GetSnapshotCount();
+            }
+        }
+
+        /// <summary>
+        /// Each call creates a new wrapper. Wrappers around the same native pointer compare equal
+        /// through Equals and ==, but they are different objects.
+        /// </summary>
+        public  unsafe static Snapshot GetSnapshot(int index)
+        {
+            return new Snapshot(Module1.GetSnapshot(index));
+        }
+
+    public static void TerminateProcess()
+        {
+            Module1.ResetRecords();
+        }
+
+        public static int SysPageSize
+        {
+            get
+            {
+                return Module1.GetRecordCount();
+            }
+        }
+
+        public static bool HasPageData
+        {
+            get
+            {
+                return Module1.IsRecordingActive();
+            }
+        }
+
+        public static System.UInt64 AllocatedBytes
+        {
+            get
+            {
+                return Module1.GetAllocatedBytes();
+            }
+        }
+
+        public static System.UInt64 ReservedBytes
+        {
+            get
+            {
+                return Module1.GetMemoryUsed();
+            }
+        }
+
+        public static System.UInt64 CommittedBytes
+        {
+            get
+            {
+                return Module1.GetMemoryTotal();
+            }
+        }
+
+        public static unsafe History GetHistory(UInt64 min_addr, UInt64 max_addr)
+        {
+            return new History(Module1.CreateHistory(min_addr, max_addr));
+        }
+
+        public static long CurTime
+        {
+            get
+            {
+                return Module1.GetTimestampB();
+            }
+        }
+        public static long TicksPerSecond
+        {
+            get
+            {
+                return Module1.GetTimestampA();
+            }
+        }
+
+        public static MemProCLR.LogCallbackDelegate LogCallback
+        {
+            get
+            {
+                return mp_LogCallback;
+            }
+            set
+            {
+                MemPro.mp_LogCallback = value;
+            }
+        }
+        public static MemProCLR.OutOfMemoryCallbackDelegate OutOfMemoryCallback
+        {
+            get
+            {
+                return mp_OutOfMemoryCallback;
+            }
+            set
+            {
+                MemPro.mp_OutOfMemoryCallback = value;
+            }
+        }
+
+        public static MemProCLR.LogCallbackDelegate DebugLogCallback
+{
+            get
+            {
+                return mp_DebugLogCallback;
+            }
+            set
+            {
+                MemPro.mp_DebugLogCallback = value;
+            }
+        }
+        public static MemProCLR.DisconnectCallbackDelegate DisconnectedCallback
+        {
+            get
+            {
+                return mp_DisconnectedCallback;
+            }
+            set
+            {
+                MemPro.mp_DisconnectedCallback = value;
+            }
+        }
+        public static MemProCLR.RemoteSnapshotCallbackDelegate RemoteSnapshotCallback
+        {
+            get
+            {
+                return mp_RemoteSnapshotCallback;
+            }
+            set
+            {
+                MemPro.mp_RemoteSnapshotCallback = value;
+            }
+        }
+
+        public static void OnDisconnected(MemProCLR.ConnectResult result)
+        {
+            // Copies the field into a local first. A concurrent set to null between the check and
+            // the call then cannot cause a NullReferenceException.
+            MemProCLR.DisconnectCallbackDelegate disconnected_callback = MemPro.mp_DisconnectedCallback;
+            if (disconnected_callback != null)
+            {
+                disconnected_callback(result);
+            }
+        }
+
+        public static void OnRemoteSnapshot(int index)
+        {
+            // Same local-copy pattern as OnDisconnected, so a concurrent clear of the callback is
+            // tolerated.
+            MemProCLR.RemoteSnapshotCallbackDelegate remote_snapshot_callback = MemPro.mp_RemoteSnapshotCallback;
+            if (remote_snapshot_callback != null)
+            {
+                remote_snapshot_callback(index);
+            }
+        }
+
+
+        /// <summary>
+        /// Builds a managed Callstack from the native stack for this ID.
+        /// </summary>
+        public unsafe static Callstack GetCallstack(int stack_id)
+        {
+            return new Callstack(Module1.GetCallstack(stack_id));
+        }
+
+        public static int GraphUpdateInterval
+        {
+            get
+            {
+                return Module1.GetCounterMax();
+            }
+            set
+            {
+                Module1.SetCounter(value);
+            }
+        }
+
+        public static int GraphSampleCount
+        {
+            get
+            {
+                return Module1.GetCounter();
+            }
+        }
+
+        /// <summary>
+        /// The native sample is cast to long. A value above long.MaxValue would come out negative.
+        /// </summary>
+        public static long GetAllocatedGraphSample(int index)
+        {
+            return (long)Module1.GetOffsetForIndex(index);
+        }
+
+        /// <summary>
+        /// Uses the same cast to long as GetAllocatedGraphSample.
+        /// </summary>
+        public static long GetReservedGraphSample(int index)
+        {
+            return (long)Module1.GetSizeForIndex(index);
+        }
+
+        /// <summary>
+        /// Uses the same cast to long as GetAllocatedGraphSample.
+        /// </summary>
+        public static long GetCommittedGraphSample(int index)
+        {
+            return (long)Module1.GetCommittedGraphSample(index);
+        }
+
+        public static void ResetProgress()
+        {
+            Module1.ResetStateB();
+        }
+
+        public static void CancelCurrentTask()
+        {
+            Module1.ResetStateA();
+        }
+
+        public static bool CurrentTaskCancelled
+        {
+            get
+            {
+                return Module1.IsEmptyState();
+            }
+        }
+
+        public static bool ProgressFinished
+        {
+            get
+            {
+                return Module1.IsStateEnabled();
+            }
+        }
+
+        public static int Progress
+        {
+            get
+            {
+                return Module1.GetStateCode();
+            }
+        }
+
+        public static bool SymbolFilesLoaded
+        {
+            get
+            {
+                return Module1.AreSymbolFilesLoaded();
+            }
+        }
+        public static void UpdateTypeNames()
+        {
+            Module1.ResetStateC();
+        }
+
+        public static bool CanGetSessionStats
+        {
+            get
+            {
+                return Module1.IsFlagSet();
+            }
+        }
+
+        public static void SetHistoryRange(UInt64 min_addr, UInt64 max_addr)
+        {
+            Module1.SetHistoryRange(min_addr, max_addr);
+        }
+
+        public static int VMemStatsCount
+        {
+            get
+            {
+                return Module1.GetAdCount();
+            }
+        }
+
+        public static bool Profiling64BitApp
+        {
+            get
+            {
+                return Module1.IsAdEmpty();
+            }
+        }
+
+        public static System.UInt64 GetSymbolFileFilesSizes()
+        {
+            return Module1.GetSymbolFileFilesSizes();
+        }
+
+        public static long GetLastAllocSizesSampleTime
+        {
+            get
+            {
+                return Module1.GetLastAllocSizesSampleTime();
+            }
+        }
+
+        public static int AllocSizesGraphUpdateInterval
+        {
+            get
+            {
+                return Module1.GetThreadCount();
+            }
+            set
+            {
+                Module1.SetAllocSizesGraphUpdateInterval(value);
+            }
+        }
+
+        public static System.UInt64 GetSnapshotMemoryCaptureSize()
+        {
+            return Module1.GetSnapshotMemoryCaptureSize();
+        }
+
+        public static int LoadedSymbolFileCount
+        {
+            get
+            {
+                return Module1.GetProcessCount();
+            }
+        }
+
+        /// <summary>
+        /// The argument must be non-null, because its native pointer is passed on.
+        /// </summary>
+        public unsafe static bool IsShutdownSnapshot(Snapshot p_snapshot)
+        {
+            return Module1.IsSnapshotNull(p_snapshot.GetNativeSnapshot());
+        }
+
+        /// <summary>
+        /// The callback fields are static, so one delegate of each kind serves the whole process.
+        /// Assigning a new delegate replaces the old one and does not combine with it.
+        /// </summary>
+        private static LogCallbackDelegate mp_LogCallback;
+        private static LogCallbackDelegate mp_DebugLogCallback;
+        private static DisconnectCallbackDelegate mp_DisconnectedCallback;
+        private static RemoteSnapshotCallbackDelegate mp_RemoteSnapshotCallback;
+        private static OutOfMemoryCallbackDelegate mp_OutOfMemoryCallback;
+    }
+
+    /// <summary>
+    /// A managed handle over a native snapshot pointer. It does not free the pointer.
+    /// </summary>
+    public class Snapshot
+    {
+        /// <summary>
+        /// Stores the pointer as given. A null pointer is accepted here, but UniqueID would then
+        /// dereference null.
+        /// </summary>
+        public unsafe Snapshot(ElroTia.MemPro.Snapshot* p_snapshot)
+        {
+            this.mp_Snapshot = p_snapshot;
+        }
+
+        /// <summary>
+        /// Reads the first 4 bytes of the native snapshot as an int and reinterprets them as uint.
+        /// For example, -1 reads as 4294967295.
+        /// </summary>
+        public unsafe uint UniqueID
+        {
+            get
+            {
+                return (uint)(*(int*)this.mp_Snapshot);
+            }
+        }
+
+        public unsafe ElroTia.MemPro.Snapshot* GetNativeSnapshot()
+        {
+            return this.mp_Snapshot;
+        }
+
+        /// <summary>
+        /// Two snapshots are equal when both are null or both wrap the same native address. The
+        /// contents of the snapshots are never compared.
+        /// </summary>
+        [SpecialName]
+        public unsafe static bool op_Equality(Snapshot p_snapshot1, Snapshot p_snapshot2)
+        {
+            return p_snapshot1 == null ? p_snapshot2 == null : p_snapshot2 != null && (int*)p_snapshot1.mp_Snapshot == (int*)p_snapshot2.mp_Snapshot;
+        }
+
+        /// <summary>
+        /// Identity is by native pointer, as in ==. A non-Snapshot or null argument gives false.
+        /// </summary>
+        public unsafe override bool Equals(object p_other)
+        {
+            Snapshot snapshot = p_other as Snapshot;
+            return snapshot != null && (int*)this.mp_Snapshot == (int*)snapshot.mp_Snapshot;
+        }
+
+        private unsafe ElroTia.MemPro.Snapshot* mp_Snapshot;
+    }
+}

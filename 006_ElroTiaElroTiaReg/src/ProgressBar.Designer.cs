@@ -1,0 +1,6 @@
+using System.Windows.Forms;
+
+namespace ElroTia.ElroTiaReg
+{
+	internal delegate void ProgressBarCancelledHandler();
+}
