@@ -28,7 +28,10 @@ namespace ElroTia.ElroTiaReg
 			m_DownloadFileAddress = download_file_address;
 
 			if(!Download())
+			{
+				error = m_Error;
 				return false;
+			}
 
 			return StartInstaller();
 		}
@@ -53,7 +56,7 @@ namespace ElroTia.ElroTiaReg
 		private void StartDownload()
 		{
 			m_TempInstallerFilename = System.IO.Path.Combine(System.IO.Path.GetTempPath(), m_TempInstallerName);
-			m_DownloadResult = m_Registrar.DownloadFile(m_DownloadFileAddress, m_TempInstallerFilename, new ElroTia.AlraDex.DownloadFileProgressFunction(DownloadProgressUpdate), ref m_Error);
+			m_DownloadResult = m_Registrar.DownloadFile(m_DownloadFileAddress, m_TempInstallerFilename, new ElroTia.AlraDex.DownloadFileProgressDelegate(DownloadProgressUpdate), ref m_Error);
 
 			m_ProgressBar.SetPercent(100);
 			m_ProgressBar.ThreadSafeClose();

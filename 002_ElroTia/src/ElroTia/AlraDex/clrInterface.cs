@@ -9,18 +9,21 @@ namespace ElroTia.AlraDex
 	public enum ElevationMode//note: must match definition
 	{
 		RequiresElevation = 0,
+		Disallowed = NoElevationRequired,
 		NoElevationRequired = 1
 	}
 
 	public enum RegistryMode//note: must match definition
 	{
 		WindowsRegistry = 0,
+		User = LocalRegfile,//the user's own file, kept on disk
 		LocalRegfile = 1
 	}
 
 	public enum RegistrationMode//note: must match definition
 	{
 		AllUsers = 0,
+		Disk = CurrentUserOnly,//this user only, kept on disk
 		CurrentUserOnly = 1
 	}
 
@@ -38,6 +41,7 @@ namespace ElroTia.AlraDex
 	{
 		Success=0,
 		Unregistered=1,
+		FailedConnect=Inconclusive,//the license server could not be reached
 		Inconclusive=2
 	}
 
