@@ -5,7 +5,7 @@ namespace MemProCLR
     /// <summary>
     /// Holds a call stack as parallel arrays of addresses and symbol names.
     /// </summary>
-    public class Callstack
+    public partial class Callstack
     {
         public System.UInt64[] Addresses
         {

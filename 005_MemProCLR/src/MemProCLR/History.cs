@@ -2,7 +2,7 @@ using System;
 
 namespace MemProCLR
 {
-	public class History : IDisposable
+	public partial class History : IDisposable
 	{
 		private unsafe ElroTia.MemPro.History* mp_History;
 

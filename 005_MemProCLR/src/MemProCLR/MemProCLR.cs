@@ -426,7 +426,7 @@ namespace MemProCLR
     /// <summary>
     /// A managed handle over a native snapshot pointer. It does not free the pointer.
     /// </summary>
-    public class Snapshot
+    public partial class Snapshot
     {
         /// <summary>
         /// Stores the pointer as given. A null pointer is accepted here, but UniqueID would then

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using MemProCLR.MemProVMemStats;
+
+namespace MemProCLR
+{
+    /// <summary>
+    /// The members of MemPro that MemProCLR.cs does not hold. The engine itself is Module1 (Module1.Engine.cs,
+    /// Module1.Session.cs, Module1.Leaks.cs).
+    /// </summary>
+    public partial class MemPro
+    {
+        private static void Initialise()
+        {
+            Module1.Initialise();
+        }
+
+        /// <summary>
+        /// The folder where the engine unpacks the symbol files embedded in an opened session.
+        /// </summary>
+        public static void SetUserLocalFolder(string folder)
+        {
+            Module1.SetUserLocalFolder(folder);
+        }
+
+        /// <summary>
+        /// The allocs file (.mempro_dump): each connection records the program's stream to it.
+        /// </summary>
+        public static void SetAllocsFilename(string filename)
+        {
+            Module1.SetAllocsFilename(filename);
+        }
+
+        /// <summary>
+        /// Blocks until connected or failed. CancelConnect from another thread ends it with Closed.
+        /// </summary>
+        public static ConnectResult Connect(string ip, string port)
+        {
+            return Module1.ConnectToRemote(ip, port);
+        }
+
+        public static bool LaunchProcess(string exe, string args, string working_dir)
+        {
+            return Module1.LaunchProcess(exe, args, working_dir);
+        }
+
+        public static void SetSymbolPaths(IEnumerable<string> paths)
+        {
+            Module1.SetSymbolPaths(paths);
+        }
+
+        public static void SetSourceFilePaths(IEnumerable<string> paths)
+        {
+            Module1.SetSourceFilePaths(paths);
+        }
+
+        /// <summary>
+        /// Frames whose symbol matches one of the filters ('*' matches anything) are left out of the
+        /// callstacks the views get.
+        /// </summary>
+        public static void SetCallstackFilters(IEnumerable<string> filters)
+        {
+            Module1.SetCallstackFilters(filters);
+        }
+
+        /// <summary>
+        /// Loads the symbol files and resolves every callstack. error lists the modules without symbols,
+        /// and stays as it was when all were found.
+        /// </summary>
+        public static void UpdateSymbols(ref string error)
+        {
+            Module1.UpdateSymbols(ref error);
+        }
+
+        public static void LoadSymbolFiles(ref string error)
+        {
+            Module1.LoadSymbolFiles(ref error);
+        }
+
+        /// <summary>
+        /// Opens a .mempro session or replays a .mempro_dump. LastReadResult tells how it went.
+        /// </summary>
+        public static void Read(string path)
+        {
+            Module1.ReadSession(path);
+        }
+
+        public static bool Write(string path, bool embed_allocs, bool embed_pdbs, bool embed_memory_capture)
+        {
+            return Module1.WriteSession(path, embed_allocs, embed_pdbs, embed_memory_capture);
+        }
+
+        /// <summary>
+        /// One row per function of the last snapshot: name, allocation count, bytes.
+        /// </summary>
+        public static bool ExportFuncionMemoryToCsv(string path)
+        {
+            return Module1.ExportFunctionMemoryToCsv(path);
+        }
+
+        public unsafe static void GetCallstackLeakGraphs(Snapshot snapshot, List<CallstackGraph> graphs, float min_score, IEnumerable<string> filters, LeakFlags flags)
+        {
+            Module1.WriteCallstackGraph(snapshot.GetNativeSnapshot(), graphs, min_score, filters, flags);
+        }
+
+        /// <summary>
+        /// Fills the last sample of allocation sizes, keyed by size in steps of 4: counts holds the
+        /// live allocations, totals every allocation made.
+        /// </summary>
+        public static void GetAllocSizesSample(Dictionary<System.UInt64, System.UInt64> counts, Dictionary<System.UInt64, System.UInt64> totals)
+        {
+            Module1.GetAllocSizesSample(counts, totals);
+        }
+
+        /// <summary>
+        /// The heap statistics the program reported, index 0 to VMemStatsCount - 1, oldest first.
+        /// </summary>
+        public static VMemStats GetVMemStats(int index)
+        {
+            return Module1.GetVMemStats(index);
+        }
+    }
+
+    public partial class Snapshot
+    {
+        /// <summary>
+        /// Setting the name renames the snapshot.
+        /// </summary>
+        public unsafe string Name
+        {
+            get
+            {
+                return Module1.GetSnapshotData(mp_Snapshot).m_Name;
+            }
+            set
+            {
+                Module1.GetSnapshotData(mp_Snapshot).m_Name = value;
+            }
+        }
+
+        /// <summary>
+        /// In ticks of MemPro.TicksPerSecond, on the same clock as CurTime and Alloc.Time.
+        /// </summary>
+        public unsafe long Time
+        {
+            get
+            {
+                return Module1.GetSnapshotData(mp_Snapshot).m_Time;
+            }
+        }
+
+        public unsafe bool ContainsMemorySnapshot
+        {
+            get
+            {
+                return Module1.GetSnapshotData(mp_Snapshot).m_Capture != null;
+            }
+        }
+
+        /// <summary>
+        /// The live allocations, grouped by callstack id (MemPro.GetCallstack).
+        /// </summary>
+        public unsafe Dictionary<int, List<Alloc>> AllocsByCallstack
+        {
+            get
+            {
+                return Module1.GetAllocsByCallstack(mp_Snapshot);
+            }
+        }
+
+        /// <summary>
+        /// The reserved and committed pages in address order, each with the allocations on it.
+        /// </summary>
+        public unsafe List<Page> Pages
+        {
+            get
+            {
+                return Module1.GetPages(mp_Snapshot);
+            }
+        }
+    }
+
+    public partial class Callstack
+    {
+        /// <summary>
+        /// Frame 0 is the allocating function. Frames matching the callstack filters are left out.
+        /// </summary>
+        public unsafe Callstack(ElroTia.MemPro.Callstack* p_callstack)
+        {
+            Module1.GetCallstackFrames(p_callstack->m_ID, out m_Addresses, out m_Symbols, out mp_TypeName);
+        }
+    }
+
+    public partial class History
+    {
+        /// <summary>
+        /// The allocations made in the history's address range, oldest first, narrowed to the range
+        /// MemPro.SetHistoryRange last set.
+        /// </summary>
+        public unsafe List<Alloc> Allocs
+        {
+            get
+            {
+                return Module1.GetHistoryEvents(mp_History, false);
+            }
+        }
+
+        /// <summary>
+        /// The frees, as the freed allocation with the time of the free.
+        /// </summary>
+        public unsafe List<Alloc> Frees
+        {
+            get
+            {
+                return Module1.GetHistoryEvents(mp_History, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,1051 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Threading;
+using MemProCLR;
+using MemProCLR.MemProVMemStats;
+
+/// <summary>
+/// The engine behind MemProCLR.MemPro, under the names MemProCLR.cs and History.cs call (Module1.cs, out of
+/// the build, only declares them). This file: the connection, the recorded stream, snapshots, live figures
+/// and progress. Module1.Session.cs: symbols, filters, sessions, CSV. Module1.Leaks.cs: memory capture,
+/// leaks, pages, history. The wire format is stated at the top of stubs/MemProClient/MemProClient.cs.
+/// </summary>
+internal partial class Module1
+{
+	const uint WireMagic = 0x4F52504D;
+	const int WireVersion = 1;
+	const byte MsgModule = 1, MsgAlloc = 2, MsgFree = 3, MsgPages = 4, MsgStats = 5, MsgTime = 6, MsgSnapshot = 7, MsgCapture = 8, MsgClose = 9;
+	const byte RequestCapture = 1;
+
+	/// <summary>
+	/// An alloc, a free or a page-state change of the program, as received (m_Kind is the message kind).
+	/// For pages m_StackID holds the state.
+	/// </summary>
+	internal struct Event
+	{
+		public byte m_Kind;
+		public long m_Time;
+		public ulong m_Addr;
+		public ulong m_Size;
+		public int m_StackID;
+		public int m_Type;
+		public uint m_Protection;
+	}
+
+	/// <summary>
+	/// The memory of the program at a full snapshot: the pointers in its globals and each allocation's bytes.
+	/// </summary>
+	internal class Capture
+	{
+		public List<ulong> m_Roots = new List<ulong>();
+		public Dictionary<ulong, byte[]> m_Blocks = new Dictionary<ulong, byte[]>();
+	}
+
+	/// <summary>
+	/// The managed side of a native ElroTia.MemPro.Snapshot, kept in s_SnapshotData under its id.
+	/// </summary>
+	internal class SnapshotData
+	{
+		public string m_Name;
+		public long m_Time;
+		public bool m_Shutdown;
+		public List<Alloc> m_Allocs;
+		public SortedDictionary<ulong, Event> m_Pages;
+		public Capture m_Capture;
+	}
+
+	static readonly object s_Lock = new object();
+
+	// Settings, kept from session to session.
+	static string s_UserLocalFolder;
+	static string s_AllocsFilename;
+	static int s_GraphUpdateInterval = 100;
+	static int s_AllocSizesInterval = 1000;
+	static Process s_Process;
+	static int s_NextID;
+
+	// The session.
+	static List<Event> s_Events;
+	static List<ulong[]> s_Stacks;
+	static Dictionary<string, int> s_StackIDs;
+	static Dictionary<int, IntPtr> s_NativeStacks;
+	static List<IntPtr> s_Snapshots;
+	static Dictionary<int, SnapshotData> s_SnapshotData;
+	static Dictionary<ulong, Alloc> s_Live;
+	static SortedDictionary<ulong, Event> s_Pages;
+	static ulong s_Allocated;
+	static Dictionary<ulong, ulong> s_SizeCounts, s_SizeTotals, s_SampleCounts, s_SampleTotals;
+	static long s_LastSizesSampleTime, s_NextSizesSampleTime, s_NextSampleTime;
+	static List<ulong[]> s_GraphSamples;
+	static List<VMemStats> s_VMemStats;
+	static long s_TicksPerSecond, s_StartTime, s_CurTime;
+	static int s_PageSize, s_PointerSize;
+	static bool s_Shutdown, s_Unpacking, s_HasPageData;
+
+	// The connection.
+	static TcpClient s_Client;
+	static Thread s_ReaderThread;
+	static FileStream s_AllocsFile;
+	static volatile bool s_Disconnecting, s_ConnectCancelled, s_WantCapture;
+	static int s_CaptureIndex;
+
+	// Progress of the current long task.
+	static volatile int s_Progress;
+	static volatile bool s_Finished, s_Cancelled;
+
+	internal static void Initialise()
+	{
+		ResetSession();
+	}
+
+	static void ResetSession()
+	{
+		s_Events = new List<Event>();
+		s_Stacks = new List<ulong[]>();
+		s_StackIDs = new Dictionary<string, int>();
+		s_NativeStacks = new Dictionary<int, IntPtr>();
+		s_Snapshots = new List<IntPtr>();
+		s_SnapshotData = new Dictionary<int, SnapshotData>();
+		s_Live = new Dictionary<ulong, Alloc>();
+		s_Pages = new SortedDictionary<ulong, Event>();
+		s_Allocated = 0;
+		s_SizeCounts = new Dictionary<ulong, ulong>();
+		s_SizeTotals = new Dictionary<ulong, ulong>();
+		s_SampleCounts = new Dictionary<ulong, ulong>();
+		s_SampleTotals = new Dictionary<ulong, ulong>();
+		s_LastSizesSampleTime = s_NextSizesSampleTime = s_NextSampleTime = 0;
+		s_GraphSamples = new List<ulong[]>();
+		s_VMemStats = new List<VMemStats>();
+		s_TicksPerSecond = 1000;
+		s_StartTime = s_CurTime = 0;
+		s_PageSize = 4096;
+		s_PointerSize = IntPtr.Size;
+		s_Shutdown = s_Unpacking = s_HasPageData = false;
+		ResetSymbols();
+		ResetHistory();
+	}
+
+	/// <summary>
+	/// Create: a fresh engine, with its local folder made.
+	/// </summary>
+	internal static void ShutdownMemPro()
+	{
+		if (s_UserLocalFolder != null)
+		{
+			Directory.CreateDirectory(s_UserLocalFolder);
+		}
+		ResetStateD();
+	}
+
+	/// <summary>
+	/// Destroy: ends the connection and its recording and frees every native snapshot and callstack.
+	/// </summary>
+	internal static void StopRecording()
+	{
+		ResetStateD();
+	}
+
+	/// <summary>
+	/// Clear: disconnects and drops the whole session.
+	/// </summary>
+	internal static void ResetStateD()
+	{
+		ResetBuffers();
+		lock (s_Lock)
+		{
+			foreach (IntPtr snapshot in s_Snapshots)
+			{
+				Marshal.FreeHGlobal(snapshot);
+			}
+			foreach (IntPtr callstack in s_NativeStacks.Values)
+			{
+				Marshal.FreeHGlobal(callstack);
+			}
+			ResetSession();
+		}
+	}
+
+	internal static void SetUserLocalFolder(string folder)
+	{
+		s_UserLocalFolder = folder;
+	}
+
+	internal static void SetAllocsFilename(string filename)
+	{
+		s_AllocsFilename = filename;
+	}
+
+	static void Log(string message)
+	{
+		LogCallbackDelegate callback = MemPro.LogCallback;
+		if (callback != null)
+		{
+			callback(message + "\n");
+		}
+	}
+
+	static void DebugLog(string message)
+	{
+		LogCallbackDelegate callback = MemPro.DebugLogCallback;
+		if (callback != null)
+		{
+			callback(message + "\n");
+		}
+	}
+
+	#region Connection
+
+	internal static bool LaunchProcess(string exe, string args, string working_dir)
+	{
+		try
+		{
+			ProcessStartInfo info = new ProcessStartInfo(exe, args);
+			info.WorkingDirectory = working_dir;
+			info.UseShellExecute = false;
+			s_Process = Process.Start(info);
+			return s_Process != null;
+		}
+		catch (Exception error)
+		{
+			Log("Failed to launch " + exe + ": " + error.Message);
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// TerminateProcess: ends the process LaunchProcess started, if it still runs.
+	/// </summary>
+	internal static void ResetRecords()
+	{
+		try
+		{
+			if (s_Process != null && !s_Process.HasExited)
+			{
+				s_Process.Kill();
+			}
+		}
+		catch (InvalidOperationException)
+		{
+		}
+		s_Process = null;
+	}
+
+	internal static ConnectResult ConnectToRemote(string ip, string port)
+	{
+		int port_number;
+		if (!int.TryParse(port, out port_number))
+		{
+			return ConnectResult.NoConnection;
+		}
+		s_ConnectCancelled = false;
+		s_Disconnecting = false;
+		Stopwatch waited = Stopwatch.StartNew();
+		TcpClient client;
+		while (true)
+		{
+			try
+			{
+				client = new TcpClient();
+			}
+			catch (SocketException)
+			{
+				return ConnectResult.FailedToCreateSocket;
+			}
+			s_Client = client;
+			try
+			{
+				client.Connect(ip, port_number);
+				break;
+			}
+			catch (Exception)
+			{
+				client.Close();
+				if (s_ConnectCancelled)
+				{
+					return ConnectResult.Closed;
+				}
+				// A program just launched may not listen yet: keep trying while it runs, up to 10 s.
+				if (s_Process == null || s_Process.HasExited || waited.ElapsedMilliseconds > 10000)
+				{
+					return ConnectResult.NoConnection;
+				}
+				Thread.Sleep(100);
+			}
+		}
+		BinaryReader reader;
+		try
+		{
+			client.ReceiveTimeout = 10000;
+			RecordingStream stream = new RecordingStream(client.GetStream());
+			reader = new BinaryReader(stream);
+			ConnectResult result = ReadHello(reader);
+			if (result != ConnectResult.Ok)
+			{
+				client.Close();
+				return result;
+			}
+			client.ReceiveTimeout = 0;
+			stream.m_Copy = OpenAllocsFile();
+		}
+		catch (Exception)
+		{
+			client.Close();
+			return s_ConnectCancelled ? ConnectResult.Closed : ConnectResult.CorruptData;
+		}
+		s_ReaderThread = new Thread(ReaderThreadMain);
+		s_ReaderThread.IsBackground = true;
+		s_ReaderThread.Start(reader);
+		Log("Connected to " + ip + " on port " + port);
+		return ConnectResult.Ok;
+	}
+
+	internal static void CancelConnect()
+	{
+		s_ConnectCancelled = true;
+		TcpClient client = s_Client;
+		if (client != null && s_ReaderThread == null)
+		{
+			client.Close();
+		}
+	}
+
+	/// <summary>
+	/// Disconnect: closes the connection and the allocs file. The session stays.
+	/// </summary>
+	internal static void ResetBuffers()
+	{
+		s_Disconnecting = true;
+		if (s_Client != null)
+		{
+			s_Client.Close();
+		}
+		Thread reader = s_ReaderThread;
+		if (reader != null && reader != Thread.CurrentThread)
+		{
+			reader.Join();
+		}
+		lock (s_Lock)
+		{
+			if (s_AllocsFile != null)
+			{
+				s_AllocsFile.Close();
+				s_AllocsFile = null;
+			}
+			s_Client = null;
+			s_ReaderThread = null;
+		}
+	}
+
+	static ConnectResult ReadHello(BinaryReader reader)
+	{
+		if (reader.ReadUInt32() != WireMagic)
+		{
+			return ConnectResult.CorruptData;
+		}
+		if (reader.ReadInt32() != WireVersion)
+		{
+			return ConnectResult.IncompatibleVersion;
+		}
+		int pointer_size = reader.ReadInt32();
+		int page_size = reader.ReadInt32();
+		long ticks_per_second = reader.ReadInt64();
+		long start_time = reader.ReadInt64();
+		if ((pointer_size != 4 && pointer_size != 8) || page_size <= 0 || ticks_per_second <= 0)
+		{
+			return ConnectResult.CorruptData;
+		}
+		lock (s_Lock)
+		{
+			s_PointerSize = pointer_size;
+			s_PageSize = page_size;
+			s_TicksPerSecond = ticks_per_second;
+			s_StartTime = s_CurTime = start_time;
+			s_NextSampleTime = start_time + IntervalTicks(s_GraphUpdateInterval);
+			s_NextSizesSampleTime = start_time + IntervalTicks(s_AllocSizesInterval);
+		}
+		return ConnectResult.Ok;
+	}
+
+	static void WriteHello(BinaryWriter writer)
+	{
+		writer.Write(WireMagic);
+		writer.Write(WireVersion);
+		writer.Write(s_PointerSize);
+		writer.Write(s_PageSize);
+		writer.Write(s_TicksPerSecond);
+		writer.Write(s_StartTime);
+	}
+
+	static Stream OpenAllocsFile()
+	{
+		if (s_AllocsFilename == null)
+		{
+			return null;
+		}
+		try
+		{
+			s_AllocsFile = new FileStream(s_AllocsFilename, FileMode.Create, FileAccess.Write, FileShare.Read);
+			BinaryWriter writer = new BinaryWriter(s_AllocsFile);
+			WriteHello(writer);
+			writer.Flush();
+			return s_AllocsFile;
+		}
+		catch (Exception error)
+		{
+			Log("Failed to open the allocs file " + s_AllocsFilename + ": " + error.Message);
+			return null;
+		}
+	}
+
+	/// <summary>
+	/// The connection as read, with every byte read copied to the allocs file.
+	/// </summary>
+	class RecordingStream : Stream
+	{
+		Stream m_Source;
+		public Stream m_Copy;
+
+		public RecordingStream(Stream source)
+		{
+			m_Source = source;
+		}
+
+		public override int Read(byte[] buffer, int offset, int count)
+		{
+			int read = m_Source.Read(buffer, offset, count);
+			if (m_Copy != null && read > 0)
+			{
+				m_Copy.Write(buffer, offset, read);
+			}
+			return read;
+		}
+
+		public override bool CanRead { get { return true; } }
+		public override bool CanSeek { get { return false; } }
+		public override bool CanWrite { get { return false; } }
+		public override long Length { get { throw new NotSupportedException(); } }
+		public override long Position { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+		public override void Flush() { }
+		public override long Seek(long offset, SeekOrigin origin) { throw new NotSupportedException(); }
+		public override void SetLength(long value) { throw new NotSupportedException(); }
+		public override void Write(byte[] buffer, int offset, int count) { throw new NotSupportedException(); }
+	}
+
+	static void ReaderThreadMain(object arg)
+	{
+		BinaryReader reader = (BinaryReader)arg;
+		// A stream that just ends is a lost connection, which MainForm reports under this value.
+		ConnectResult result = ConnectResult.FailedToLaunchProcess;
+		try
+		{
+			while (ProcessMessage(reader))
+			{
+			}
+			result = ConnectResult.ControlledClose;
+		}
+		catch (InvalidDataException)
+		{
+			result = ConnectResult.CorruptData;
+		}
+		catch (OutOfMemoryException)
+		{
+			OutOfMemoryCallbackDelegate callback = MemPro.OutOfMemoryCallback;
+			if (callback != null)
+			{
+				callback();
+			}
+		}
+		catch (Exception error)
+		{
+			DebugLog(error.ToString());
+		}
+		lock (s_Lock)
+		{
+			Monitor.PulseAll(s_Lock);
+		}
+		if (!s_Disconnecting)
+		{
+			Log("Disconnected: " + result);
+			MemPro.OnDisconnected(result);
+		}
+	}
+
+	/// <summary>
+	/// Reads one message of the program's stream and applies it. Returns false at a controlled close.
+	/// </summary>
+	static bool ProcessMessage(BinaryReader reader)
+	{
+		byte kind = reader.ReadByte();
+		int remote_snapshot = -1;
+		lock (s_Lock)
+		{
+			long time = reader.ReadInt64();
+			AdvanceTime(time);
+			Event e = new Event();
+			e.m_Kind = kind;
+			e.m_Time = time;
+			switch (kind)
+			{
+				case MsgModule:
+					AddModule(reader.ReadString(), reader.ReadUInt64(), reader.ReadUInt64());
+					break;
+				case MsgAlloc:
+					e.m_Addr = reader.ReadUInt64();
+					e.m_Size = reader.ReadUInt64();
+					ulong[] frames = new ulong[CheckedCount(reader.ReadInt32())];
+					for (int i = 0; i < frames.Length; ++i)
+					{
+						frames[i] = reader.ReadUInt64();
+					}
+					e.m_StackID = AddCallstack(frames);
+					AddEvent(e);
+					break;
+				case MsgFree:
+					e.m_Addr = reader.ReadUInt64();
+					AddEvent(e);
+					break;
+				case MsgPages:
+					e.m_Addr = reader.ReadUInt64();
+					e.m_Size = reader.ReadUInt64();
+					e.m_StackID = reader.ReadInt32();
+					e.m_Type = reader.ReadInt32();
+					e.m_Protection = reader.ReadUInt32();
+					AddEvent(e);
+					break;
+				case MsgStats:
+					VMemStats stats = ReadVMemStats(reader, time);
+					if (!s_Unpacking)
+					{
+						s_VMemStats.Add(stats);
+					}
+					break;
+				case MsgTime:
+					break;
+				case MsgSnapshot:
+					if (!s_Unpacking)
+					{
+						remote_snapshot = AddSnapshot(Replay(long.MaxValue, false));
+					}
+					break;
+				case MsgCapture:
+					Capture capture = ReadCapture(reader);
+					if (!s_Unpacking)
+					{
+						// A full snapshot: the allocations as they are when the memory was read.
+						SnapshotData data = Replay(long.MaxValue, false);
+						data.m_Capture = capture;
+						s_CaptureIndex = AddSnapshot(data);
+						s_WantCapture = false;
+						Monitor.PulseAll(s_Lock);
+					}
+					break;
+				case MsgClose:
+					s_Shutdown = true;
+					return false;
+				default:
+					throw new InvalidDataException("Unknown message " + kind);
+			}
+		}
+		if (remote_snapshot != -1 && Thread.CurrentThread == s_ReaderThread)
+		{
+			MemPro.OnRemoteSnapshot(remote_snapshot);
+		}
+		return true;
+	}
+
+	static int CheckedCount(int count)
+	{
+		if (count < 0 || count > 1 << 24)
+		{
+			throw new InvalidDataException("Bad count " + count);
+		}
+		return count;
+	}
+
+	static VMemStats ReadVMemStats(BinaryReader reader, long time)
+	{
+		VMemStats stats = new VMemStats();
+		stats.m_Time = time;
+		stats.m_InternalHeaps = Array.ConvertAll(ReadHeaps(reader), h => new BasicCoalesceHeapStats { m_Stats = h.Value });
+		stats.m_PageHeaps = Array.ConvertAll(ReadHeaps(reader), h => new PageHeapStats { m_Stats = h.Value });
+		stats.m_FSAHeaps = Array.ConvertAll(ReadHeaps(reader), h => new FSAHeap { m_Size = h.Key[0], m_Stats = h.Value });
+		stats.m_CoalesceHeaps = Array.ConvertAll(ReadHeaps(reader), h => new CoalesceHeapStats { m_MinSize = h.Key[0], m_MaxSize = h.Key[1], m_Stats = h.Value });
+		stats.m_LargeHeaps = Array.ConvertAll(ReadHeaps(reader), h => new LageHeapStats { m_Stats = h.Value });
+		return stats;
+	}
+
+	static KeyValuePair<int[], Stats>[] ReadHeaps(BinaryReader reader)
+	{
+		KeyValuePair<int[], Stats>[] heaps = new KeyValuePair<int[], Stats>[CheckedCount(reader.ReadInt32())];
+		for (int i = 0; i < heaps.Length; ++i)
+		{
+			int[] sizes = new int[] { reader.ReadInt32(), reader.ReadInt32() };
+			Stats stats = new Stats();
+			stats.m_Used = reader.ReadUInt64();
+			stats.m_Unused = reader.ReadUInt64();
+			stats.m_Overhead = reader.ReadUInt64();
+			stats.m_Reserved = reader.ReadUInt64();
+			heaps[i] = new KeyValuePair<int[], Stats>(sizes, stats);
+		}
+		return heaps;
+	}
+
+	static Capture ReadCapture(BinaryReader reader)
+	{
+		Capture capture = new Capture();
+		int root_count = CheckedCount(reader.ReadInt32());
+		for (int i = 0; i < root_count; ++i)
+		{
+			capture.m_Roots.Add(reader.ReadUInt64());
+		}
+		int block_count = CheckedCount(reader.ReadInt32());
+		for (int i = 0; i < block_count; ++i)
+		{
+			ulong addr = reader.ReadUInt64();
+			int length = CheckedCount(reader.ReadInt32());
+			capture.m_Blocks[addr] = reader.ReadBytes(length);
+		}
+		return capture;
+	}
+
+	#endregion
+
+	#region Events and live figures
+
+	static void AddEvent(Event e)
+	{
+		s_Events.Add(e);
+		Alloc freed = Apply(e, s_Live, s_Pages);
+		if (e.m_Kind == MsgAlloc)
+		{
+			s_Allocated += e.m_Size;
+			CountSize(s_SizeCounts, e.m_Size, true);
+			CountSize(s_SizeTotals, e.m_Size, true);
+		}
+		else if (freed != null)
+		{
+			s_Allocated -= freed.Size;
+			CountSize(s_SizeCounts, freed.Size, false);
+		}
+		s_HasPageData |= e.m_Kind == MsgPages;
+	}
+
+	/// <summary>
+	/// Applies an event to a set of live allocations and pages, and returns the allocation a free removed.
+	/// </summary>
+	static Alloc Apply(Event e, Dictionary<ulong, Alloc> live, SortedDictionary<ulong, Event> pages)
+	{
+		Alloc freed = null;
+		if (e.m_Kind == MsgAlloc)
+		{
+			live[e.m_Addr] = new Alloc(e.m_Addr, e.m_Size, e.m_StackID, e.m_Time);
+		}
+		else if (e.m_Kind == MsgFree)
+		{
+			if (live.TryGetValue(e.m_Addr, out freed))
+			{
+				live.Remove(e.m_Addr);
+			}
+		}
+		else
+		{
+			Event page = e;
+			page.m_Size = (ulong)s_PageSize;
+			for (page.m_Addr = e.m_Addr; page.m_Addr < e.m_Addr + e.m_Size; page.m_Addr += page.m_Size)
+			{
+				if (e.m_StackID == (int)PageState.PAGE_FREE)
+				{
+					pages.Remove(page.m_Addr);
+				}
+				else
+				{
+					pages[page.m_Addr] = page;
+				}
+			}
+		}
+		return freed;
+	}
+
+	static void CountSize(Dictionary<ulong, ulong> counts, ulong size, bool add)
+	{
+		ulong key = (size + 3) / 4 * 4;
+		ulong count;
+		counts.TryGetValue(key, out count);
+		counts[key] = add ? count + 1 : count - 1;
+	}
+
+	static long IntervalTicks(int ms)
+	{
+		return Math.Max(1, ms * s_TicksPerSecond / 1000);
+	}
+
+	/// <summary>
+	/// Takes the graph and allocation-size samples that fall due before the program's clock reaches time.
+	/// </summary>
+	static void AdvanceTime(long time)
+	{
+		if (!s_Unpacking)
+		{
+			if (time >= s_NextSampleTime)
+			{
+				ulong[] sample = new ulong[] { s_Allocated, GetMemoryUsed(), GetMemoryTotal() };
+				for (; time >= s_NextSampleTime; s_NextSampleTime += IntervalTicks(s_GraphUpdateInterval))
+				{
+					s_GraphSamples.Add(sample);
+				}
+			}
+			if (time >= s_NextSizesSampleTime)
+			{
+				s_SampleCounts = new Dictionary<ulong, ulong>(s_SizeCounts);
+				s_SampleTotals = new Dictionary<ulong, ulong>(s_SizeTotals);
+				s_LastSizesSampleTime = time;
+				s_NextSizesSampleTime = time + IntervalTicks(s_AllocSizesInterval);
+			}
+		}
+		s_CurTime = Math.Max(s_CurTime, time);
+	}
+
+	internal static ulong GetAllocatedBytes()
+	{
+		return s_Allocated;
+	}
+
+	/// <summary>
+	/// Reserved bytes: the pages the program reserved or committed.
+	/// </summary>
+	internal static ulong GetMemoryUsed()
+	{
+		lock (s_Lock)
+		{
+			return (ulong)s_Pages.Count * (ulong)s_PageSize;
+		}
+	}
+
+	internal static ulong GetMemoryTotal()
+	{
+		lock (s_Lock)
+		{
+			ulong committed = 0;
+			foreach (Event page in s_Pages.Values)
+			{
+				if (page.m_StackID == (int)PageState.PAGE_COMMITTED)
+				{
+					committed += page.m_Size;
+				}
+			}
+			return committed;
+		}
+	}
+
+	internal static long GetTimestampB()
+	{
+		return s_CurTime;
+	}
+
+	internal static long GetTimestampA()
+	{
+		return s_TicksPerSecond;
+	}
+
+	internal static int GetRecordCount()
+	{
+		return s_PageSize;
+	}
+
+	internal static bool IsRecordingActive()
+	{
+		return s_HasPageData;
+	}
+
+	internal static bool IsAdEmpty()
+	{
+		return s_PointerSize == 8;
+	}
+
+	internal static int GetCounterMax()
+	{
+		return s_GraphUpdateInterval;
+	}
+
+	internal static void SetCounter(int value)
+	{
+		s_GraphUpdateInterval = Math.Max(1, value);
+	}
+
+	internal static int GetCounter()
+	{
+		lock (s_Lock)
+		{
+			return s_GraphSamples.Count;
+		}
+	}
+
+	internal static ulong GetOffsetForIndex(int index)
+	{
+		lock (s_Lock)
+		{
+			return s_GraphSamples[index][0];
+		}
+	}
+
+	internal static ulong GetSizeForIndex(int index)
+	{
+		lock (s_Lock)
+		{
+			return s_GraphSamples[index][1];
+		}
+	}
+
+	internal static ulong GetCommittedGraphSample(int index)
+	{
+		lock (s_Lock)
+		{
+			return s_GraphSamples[index][2];
+		}
+	}
+
+	internal static long GetLastAllocSizesSampleTime()
+	{
+		return s_LastSizesSampleTime;
+	}
+
+	internal static int GetThreadCount()
+	{
+		return s_AllocSizesInterval;
+	}
+
+	internal static void SetAllocSizesGraphUpdateInterval(int value)
+	{
+		s_AllocSizesInterval = Math.Max(1, value);
+	}
+
+	internal static void GetAllocSizesSample(Dictionary<ulong, ulong> counts, Dictionary<ulong, ulong> totals)
+	{
+		lock (s_Lock)
+		{
+			foreach (KeyValuePair<ulong, ulong> count in s_SampleCounts)
+			{
+				counts[count.Key] = count.Value;
+			}
+			foreach (KeyValuePair<ulong, ulong> total in s_SampleTotals)
+			{
+				totals[total.Key] = total.Value;
+			}
+		}
+	}
+
+	internal static int GetAdCount()
+	{
+		lock (s_Lock)
+		{
+			return s_VMemStats.Count;
+		}
+	}
+
+	internal static VMemStats GetVMemStats(int index)
+	{
+		lock (s_Lock)
+		{
+			return s_VMemStats[index];
+		}
+	}
+
+	#endregion
+
+	#region Snapshots
+
+	/// <summary>
+	/// A snapshot at ms milliseconds into the session (-1: now), made by replaying the recorded events.
+	/// A full snapshot (capture_memory, now, still connected) asks the program for its memory first.
+	/// Returns the new index, or -1 when cancelled.
+	/// </summary>
+	internal static int MakeSnapshot(int ms, bool capture_memory)
+	{
+		try
+		{
+			lock (s_Lock)
+			{
+				if (capture_memory && ms < 0 && s_ReaderThread != null && s_ReaderThread.IsAlive && SendCaptureRequest())
+				{
+					while (s_WantCapture && s_ReaderThread.IsAlive && !s_Cancelled)
+					{
+						Monitor.Wait(s_Lock, 50);
+					}
+					if (!s_WantCapture)
+					{
+						return s_CaptureIndex;
+					}
+					s_WantCapture = false;
+					if (s_Cancelled)
+					{
+						return -1;
+					}
+				}
+				SnapshotData data = Replay(ms < 0 ? long.MaxValue : s_StartTime + ms * s_TicksPerSecond / 1000, true);
+				return data == null ? -1 : AddSnapshot(data);
+			}
+		}
+		finally
+		{
+			s_Finished = true;
+		}
+	}
+
+	static bool SendCaptureRequest()
+	{
+		try
+		{
+			s_WantCapture = true;
+			s_Client.GetStream().WriteByte(RequestCapture);
+			return true;
+		}
+		catch (Exception)
+		{
+			s_WantCapture = false;
+			return false;
+		}
+	}
+
+	/// <summary>
+	/// The live allocations and pages once the events up to time are applied; null when cancelled.
+	/// </summary>
+	static SnapshotData Replay(long time, bool report)
+	{
+		Dictionary<ulong, Alloc> live = new Dictionary<ulong, Alloc>();
+		SortedDictionary<ulong, Event> pages = new SortedDictionary<ulong, Event>();
+		for (int i = 0; ; ++i)
+		{
+			if (report && (i & 1023) == 0)
+			{
+				if (s_Cancelled)
+				{
+					return null;
+				}
+				s_Progress = (int)(100L * i / Math.Max(1, s_Events.Count));
+			}
+			if (i == s_Events.Count || s_Events[i].m_Time > time)
+			{
+				break;
+			}
+			Apply(s_Events[i], live, pages);
+		}
+		SnapshotData data = new SnapshotData();
+		data.m_Time = Math.Min(time, s_CurTime);
+		data.m_Shutdown = s_Shutdown && time == long.MaxValue;
+		data.m_Allocs = new List<Alloc>(live.Values);
+		data.m_Pages = pages;
+		return data;
+	}
+
+	static unsafe int AddSnapshot(SnapshotData data)
+	{
+		IntPtr snapshot = Marshal.AllocHGlobal(sizeof(ElroTia.MemPro.Snapshot));
+		((ElroTia.MemPro.Snapshot*)snapshot)->m_UniqueID = ++s_NextID;
+		if (data.m_Name == null)
+		{
+			data.m_Name = "Snapshot " + (s_Snapshots.Count + 1);
+		}
+		s_SnapshotData[s_NextID] = data;
+		s_Snapshots.Add(snapshot);
+		return s_Snapshots.Count - 1;
+	}
+
+	internal unsafe static SnapshotData GetSnapshotData(ElroTia.MemPro.Snapshot* snapshot)
+	{
+		lock (s_Lock)
+		{
+			return s_SnapshotData[snapshot->m_UniqueID];
+		}
+	}
+
+	internal static int GetSnapshotCount()
+	{
+		lock (s_Lock)
+		{
+			return s_Snapshots.Count;
+		}
+	}
+
+	internal unsafe static ElroTia.MemPro.Snapshot* GetSnapshot(int index)
+	{
+		lock (s_Lock)
+		{
+			return (ElroTia.MemPro.Snapshot*)s_Snapshots[index];
+		}
+	}
+
+	/// <summary>
+	/// IsShutdownSnapshot: made once the program had closed, so whatever it still holds it never freed.
+	/// </summary>
+	internal unsafe static bool IsSnapshotNull(ElroTia.MemPro.Snapshot* snapshot)
+	{
+		return GetSnapshotData(snapshot).m_Shutdown;
+	}
+
+	/// <summary>
+	/// A new snapshot (added to the list) of the allocations a holds that b does not: with a the later
+	/// snapshot, what was allocated in between and is still live.
+	/// </summary>
+	internal unsafe static ElroTia.MemPro.Snapshot* DiffSnapshots(ElroTia.MemPro.Snapshot* a, ElroTia.MemPro.Snapshot* b)
+	{
+		lock (s_Lock)
+		{
+			SnapshotData data_a = s_SnapshotData[a->m_UniqueID];
+			SnapshotData data_b = s_SnapshotData[b->m_UniqueID];
+			HashSet<KeyValuePair<ulong, long>> in_b = new HashSet<KeyValuePair<ulong, long>>();
+			foreach (Alloc alloc in data_b.m_Allocs)
+			{
+				in_b.Add(new KeyValuePair<ulong, long>(alloc.Addr, alloc.Time));
+			}
+			SnapshotData diff = new SnapshotData();
+			diff.m_Name = data_a.m_Name + " - " + data_b.m_Name;
+			diff.m_Time = data_a.m_Time;
+			diff.m_Allocs = data_a.m_Allocs.FindAll(alloc => !in_b.Contains(new KeyValuePair<ulong, long>(alloc.Addr, alloc.Time)));
+			diff.m_Pages = data_a.m_Pages;
+			return (ElroTia.MemPro.Snapshot*)s_Snapshots[AddSnapshot(diff)];
+		}
+	}
+
+	#endregion
+
+	#region Progress
+
+	/// <summary>
+	/// ResetProgress.
+	/// </summary>
+	internal static void ResetStateB()
+	{
+		s_Progress = 0;
+		s_Finished = false;
+		s_Cancelled = false;
+	}
+
+	/// <summary>
+	/// CancelCurrentTask.
+	/// </summary>
+	internal static void ResetStateA()
+	{
+		s_Cancelled = true;
+	}
+
+	internal static bool IsEmptyState()
+	{
+		return s_Cancelled;
+	}
+
+	internal static bool IsStateEnabled()
+	{
+		return s_Finished;
+	}
+
+	internal static int GetStateCode()
+	{
+		return s_Progress;
+	}
+
+	#endregion
+}
