@@ -392,6 +392,7 @@ internal partial class Module1
 			BinaryWriter writer = new BinaryWriter(s_AllocsFile);
 			WriteHello(writer);
 			writer.Flush();
+			s_AllocsSource = s_AllocsFilename;
 			return s_AllocsFile;
 		}
 		catch (Exception error)

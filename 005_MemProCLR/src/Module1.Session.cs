@@ -837,7 +837,7 @@ internal partial class Module1
 					}
 				}
 				List<KeyValuePair<string, ulong[]>> rows = new List<KeyValuePair<string, ulong[]>>(functions);
-				rows.Sort((a, b) => b.Value[1].CompareTo(a.Value[1]));
+				rows.Sort((a, b) => a.Value[1] != b.Value[1] ? b.Value[1].CompareTo(a.Value[1]) : string.CompareOrdinal(a.Key, b.Key));
 				StringBuilder csv = new StringBuilder("Function,Allocations,Bytes\n");
 				foreach (KeyValuePair<string, ulong[]> row in rows)
 				{

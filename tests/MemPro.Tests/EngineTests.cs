@@ -38,6 +38,7 @@ namespace MemPro.Tests
             MemProCLR.MemPro.Create();
             MemProCLR.MemPro.SetAllocsFilename(Path.Combine(Path.GetTempPath(), "MemPro.Tests.mempro_dump"));
             MemProCLR.MemPro.SetSymbolPaths(new string[0]);
+            MemProCLR.MemPro.SetSourceFilePaths(new string[0]);
             MemProCLR.MemPro.SetCallstackFilters(new string[0]);
         }
 
