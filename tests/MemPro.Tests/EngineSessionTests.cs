@@ -9,7 +9,7 @@ namespace MemPro.Tests
     {
         static string Temp(string name)
         {
-            return Path.Combine(Path.GetTempPath(), "mempro_tests_" + name);
+            return Path.Combine(EngineSession.TempDir, name);
         }
 
         static string TextureSymbol()
@@ -68,7 +68,7 @@ namespace MemPro.Tests
             Assert.Equal(1, MemProCLR.MemPro.LoadedSymbolFileCount);
 
             // The recorded stream replays: the program's snapshot, then one at its end.
-            Assert.Equal(ReadResult.Ok, Read(Path.Combine(Path.GetTempPath(), "MemPro.Tests.mempro_dump")));
+            Assert.Equal(ReadResult.Ok, Read(Path.Combine(EngineSession.TempDir, "MemPro.Tests.mempro_dump")));
             Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
             Assert.Equal(44196ul, EngineSession.Bytes(MemProCLR.MemPro.GetSnapshot(0)));
             Assert.Equal(4, EngineSession.Allocs(MemProCLR.MemPro.GetSnapshot(1)).Count);

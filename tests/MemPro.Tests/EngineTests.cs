@@ -21,6 +21,8 @@ namespace MemPro.Tests
         public int RemoteIndex = -1;
         Thread m_Client;
 
+        public static readonly string TempDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "MemPro.Tests." + System.Diagnostics.Process.GetCurrentProcess().Id)).FullName;
+
         public static string Sample(string name)
         {
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", name);
@@ -28,7 +30,7 @@ namespace MemPro.Tests
 
         public static string Script(string text)
         {
-            string path = Path.Combine(Path.GetTempPath(), "mempro_test_script.txt");
+            string path = Path.Combine(TempDir, "script.txt");
             File.WriteAllText(path, text);
             return path;
         }
@@ -36,7 +38,7 @@ namespace MemPro.Tests
         public static void Reset()
         {
             MemProCLR.MemPro.Create();
-            MemProCLR.MemPro.SetAllocsFilename(Path.Combine(Path.GetTempPath(), "MemPro.Tests.mempro_dump"));
+            MemProCLR.MemPro.SetAllocsFilename(Path.Combine(TempDir, "MemPro.Tests.mempro_dump"));
             MemProCLR.MemPro.SetSymbolPaths(new string[0]);
             MemProCLR.MemPro.SetSourceFilePaths(new string[0]);
             MemProCLR.MemPro.SetCallstackFilters(new string[0]);
