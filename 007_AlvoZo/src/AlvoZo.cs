@@ -111,7 +111,7 @@ namespace AlvoZo
 			// apply completes.
 			Dispatcher.Run();
 
-			Engine.Quit(0);
+			Engine.Quit(m_Result);
 		}
 
 		void HandleLaunchArg()
@@ -336,19 +336,19 @@ namespace AlvoZo
 				{
 					Engine.Log(LogLevel.Verbose, "Automatically closing the window for non-interactive install");
 
-					m_Dispatcher.BeginInvoke(new Action(
+					m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
 						() => { m_MainForm.Close(); }
 					));
 				}
 				else
 				{
-					this.m_Dispatcher.InvokeShutdown();
+					this.m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(m_Dispatcher.InvokeShutdown));
 				}
 			}
 			else if (Succeeded(args.Status) && m_PlannedAction == LaunchAction.UpdateReplace)
 			{
 				Engine.Log(LogLevel.Verbose, "Automatically closing the window since update successful.");
-				m_Dispatcher.BeginInvoke(new Action(
+				m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(
 					() =>
 					{						
 						m_MainForm.Close();
@@ -465,10 +465,13 @@ namespace AlvoZo
 
 								// The message box is shown on the dispatcher thread, and this
 								// engine callback waits for the answer.
-								m_Dispatcher.Invoke((Action)delegate()
+								var answered = new System.Threading.ManualResetEvent(false);
+								m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)delegate()
 								{
 									result = MessageBox.Show(args.ErrorMessage, "WiX Toolset", msgbox, MessageBoxIcon.Error);
+									answered.Set();
 								});
+								answered.WaitOne();
 
 								// The answer is passed back only when the hint matched a known
 								// button set; for other hints the result stays unchanged.
@@ -538,7 +541,9 @@ namespace AlvoZo
 
 		private void MainFormClosed()
 		{
-			m_Dispatcher.InvokeShutdown();
+			// Queued: Mono's InvokeShutdown only marks the dispatcher, which stops after its next
+			// operation.
+			m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(m_Dispatcher.InvokeShutdown));
 		}
 
 		private void CacheAcquireProgressEvent(object sender, CacheAcquireProgressEventArgs e)
