@@ -138,7 +138,6 @@ namespace MemProClient
 					lock (m_Lock)
 					{
 						m_Writer = new BinaryWriter(new BufferedStream(stream));
-						m_Clock.Start();
 						m_Writer.Write(Magic);
 						m_Writer.Write(Version);
 						m_Writer.Write(PointerSize);
@@ -154,6 +153,8 @@ namespace MemProClient
 					commands.Start();
 					if (Play(0, m_Commands.Count, 0))
 					{
+						// While the script plays, only its waits move the clock on, so its times are the same on every run.
+						m_Clock.Start();
 						while (commands.IsAlive)
 						{
 							lock (m_Lock)
