@@ -54,6 +54,14 @@ namespace Registration
             return Show(message, title, thread_job, false);
         }
 
+        /// <summary>
+        /// Titled with the product name the library was initialised with.
+        /// </summary>
+        public static object Show(string message, ThreadJobMain thread_job_main, object arg)
+        {
+            return Show(message, Registration.ProductName, thread_job_main, arg);
+        }
+
         public static object ShowTopMost(string message, string title, ThreadJobMain thread_job_main, object arg)
         {
             ThreadJob thread_job = new ThreadJob(thread_job_main, arg);

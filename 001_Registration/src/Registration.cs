@@ -118,7 +118,7 @@ namespace Registration
             if (expired && !Registered)
             {
                 Log.WriteLine("Demo date check failed. Demo expired");
-                FireVerificationCompleteCallback(FullVerificationResult.Expired, error);
+                FireVerificationCompleteCallback(FullVerificationResult.DemoExpired, error);
                 return;
             }
 
@@ -127,7 +127,7 @@ namespace Registration
             if (!demo_key_valid && !connection_failed)
             {
                 Log.WriteLine("Demo.VerifyDemoKey", LogVerbosity.All);
-                FireVerificationCompleteCallback(FullVerificationResult.DemoCheckFailed, error);
+                FireVerificationCompleteCallback(FullVerificationResult.DemoCodeCheckFailed, error);
                 return;
             }
 
@@ -159,7 +159,7 @@ namespace Registration
                     {
                         Log.WriteLine("CheckRegistrationFull result: " + error);
                     }
-                    FireVerificationCompleteCallback(FullVerificationResult.RegistrationCheckFailed, error);
+                    FireVerificationCompleteCallback(FullVerificationResult.RegistrationKeyCheckFailed, error);
                     return;
                 }
             }

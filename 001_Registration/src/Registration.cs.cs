@@ -101,10 +101,10 @@ namespace Registration
 	public enum FullVerificationResult
 	{
 		Passed,
-		DemoCheckFailed,
-		RegistrationCheckFailed,
+		DemoCodeCheckFailed,
+		RegistrationKeyCheckFailed,
 		NotInternetConnection,
-		Expired
+		DemoExpired
 	};
 
 	public enum RegVerifyResult

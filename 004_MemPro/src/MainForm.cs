@@ -2583,6 +2583,7 @@ namespace MemPro
 			this.m_LeaksViewMenuItem.Name = "m_LeaksViewMenuItem";
 			this.m_LeaksViewMenuItem.Size = new System.Drawing.Size(159, 22);
 			this.m_LeaksViewMenuItem.Text = "Leaks";
+			this.m_LeaksViewMenuItem.Click += new System.EventHandler(this.LeakViewMenuItemClick);
 			// 
 			// m_GraphViewMenuItem
 			// 
@@ -2651,12 +2652,14 @@ namespace MemPro
 			this.vMemViewToolStripMenuItem.Name = "vMemViewToolStripMenuItem";
 			this.vMemViewToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
 			this.vMemViewToolStripMenuItem.Text = "VMem View";
+			this.vMemViewToolStripMenuItem.Click += new System.EventHandler(this.VMemViewMenuItemClick);
 			// 
 			// saveAscsvToolStripMenuItem
 			// 
 			this.saveAscsvToolStripMenuItem.Name = "saveAscsvToolStripMenuItem";
 			this.saveAscsvToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
 			this.saveAscsvToolStripMenuItem.Text = "Save Graph as .csv...";
+			this.saveAscsvToolStripMenuItem.Click += new System.EventHandler(this.SaveAsCSVMenuItemClick);
 			// 
 			// exportFunctionsTocsvToolStripMenuItem
 			// 
@@ -2707,6 +2710,7 @@ namespace MemPro
 			this.m_BytesMenuItem.Name = "m_BytesMenuItem";
 			this.m_BytesMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_BytesMenuItem.Text = "Bytes";
+			this.m_BytesMenuItem.Click += new System.EventHandler(this.BytesMenuItemClick);
 			// 
 			// m_KMenuItem
 			// 
@@ -2716,6 +2720,7 @@ namespace MemPro
 			this.m_KMenuItem.Name = "m_KMenuItem";
 			this.m_KMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_KMenuItem.Text = "K";
+			this.m_KMenuItem.Click += new System.EventHandler(this.KMenuItemButtonClick);
 			// 
 			// m_MBMenuItem
 			// 
@@ -2725,6 +2730,7 @@ namespace MemPro
 			this.m_MBMenuItem.Name = "m_MBMenuItem";
 			this.m_MBMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_MBMenuItem.Text = "MB";
+			this.m_MBMenuItem.Click += new System.EventHandler(this.MBMenuItemClick);
 			// 
 			// m_GBMenuItem
 			// 
@@ -2734,6 +2740,7 @@ namespace MemPro
 			this.m_GBMenuItem.Name = "m_GBMenuItem";
 			this.m_GBMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_GBMenuItem.Text = "GB";
+			this.m_GBMenuItem.Click += new System.EventHandler(this.GBMenuItemClick);
 			// 
 			// preferencesToolStripMenuItem
 			// 

@@ -200,7 +200,8 @@ namespace MemPro
 
 					MemProCLR.MemPro.SetUserLocalFolder(m_CacheDir);
 					MemProCLR.MemPro.Create();
-					MemProCLR.MemPro.SetAllocsFilename(Path.Combine(m_CacheDir, "MemPro.mempro_dump"));
+					settings.AllocsPath = Path.Combine(m_CacheDir, "MemPro.mempro_dump");
+					MemProCLR.MemPro.SetAllocsFilename(settings.AllocsPath);
 
 					Application.EnableVisualStyles();
 					Application.SetCompatibleTextRenderingDefault(false);

@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Windows.Forms;
+
+namespace MemPro
+{
+	/// <summary>
+	/// The session's memory over time (allocated, reserved and committed, one engine sample every
+	/// graph interval) with a mark at each snapshot, above the allocation-sizes graph. Clicking a
+	/// mark selects its snapshot.
+	/// </summary>
+	class GraphForm : UserControl
+	{
+		private readonly Settings m_Settings;
+		private readonly MemoryGraph m_MemoryGraph;
+		private readonly AllocSizesGraphPanel m_AllocSizesGraphPanel = new AllocSizesGraphPanel();
+
+		public GraphForm(Settings settings)
+		{
+			m_Settings = settings;
+			Text = "Graph";
+			m_MemoryGraph = new MemoryGraph(settings);
+			m_MemoryGraph.Dock = DockStyle.Fill;
+			Splitter splitter = new Splitter();
+			splitter.Dock = DockStyle.Bottom;
+			splitter.BackColor = Color.DimGray;
+			splitter.Height = 2;
+			m_AllocSizesGraphPanel.Height = 220;
+			m_AllocSizesGraphPanel.Dock = DockStyle.Bottom;
+			m_AllocSizesGraphPanel.Settings = settings;
+			Controls.Add(m_MemoryGraph);
+			Controls.Add(splitter);
+			Controls.Add(m_AllocSizesGraphPanel);
+			m_AllocSizesGraphPanel.MinimiseChanged += minimised => splitter.Visible = !minimised;
+			m_AllocSizesGraphPanel.UpdateMinimiseStatus();
+		}
+
+		public void SaveAsCSV()
+		{
+			SaveFileDialog dialog = new SaveFileDialog();
+			dialog.Filter = "Files (*.csv)|*.csv|All files (*.*)|*.*";
+			dialog.FilterIndex = 0;
+			if (dialog.ShowDialog(this) == DialogResult.OK && !SaveAsCSV(dialog.FileName))
+			{
+				MessageBox.Show("Error writing the csv file", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
+		}
+
+		/// <summary>
+		/// One line per graph sample: its time in seconds and the three figures in bytes.
+		/// </summary>
+		public bool SaveAsCSV(string filename)
+		{
+			try
+			{
+				using (StreamWriter writer = new StreamWriter(filename))
+				{
+					writer.WriteLine("Time (s),Allocated,Reserved,Committed");
+					int count = MemProCLR.MemPro.GraphSampleCount;
+					for (int i = 0; i < count; ++i)
+					{
+						writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}",
+							i * (double)m_Settings.GraphUpdateInterval / 1000.0,
+							MemProCLR.MemPro.GetAllocatedGraphSample(i),
+							MemProCLR.MemPro.GetReservedGraphSample(i),
+							MemProCLR.MemPro.GetCommittedGraphSample(i)));
+					}
+				}
+				return true;
+			}
+			catch (Exception exception)
+			{
+				BRIVOBEXCoreCLR.Log.WriteLine("SaveAsCSV " + filename + ": " + exception.Message);
+				return false;
+			}
+		}
+	}
+
+	class MemoryGraph : Control
+	{
+		private const int m_OriginX = 70;
+		private const int m_Bottom = 24;
+		private const int m_Top = 24;
+		private readonly Settings m_Settings;
+		private readonly List<KeyValuePair<int, MemProCLR.Snapshot>> m_SnapshotMarks = new List<KeyValuePair<int, MemProCLR.Snapshot>>();
+
+		public MemoryGraph(Settings settings)
+		{
+			m_Settings = settings;
+			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+			BackColor = Colours.GraphBackColour;
+		}
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			Graphics graphics = e.Graphics;
+			graphics.Clear(BackColor);
+			int count = MemProCLR.MemPro.GraphSampleCount;
+			long[] allocated = new long[count];
+			long[] reserved = new long[count];
+			long[] committed = new long[count];
+			long max = 1;
+			for (int i = 0; i < count; ++i)
+			{
+				allocated[i] = MemProCLR.MemPro.GetAllocatedGraphSample(i);
+				reserved[i] = MemProCLR.MemPro.GetReservedGraphSample(i);
+				committed[i] = MemProCLR.MemPro.GetCommittedGraphSample(i);
+				max = Math.Max(max, Math.Max(allocated[i], Math.Max(reserved[i], committed[i])));
+			}
+			max += max / 10;
+
+			int width = Math.Max(1, Width - m_OriginX - 10);
+			int height = Math.Max(1, Height - m_Top - m_Bottom);
+			int axis_y = m_Top + height;
+			double interval_seconds = m_Settings.GraphUpdateInterval / 1000.0;
+			double total_seconds = Math.Max(1.0, (count - 1) * interval_seconds);
+			Func<double, int> x_of_seconds = seconds => m_OriginX + (int)(seconds * width / total_seconds);
+			Func<long, int> y_of_value = value => axis_y - (int)((double)value * height / max);
+			Brush font_brush = Colours.GetBrush(Colours.GraphAxisFontColour);
+
+			// Memory axis: four grid lines in the current units.
+			for (int i = 1; i <= 4; ++i)
+			{
+				long value = max * i / 4;
+				int y = y_of_value(value);
+				graphics.DrawLine(Colours.GetPen(Colours.GraphGridColour), m_OriginX, y, m_OriginX + width, y);
+				graphics.DrawString(Utils.GetMemString(value) + " " + MainForm.Inst.Units, Font, font_brush, 2, y - Font.Height / 2);
+			}
+			// Time axis: about one marker every 80 pixels.
+			long step = Utils.GetClosestMarkerStep((long)total_seconds, new int[] { 1, 2, 5, 10, 30, 60, 120, 300, 600, 1800, 3600 }, width, 80);
+			for (long seconds = 0; seconds <= total_seconds; seconds += step)
+			{
+				int x = x_of_seconds(seconds);
+				graphics.DrawLine(Colours.GetPen(Colours.GraphAxisColour), x, axis_y, x, axis_y + 4);
+				graphics.DrawString(seconds + "s", Font, font_brush, x - 8, axis_y + 5);
+			}
+			graphics.DrawLine(Colours.GetPen(Colours.GraphAxisColour), m_OriginX, axis_y, m_OriginX + width, axis_y);
+			graphics.DrawLine(Colours.GetPen(Colours.GraphAxisColour), m_OriginX, m_Top, m_OriginX, axis_y);
+
+			DrawLine(graphics, committed, Colours.Committed, interval_seconds, x_of_seconds, y_of_value);
+			DrawLine(graphics, reserved, Colours.Reserved, interval_seconds, x_of_seconds, y_of_value);
+			DrawLine(graphics, allocated, Colours.Allocated, interval_seconds, x_of_seconds, y_of_value);
+
+			// Snapshot marks, the selected one in red.
+			m_SnapshotMarks.Clear();
+			MemProCLR.Snapshot selected = MainForm.Inst.SelSnapshot;
+			for (int i = 0; i < MemProCLR.MemPro.SnapshotCount; ++i)
+			{
+				MemProCLR.Snapshot snapshot = MemProCLR.MemPro.GetSnapshot(i);
+				int x = x_of_seconds(snapshot.Time / (double)MemProCLR.MemPro.TicksPerSecond);
+				m_SnapshotMarks.Add(new KeyValuePair<int, MemProCLR.Snapshot>(x, snapshot));
+				Color colour = snapshot == selected ? Color.Red : Color.White;
+				graphics.DrawLine(Colours.GetPen(colour), x, m_Top, x, axis_y);
+				graphics.DrawString(snapshot.Name, Font, Colours.GetBrush(colour), x + 2, m_Top - Font.Height - 2);
+			}
+
+			// Key
+			int key_x = m_OriginX + 10;
+			foreach (var key in new KeyValuePair<string, Color>[] { new KeyValuePair<string, Color>("Allocated", Colours.Allocated), new KeyValuePair<string, Color>("Reserved", Colours.Reserved), new KeyValuePair<string, Color>("Committed", Colours.Committed) })
+			{
+				graphics.FillRectangle(Colours.GetBrush(key.Value), key_x, m_Top + 6, 10, 10);
+				graphics.DrawString(key.Key, Font, font_brush, key_x + 12, m_Top + 4);
+				key_x += 90;
+			}
+			base.OnPaint(e);
+		}
+
+		private static void DrawLine(Graphics graphics, long[] values, Color colour, double interval_seconds, Func<double, int> x_of_seconds, Func<long, int> y_of_value)
+		{
+			if (values.Length < 2)
+			{
+				return;
+			}
+			Point[] points = new Point[values.Length];
+			for (int i = 0; i < values.Length; ++i)
+			{
+				points[i] = new Point(x_of_seconds(i * interval_seconds), y_of_value(values[i]));
+			}
+			graphics.DrawLines(Colours.GetPen(colour), points);
+		}
+
+		protected override void OnMouseClick(MouseEventArgs e)
+		{
+			base.OnMouseClick(e);
+			foreach (var mark in m_SnapshotMarks)
+			{
+				if (Math.Abs(mark.Key - e.X) <= 3)
+				{
+					MainForm.Inst.SelectSnapshot(mark.Value);
+					return;
+				}
+			}
+		}
+	}
+}
