@@ -152,12 +152,13 @@ namespace MemPro
 		enum CustomMessages : int
 		{
 			/// <summary>
-			/// Custom messages start just above WM_USER (0x400), at 0x401 to 0x403, so they do not
-			/// clash with system message numbers.
+			/// Custom messages start just above WM_APP (0x8000), at 0x8001 to 0x8003, so they do not
+			/// clash with system message numbers (under Mono the window system's own messages use
+			/// 0x401 to 0x405).
 			/// </summary>
-			WM_DEMO_CODE_CHECK_FAILED = 0x400 + 1,
-			WM_REGISTRATION_FAILED = 0x400 + 2,
-			WM_DEMO_EXPIRED = 0x400 + 3
+			WM_DEMO_CODE_CHECK_FAILED = 0x8000 + 1,
+			WM_REGISTRATION_FAILED = 0x8000 + 2,
+			WM_DEMO_EXPIRED = 0x8000 + 3
 
 		}
 
@@ -854,8 +855,9 @@ namespace MemPro
 		void PostMessage(CustomMessages msg)
 		{
 			// Uses the handle cached in OnShown, not Handle, so the verification callback can post
-			// from any thread. PostMessage only queues the message, and WndProc handles it later.
-			PostMessage(m_HWnd, (uint)msg, 0, 0);
+			// from any thread. The message is only queued (through BeginInvoke, as user32's
+			// PostMessage is not there under Mono), and WndProc handles it later.
+			BeginInvoke(new MethodInvoker(() => { Message m = Message.Create(m_HWnd, (int)msg, IntPtr.Zero, IntPtr.Zero); WndProc(ref m); }));
 		}
 
 		void UpdateRecentFilesMenuItems()
@@ -2183,14 +2185,20 @@ namespace MemPro
 
 		private void OutputPanelResize(object sender, EventArgs e)
 		{
+			// Not while the form scales its layout to the font in InitializeComponent.
+			if (!m_SizeAndLocationInitialised)
+			{
+				return;
+			}
 			m_Settings.OutputPanelHeight = m_OutputPanel.Height;
 			WriteSettings();
 		}
 
 		private void SidePanelResize(object sender, EventArgs e)
 		{
-			// Settings are written only when the width actually changes.
-			if (m_Settings.SidePanelWidth != m_SidePanel.Width)
+			// Settings are written only when the width actually changes, and not while the form
+			// scales its layout to the font in InitializeComponent.
+			if (m_SizeAndLocationInitialised && m_Settings.SidePanelWidth != m_SidePanel.Width)
 			{
 				m_Settings.SidePanelWidth = m_SidePanel.Width;
 				WriteSettings();

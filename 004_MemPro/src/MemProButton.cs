@@ -93,15 +93,18 @@ namespace MemPro
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
 			base.OnMouseUp(e);
-			if (e.Button == MouseButtons.Left && Enabled && ClientRectangle.Contains(e.Location))
+			if (e.Button == MouseButtons.Left && ClientRectangle.Contains(e.Location))
 			{
 				PerformPress();
 			}
 		}
 
+		/// <summary>
+		/// Presses the button as a click does; a disabled button does nothing.
+		/// </summary>
 		public void PerformPress()
 		{
-			if (Pressed != null)
+			if (Enabled && Pressed != null)
 			{
 				Pressed();
 			}
