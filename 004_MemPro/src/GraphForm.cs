@@ -14,15 +14,12 @@ namespace MemPro
 	/// </summary>
 	class GraphForm : UserControl
 	{
-		private readonly Settings m_Settings;
-		private readonly MemoryGraph m_MemoryGraph;
+		private readonly MemoryGraph m_MemoryGraph = new MemoryGraph();
 		private readonly AllocSizesGraphPanel m_AllocSizesGraphPanel = new AllocSizesGraphPanel();
 
 		public GraphForm(Settings settings)
 		{
-			m_Settings = settings;
 			Text = "Graph";
-			m_MemoryGraph = new MemoryGraph(settings);
 			m_MemoryGraph.Dock = DockStyle.Fill;
 			Splitter splitter = new Splitter();
 			splitter.Dock = DockStyle.Bottom;
@@ -50,7 +47,8 @@ namespace MemPro
 		}
 
 		/// <summary>
-		/// One line per graph sample: its time in seconds and the three figures in bytes.
+		/// One line per graph sample: its time in seconds from the start of the session and the
+		/// three figures in bytes.
 		/// </summary>
 		public bool SaveAsCSV(string filename)
 		{
@@ -63,7 +61,7 @@ namespace MemPro
 					for (int i = 0; i < count; ++i)
 					{
 						writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}",
-							i * (double)m_Settings.GraphUpdateInterval / 1000.0,
+							MemoryGraph.SampleSeconds(i),
 							MemProCLR.MemPro.GetAllocatedGraphSample(i),
 							MemProCLR.MemPro.GetReservedGraphSample(i),
 							MemProCLR.MemPro.GetCommittedGraphSample(i)));
@@ -84,12 +82,10 @@ namespace MemPro
 		private const int m_OriginX = 70;
 		private const int m_Bottom = 24;
 		private const int m_Top = 24;
-		private readonly Settings m_Settings;
 		private readonly List<KeyValuePair<int, MemProCLR.Snapshot>> m_SnapshotMarks = new List<KeyValuePair<int, MemProCLR.Snapshot>>();
 
-		public MemoryGraph(Settings settings)
+		public MemoryGraph()
 		{
-			m_Settings = settings;
 			SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
 			BackColor = Colours.GraphBackColour;
 		}
@@ -115,8 +111,7 @@ namespace MemPro
 			int width = Math.Max(1, Width - m_OriginX - 10);
 			int height = Math.Max(1, Height - m_Top - m_Bottom);
 			int axis_y = m_Top + height;
-			double interval_seconds = m_Settings.GraphUpdateInterval / 1000.0;
-			double total_seconds = Math.Max(1.0, (count - 1) * interval_seconds);
+			double total_seconds = Math.Max(1.0, SampleSeconds(count - 1));
 			Func<double, int> x_of_seconds = seconds => m_OriginX + (int)(seconds * width / total_seconds);
 			Func<long, int> y_of_value = value => axis_y - (int)((double)value * height / max);
 			Brush font_brush = Colours.GetBrush(Colours.GraphAxisFontColour);
@@ -140,9 +135,9 @@ namespace MemPro
 			graphics.DrawLine(Colours.GetPen(Colours.GraphAxisColour), m_OriginX, axis_y, m_OriginX + width, axis_y);
 			graphics.DrawLine(Colours.GetPen(Colours.GraphAxisColour), m_OriginX, m_Top, m_OriginX, axis_y);
 
-			DrawLine(graphics, committed, Colours.Committed, interval_seconds, x_of_seconds, y_of_value);
-			DrawLine(graphics, reserved, Colours.Reserved, interval_seconds, x_of_seconds, y_of_value);
-			DrawLine(graphics, allocated, Colours.Allocated, interval_seconds, x_of_seconds, y_of_value);
+			DrawLine(graphics, committed, Colours.Committed, x_of_seconds, y_of_value);
+			DrawLine(graphics, reserved, Colours.Reserved, x_of_seconds, y_of_value);
+			DrawLine(graphics, allocated, Colours.Allocated, x_of_seconds, y_of_value);
 
 			// Snapshot marks, the selected one in red.
 			m_SnapshotMarks.Clear();
@@ -150,7 +145,7 @@ namespace MemPro
 			for (int i = 0; i < MemProCLR.MemPro.SnapshotCount; ++i)
 			{
 				MemProCLR.Snapshot snapshot = MemProCLR.MemPro.GetSnapshot(i);
-				int x = x_of_seconds(snapshot.Time / (double)MemProCLR.MemPro.TicksPerSecond);
+				int x = x_of_seconds(SessionSeconds(snapshot.Time));
 				m_SnapshotMarks.Add(new KeyValuePair<int, MemProCLR.Snapshot>(x, snapshot));
 				Color colour = snapshot == selected ? Color.Red : Color.White;
 				graphics.DrawLine(Colours.GetPen(colour), x, m_Top, x, axis_y);
@@ -168,7 +163,27 @@ namespace MemPro
 			base.OnPaint(e);
 		}
 
-		private static void DrawLine(Graphics graphics, long[] values, Color colour, double interval_seconds, Func<double, int> x_of_seconds, Func<long, int> y_of_value)
+		/// <summary>
+		/// Seconds from the session's start to a time on the engine's clock. The engine takes sample i
+		/// at i + 1 graph intervals after the start, so the start is the current time less one
+		/// interval per sample, to within one interval.
+		/// </summary>
+		public static double SessionSeconds(long time)
+		{
+			long ticks_per_second = Math.Max(1, MemProCLR.MemPro.TicksPerSecond);
+			long start = MemProCLR.MemPro.CurTime - (long)MemProCLR.MemPro.GraphSampleCount * MemProCLR.MemPro.GraphUpdateInterval * ticks_per_second / 1000;
+			return (time - start) / (double)ticks_per_second;
+		}
+
+		/// <summary>
+		/// Sample i is taken one graph interval after sample i - 1, the first one interval after the start.
+		/// </summary>
+		public static double SampleSeconds(int index)
+		{
+			return (index + 1) * (double)MemProCLR.MemPro.GraphUpdateInterval / 1000.0;
+		}
+
+		private static void DrawLine(Graphics graphics, long[] values, Color colour, Func<double, int> x_of_seconds, Func<long, int> y_of_value)
 		{
 			if (values.Length < 2)
 			{
@@ -177,7 +192,7 @@ namespace MemPro
 			Point[] points = new Point[values.Length];
 			for (int i = 0; i < values.Length; ++i)
 			{
-				points[i] = new Point(x_of_seconds(i * interval_seconds), y_of_value(values[i]));
+				points[i] = new Point(x_of_seconds(SampleSeconds(i)), y_of_value(values[i]));
 			}
 			graphics.DrawLines(Colours.GetPen(colour), points);
 		}

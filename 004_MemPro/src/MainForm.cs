@@ -1997,7 +1997,7 @@ namespace MemPro
 
 		void ShowLeakView()
 		{
-			if (!OpenSnapshotView<LeakView>(m_CallTreeButton.ProOnly))
+			if (!OpenSnapshotView<LeakView>(m_LeakViewButton.ProOnly))
 			{
 				return;
 			}

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using Xunit;
 
 namespace MemPro.Tests
 {
@@ -173,7 +174,9 @@ namespace MemPro.Tests
 			Timer timer = new Timer { Interval = 100 };
 			timer.Tick += (sender, e) =>
 			{
-				foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && !handled.Contains(f)).ToList())
+				// The busy and progress windows close themselves when their task ends.
+				foreach (Form dialog in Application.OpenForms.Cast<Form>().Where(f => f.Visible && f.Modal && !handled.Contains(f)
+					&& !(f is Registration.BusyForm) && !(f is MemPro.ProgressBar)).ToList())
 				{
 					handled.Add(dialog);
 					string text = dialog.Text;
@@ -213,9 +216,47 @@ namespace MemPro.Tests
 			All<Button>(dialog).First(b => b.Text == text).PerformClick();
 		}
 
+		/// <summary>
+		/// The profiled program's stand-in playing script (a sample's name or the script's lines) on
+		/// a free loopback port, which it returns.
+		/// </summary>
+		public static int StartClient(string script)
+		{
+			string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "samples", script);
+			if (!File.Exists(path))
+			{
+				path = Path.Combine(NewFolder(), "script.txt");
+				File.WriteAllText(path, script);
+			}
+			MemProClient.Client client = new MemProClient.Client(path, 0);
+			new System.Threading.Thread(client.Run) { IsBackground = true }.Start();
+			return client.Port;
+		}
+
+		/// <summary>
+		/// Connects the window to the stand-in playing script, with the Connect button.
+		/// </summary>
+		public static List<string> Connect(MainForm form, string script)
+		{
+			form.Settings.ConnectPort = StartClient(script).ToString();
+			List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_ConnectButton").PerformPress());
+			Assert.True(Get<bool>(form, "m_Connected"), string.Join("\n", seen));
+			return seen;
+		}
+
+		public static SnapshotListView SnapshotList(MainForm form)
+		{
+			return Get<SnapshotListView>(form, "m_SnapshotListView");
+		}
+
+		public static string[] SnapshotNames()
+		{
+			return Enumerable.Range(0, MemProCLR.MemPro.SnapshotCount).Select(i => MemProCLR.MemPro.GetSnapshot(i).Name).ToArray();
+		}
+
 		public static Process RunMemPro(string folder, string args)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + typeof(Program).Assembly.Location + "\" " + args);
+			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MemPro.exe") + "\" " + args);
 			info.UseShellExecute = false;
 			info.RedirectStandardError = true;
 			info.EnvironmentVariables["XDG_CONFIG_HOME"] = folder;

@@ -79,6 +79,280 @@ namespace MemPro.Tests
 			}
 		}
 
+		const string LiveScript = "alloc a 1000 main>Load>A::A\nalloc b 2000 main>Parse>Node::Node\nalloc c 3000 main>Parse>Node::Node\nfree a\nwait 500\n";
+
+		[Fact]
+		public void Job04_LaunchStartsTheProgramAndConnects()
+		{
+			string script = Path.Combine(NewFolder(), "script.txt");
+			File.WriteAllText(script, LiveScript);
+			var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			MainForm form = Start(NewFolder(), settings =>
+			{
+				settings.ConnectPort = port.ToString();
+				settings.LaunchExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MemProClient.exe");
+				settings.LaunchArgs = "\"" + script + "\" " + port;
+			});
+			try
+			{
+				List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_LaunchButton").PerformPress());
+				Assert.Empty(seen);
+				Assert.True(Get<bool>(form, "m_Connected"));
+				Assert.Equal("Status: Connected", Get<ToolStripStatusLabel>(form, "m_StatusLabel").Text);
+				Assert.False(Get<MemProButton>(form, "m_LaunchButton").Enabled);
+				Assert.Contains("Launch process", Get<RichTextBox>(form, "m_OutputTextBox").Text);
+			}
+			finally
+			{
+				Close(form);
+				MemProCLR.MemPro.TerminateProcess();
+			}
+		}
+
+		[Fact]
+		public void Job05_ConnectToARunningProgram_AndEachFailureIsReported()
+		{
+			MainForm form = Start(NewFolder());
+			try
+			{
+				// Nothing listens on the port or the secondary port.
+				form.Settings.SecondaryConnectPort = "1";
+				List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_ConnectButton").PerformPress());
+				Assert.Equal(new[] { "MessageBoxForm: : Failed to find an app to connect to." }, seen);
+				Assert.False(Get<bool>(form, "m_Connected"));
+
+				// The Connect... dialog stores the address and port and connects.
+				int port = StartClient(LiveScript);
+				seen = Dialogs(() => Get<MemProButton>(form, "m_ConnectSettingsButton").PerformPress(), dialog =>
+				{
+					All<TextBox>(dialog).First().Text = "127.0.0.1";
+					All<TextBox>(dialog).Last().Text = port.ToString();
+					Press(dialog, "Connect");
+				});
+				Assert.Equal(new[] { "ConnectDialog: Connect" }, seen);
+				Assert.True(Get<bool>(form, "m_Connected"));
+				Assert.Equal(port.ToString(), form.Settings.ConnectPort);
+				Assert.Equal(new[] { "Graph" }, Tabs(form).Where(t => t == "Graph"));
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		[Fact]
+		public void Job06_LiveViewShowsTheProgramsMemory()
+		{
+			MainForm form = Start(NewFolder(), settings => { settings.Units = Units.Bytes; settings.GraphUpdateInterval = 100; });
+			try
+			{
+				Connect(form, LiveScript);
+				GeneralStats stats = Get<GeneralStats>(form, "m_GeneralStats");
+				Assert.True(WaitFor(() => stats.Lines[0] == "Allocated: 5,000 Bytes"), stats.Lines[0]);
+				Assert.True(WaitFor(() => MemProCLR.MemPro.GraphSampleCount >= 5));
+				GraphForm graph = All<GraphForm>(form).Single();
+				AllocSizesGraphPanel sizes = All<AllocSizesGraphPanel>(graph).Single();
+				Assert.True(WaitFor(() => { sizes.Refresh(); return sizes.LastSampleTime != 0 && sizes.LastSampleTime == MemProCLR.MemPro.GetLastAllocSizesSampleTime; }));
+
+				// Graph: save as CSV, one line a sample.
+				string csv = Path.Combine(NewFolder(), "graph.csv");
+				List<string> seen = Dialogs(() => Get<ToolStripMenuItem>(form, "saveAscsvToolStripMenuItem").PerformClick(), dialog => SaveAs(dialog, csv));
+				string[] lines = File.ReadAllLines(csv);
+				Assert.Equal("Time (s),Allocated,Reserved,Committed", lines[0]);
+				Assert.True(lines.Length > 5);
+				Assert.StartsWith("0.1,5000,", lines[1]);
+				Assert.StartsWith("0.5,5000,", lines[5]);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		/// <summary>
+		/// Types a file name into a save dialog and saves.
+		/// </summary>
+		static void SaveAs(Form dialog, string path)
+		{
+			All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+			Press(dialog, "Save");
+		}
+
+		[Fact]
+		public void Job07_Job08_SnapshotsAndDisconnect()
+		{
+			MainForm form = Start(NewFolder());
+			try
+			{
+				Connect(form, LiveScript);
+				Get<MemProButton>(form, "m_SnapshotButton").PerformPress();
+				Get<ToolStripMenuItem>(form, "m_MemorySnapshotMenuItem").PerformClick();
+				Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
+				Assert.Equal(1, SnapshotList(form).SelectedIndex);
+				Assert.False(MemProCLR.MemPro.GetSnapshot(0).ContainsMemorySnapshot);
+				Assert.True(MemProCLR.MemPro.GetSnapshot(1).ContainsMemorySnapshot);
+				Assert.Contains("Allocations: 2", Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
+
+				// Disconnect takes a last snapshot.
+				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				Assert.False(Get<bool>(form, "m_Connected"));
+				Assert.Equal(3, MemProCLR.MemPro.SnapshotCount);
+				Assert.True(Get<MemProButton>(form, "m_RewindButton").Enabled);
+				Assert.False(Get<MemProButton>(form, "m_SnapshotButton").Enabled);
+			}
+			finally
+			{
+				Close(form);
+			}
+
+			// The program asks for a snapshot, then closes: MemPro takes a last one and disconnects.
+			// (It works a while first, so that it is connected by then.)
+			form = Start(NewFolder());
+			try
+			{
+				Connect(form, "alloc a 64 main>A\nrepeat 50000\nalloc x# 8 main>Loop\nfree x#\nend\nsnapshot\nwait 100\nclose\n");
+				Assert.True(WaitFor(() => !Get<bool>(form, "m_Connected")));
+				Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
+				Assert.Equal(2, All<ListView>(SnapshotList(form)).Single().Items.Count);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		[Fact]
+		public void Job09_Job18_SnapshotListRenameAndSubtract()
+		{
+			MainForm form = Start(NewFolder());
+			try
+			{
+				Connect(form, LiveScript);
+				Get<MemProButton>(form, "m_SnapshotButton").PerformPress();
+				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				SnapshotListView list = SnapshotList(form);
+				list.SelectedIndex = 0;
+				Assert.Contains("Name: " + MemProCLR.MemPro.GetSnapshot(0).Name, Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
+
+				// Rename: the edited label names the snapshot.
+				ListView view = All<ListView>(list).Single();
+				Assert.Same(form.SnapshotContextMenuStrip, view.ContextMenuStrip);
+				Call(view, "OnAfterLabelEdit", new LabelEditEventArgs(0, " Before "));
+				Assert.Equal("Before", MemProCLR.MemPro.GetSnapshot(0).Name);
+				Assert.Contains("Name: Before", Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
+				Call(view, "OnAfterLabelEdit", new LabelEditEventArgs(0, " "));
+				Assert.Equal("Before", MemProCLR.MemPro.GetSnapshot(0).Name);
+
+				// Subtract the first snapshot from the last; the difference is added and selected.
+				List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_SnapshotSubtractButton").PerformPress(), dialog =>
+				{
+					All<ComboBox>(dialog).Last().SelectedIndex = 0;
+					Press(dialog, "Subtract");
+				});
+				Assert.Equal(new[] { "DiffSnapshotsDialog: Subtract Snapshots" }, seen);
+				Assert.Equal(3, MemProCLR.MemPro.SnapshotCount);
+				Assert.Equal(2, list.SelectedIndex);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		[Fact]
+		public void Job19_Job20_SaveAndOpenSessions()
+		{
+			string folder = NewFolder();
+			string session = Path.Combine(folder, "session.mempro");
+			MainForm form = Start(folder);
+			try
+			{
+				Connect(form, LiveScript);
+				Assert.Equal(new[] { "MessageBoxForm: : Please disconnect before saving." }, Dialogs(() => Get<ToolStripMenuItem>(form, "saveToolStripMenuItem").PerformClick()));
+				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				List<string> seen = Dialogs(() => Get<ToolStripMenuItem>(form, "saveAsToolStripMenuItem").PerformClick(), dialog => SaveAs(dialog, session));
+				Assert.Single(seen);
+				Assert.True(File.Exists(session));
+				Assert.Equal(session, form.Settings.RecentFiles[0]);
+				Assert.True(Get<bool>(form, "m_Saved"));
+
+				// Open it again from the recent files.
+				ToolStripMenuItem recent = (ToolStripMenuItem)Get<ToolStripMenuItem>(form, "m_RecentFilesMenuItem").DropDownItems[0];
+				Assert.Equal(session, recent.Text);
+				Assert.Empty(Dialogs(() => recent.PerformClick()));
+				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
+				Assert.Equal(0, SnapshotList(form).SelectedIndex);
+				Assert.True(Get<MemProButton>(form, "m_CallTreeButton").Enabled);
+
+				// The recorded stream replays as a connected session, from the Open dialog, once the
+				// open session is let go.
+				Action<Form> answer = dialog =>
+				{
+					if (dialog.Text == "New Session")
+					{
+						Press(dialog, "No");
+					}
+					else if (dialog.GetType().Name == "DialogForm")
+					{
+						All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = form.Settings.AllocsPath;
+						Press(dialog, "Open");
+					}
+				};
+				seen = Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), answer);
+				Assert.Equal(2, seen.Count);
+				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
+				Assert.True(Get<bool>(form, "m_Connected"));
+
+				// A read error is told.
+				Call(form, "AddRecentFile", Path.Combine(folder, "missing.mempro"));
+				seen = Dialogs(() => Get<ToolStripMenuItem>(form, "m_RecentFilesMenuItem").DropDownItems[0].PerformClick(), answer);
+				Assert.Equal(new[] { "MessageBoxForm: New Session: Save changes to current session?", "MessageBoxForm: : Failed to open file." }, seen);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		[Fact]
+		public void Job22_SymbolPathsAndCallstackFilters()
+		{
+			string folder = NewFolder();
+			MainForm form = Start(folder);
+			try
+			{
+				List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_SymbolsButton").PerformPress(), dialog =>
+				{
+					All<TextBox>(dialog).First().Lines = new[] { folder, "" };
+					Press(dialog, "OK");
+				});
+				Assert.Equal(new[] { "SymbolPathsDialog: Symbol Paths" }, seen);
+				Assert.Equal(new[] { folder }, form.Settings.SymbolPaths);
+				Assert.Contains("SymbolPaths=" + folder, File.ReadAllLines(Path.Combine(folder, "MemPro.settings")));
+
+				// A filter without a wildcard matches anywhere in the frame's symbol, one with a
+				// wildcard as it stands.
+				Connect(form, LiveScript);
+				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				Call(form, "UpdateSymbols");
+				Func<string[]> node_stack = () => MemProCLR.MemPro.GetSnapshot(0).AllocsByCallstack.Keys
+					.Select(id => MemProCLR.MemPro.GetCallstack(id).Symbols).First(symbols => symbols.Any(f => f.StartsWith("Parse")));
+				Assert.StartsWith("Node::Node (", node_stack()[0]);
+				form.AddCallstackFilter("Node::Node");
+				Assert.StartsWith("Parse (", node_stack()[0]);
+				form.AddCallstackFilter("arse*");
+				Assert.Equal(new[] { "Node::Node", "arse*" }, form.Settings.CallstackFilters);
+				Assert.StartsWith("Parse (", node_stack()[0]);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
 		[Fact]
 		public void Job23_SettingsDialogAppliesAndStores()
 		{
@@ -225,23 +499,34 @@ namespace MemPro.Tests
 				// An unregistered install marks the pro buttons, but a running trial opens them.
 				Assert.True(Get<MemProButton>(form, "m_MemoryViewButton").ProOnly);
 				Assert.False(Get<MemProButton>(form, "m_CallTreeButton").ProOnly);
-				List<string> seen = Dialogs(() => Get<MemProButton>(form, "m_MemoryViewButton").PerformPress());
-				Assert.Equal(new[] { "MessageBoxForm: : Please select a snapshot to view" }, seen);
-
-				// With the older library and its trial over, the pro views stop at the pro form.
-				form.Settings.RegisterUsingElroTiaReg = false;
-				typeof(Registration.Demo).GetField("m_InstallDate", Any).SetValue(null, DateTime.Now.AddDays(-40));
-				typeof(Registration.Demo).GetField("m_CurDate", Any).SetValue(null, DateTime.Now);
-				typeof(Registration.Demo).GetField("m_InstallDataSet", Any).SetValue(null, true);
-				Assert.True(Registration.Demo.Expired);
-				seen = Dialogs(() => Get<MemProButton>(form, "m_MemoryViewButton").PerformPress());
-				Assert.Equal(new[] { "OnlyAvailableInProVersionForm: MemPro" }, seen);
-				seen = Dialogs(() => Get<MemProButton>(form, "m_VMemButton").PerformPress());
-				Assert.Equal(new[] { "OnlyAvailableInProVersionForm: MemPro" }, seen);
+				Assert.Empty(Dialogs(() => Assert.True((bool)Call(form, "CheckIsProVersion"))));
 			}
 			finally
 			{
-				typeof(Registration.Demo).GetField("m_InstallDataSet", Any).SetValue(null, false);
+				Close(form);
+			}
+
+			// A trial that is over: the key form comes up at start, and the pro views stop at the pro form.
+			string folder = NewFolder();
+			Directory.CreateDirectory(Path.Combine(folder, "ElroTiaReg"));
+			File.WriteAllText(Path.Combine(folder, "ElroTiaReg", "MemPro.first_use"), DateTime.UtcNow.AddDays(-40).ToString("o"));
+			form = null;
+			Assert.Equal(new[] { "RegistrationForm: MemPro Registration" }, Dialogs(() => form = Start(folder)));
+			try
+			{
+				Assert.EndsWith(" 0 days left of Free Trial", form.Text);
+				Connect(form, LiveScript);
+				Get<MemProButton>(form, "m_SnapshotButton").PerformPress();
+				string[] tabs = Tabs(form);
+				foreach (string button in new[] { "m_MemoryViewButton", "m_FunctionsViewButton", "m_TypesViewButton", "m_LeakViewButton", "m_VMemButton" })
+				{
+					Assert.Equal(new[] { "OnlyAvailableInProVersionForm: MemPro" }, Dialogs(() => Get<MemProButton>(form, button).PerformPress()));
+				}
+				Assert.Equal(new[] { "OnlyAvailableInProVersionForm: MemPro" }, Dialogs(() => form.OpenButterflyView(form.SelSnapshot, "main")));
+				Assert.Equal(tabs, Tabs(form));
+			}
+			finally
+			{
 				Close(form);
 			}
 		}
