@@ -47,6 +47,9 @@ namespace MemPro
 			: base("MemPro Registration", 500)
 		{
 			ShowInTaskbar = show_in_taskbar;
+			ElroTia.ElroTiaReg.RegistrationControl control = new ElroTia.ElroTiaReg.RegistrationControl();
+			// The control scales itself to the font; the form takes its width.
+			ClientSize = new System.Drawing.Size(control.Width + 24, ClientSize.Height);
 			ElroTia.AlraDex.Registrar registrar = Program.Registrar;
 			string text;
 			if (registrar.Registered)
@@ -62,7 +65,6 @@ namespace MemPro
 				text = "This free trial has expired.\n\nPlease enter a registration key to continue using this software.";
 			}
 			AddText(text, 60);
-			ElroTia.ElroTiaReg.RegistrationControl control = new ElroTia.ElroTiaReg.RegistrationControl();
 			control.Location = new System.Drawing.Point(12, 84);
 			Controls.Add(control);
 			control.Initialise(registrar, "", "", Resource1.Icon);

@@ -58,8 +58,9 @@ namespace MemPro
 		}
 
 		/// <summary>
-		/// Picks the marker step whose spacing on the axis comes closest to the ideal spacing. For
-		/// a maximum of 1000 over 500 pixels with an ideal of 50 pixels, 100 is chosen (50 pixels).
+		/// Picks the marker step whose spacing on the axis comes closest to the ideal spacing, the
+		/// wider of two as close. For a maximum of 1000 over 500 pixels with an ideal of 50 pixels,
+		/// 100 is chosen (50 pixels).
 		/// </summary>
 		public static long GetClosestMarkerStep(long max_value, int[] steps, int axis_length, int ideal_step_pixels)
 		{
@@ -72,7 +73,7 @@ namespace MemPro
 			foreach (int step in steps)
 			{
 				double distance = Math.Abs((double)step * axis_length / max_value - ideal_step_pixels);
-				if (distance < best_distance)
+				if (distance <= best_distance)
 				{
 					best_distance = distance;
 					best_step = step;
