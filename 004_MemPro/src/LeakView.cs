@@ -311,6 +311,12 @@ namespace MemPro
             Initialise();
         }
 
+        private void MinimumSuspectLeakScoreValidated(object sender, EventArgs e)
+        {
+            if (MinimumSuspectLeakScore != m_Settings.MinSuspectedLeakConfidence)
+                MinimumLeakScoreChangedEvent();
+        }
+
         private void ExcludeRowRemoved(BRIVOBEX.Row parent_row, int index)
         {
             RefreshSettingsExcludeList();
@@ -459,6 +465,7 @@ namespace MemPro
             this.m_MinimumSuspectLeakScoreTextBox.Name = "m_MinimumSuspectLeakScoreTextBox";
             this.m_MinimumSuspectLeakScoreTextBox.Size = new System.Drawing.Size(52, 20);
             this.m_MinimumSuspectLeakScoreTextBox.TabIndex = 19;
+            this.m_MinimumSuspectLeakScoreTextBox.Validated += new System.EventHandler(this.MinimumSuspectLeakScoreValidated);
             // 
             // richTextBox2
             // 
