@@ -139,5 +139,54 @@ namespace MemPro.Tests
                 Assert.Equal("43 K", main.Cells[2].Text);
             }
         }
+
+        [Fact]
+        public void FunctionsHaveTheirOwnAndTotalFiguresAndSortByMemoryValue()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                HDataGrid grid = Grid(session.Show<FunctionView>("ShowFunctionView"));
+                Assert.Equal(new[] { "Node::Node", "3", "4,096 Bytes", "3", "4,096 Bytes" }, Texts(Find(grid.Rows, "Node::Node")));
+                Assert.Equal(new[] { "main", "0", "0 Bytes", "5", "44,196 Bytes" }, Texts(grid.Rows[0]));
+                Assert.Equal(new[] { "0", "0 Bytes", "2", "96 Bytes" }, Texts(Find(grid.Rows, "Parse")).Skip(1));
+
+                // By value, not by text ("96" would come after "44,196").
+                grid.Sort(4, false);
+                Assert.Equal(new[] { "Parse", "Config::Config", "Render", "Node::Node", "Texture::Texture", "Load", "main" }, grid.Rows.Select(row => (string)row.Cells[0].Value));
+            }
+        }
+
+        [Fact]
+        public void ButterflyShowsTheCallersAndCalleesOfAFunction()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                session.Form.OpenButterflyView(session.Form.SelSnapshot, "Node::Node");
+                ButterflyView view = session.Field<List<Control>>("m_Views").OfType<ButterflyView>().Single();
+                Row node = Assert.Single(Grid(view).Rows);
+                Assert.Equal(new[] { "Node::Node", "3", "4,096 Bytes" }, Texts(node));
+                Assert.Equal(new[] { "Render", "Parse" }, Find(node.Rows, "Callers").Rows.Select(row => row.Tag));
+                Assert.Equal(new[] { "2", "96 Bytes" }, Texts(Find(Find(node.Rows, "Callers").Rows, "Parse")).Skip(1));
+                Assert.Empty(Find(node.Rows, "Callees").Rows);
+
+                view.SetFunction("Load");
+                Row load = Assert.Single(Grid(view).Rows);
+                Assert.Equal(new[] { "2", "40,100 Bytes" }, Texts(Find(load.Rows, "Callers").Rows.Single()).Skip(1));
+                Assert.Equal(new[] { "Texture::Texture", "Config::Config" }, Find(load.Rows, "Callees").Rows.Select(row => row.Tag));
+            }
+        }
+
+        [Fact]
+        public void TypesGroupAllocationsByTheClassThatMadeThem()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                HDataGrid grid = Grid(session.Show<TypesView>("ShowTypesView"));
+                Assert.Equal(new[] { "Texture", "Node", "Config" }, grid.Rows.Select(row => (string)row.Cells[0].Value));
+                Row node = grid.Rows[1];
+                Assert.Equal(new[] { "3", "4,096 Bytes" }, Texts(node).Skip(1));
+                Assert.Equal(new[] { "Node::Node", "3", "4,096 Bytes" }, Texts(Assert.Single(node.Rows)));
+            }
+        }
     }
 }
