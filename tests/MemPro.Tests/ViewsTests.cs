@@ -188,5 +188,187 @@ namespace MemPro.Tests
                 Assert.Equal(new[] { "Node::Node", "3", "4,096 Bytes" }, Texts(Assert.Single(node.Rows)));
             }
         }
+
+        static IEnumerable<Control> Descendants(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+        }
+
+        static LeakSummaryControl Summary(LeakView view)
+        {
+            return MainFormSession.Get<LeakSummaryControl>(view, "m_SummaryControl");
+        }
+
+        static void Raise(Control control, string on)
+        {
+            control.GetType().GetMethod(on, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(EventArgs) }, null).Invoke(control, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void LeakViewFindsTheLeakAndTheGrowthAndItsSettingsChangeTheList()
+        {
+            // Long waits, so the real time the test takes is nothing beside the program's.
+            string script = "alloc table 128 main>Init>Table::Table\nglobal 0 table\nalloc lost 512 main>Load>Leaky::Leaky\n" +
+                "repeat 10\nwait 10000\nalloc item# 32 main>Update>Item::Item\nstore table # item#\nend\nsnapshot\n";
+            using (MainFormSession session = new MainFormSession(script))
+            {
+                session.Call("TakeFullSnapshot");
+                LeakView view = session.Show<LeakView>("ShowLeakView");
+                LeakSummaryControl summary = Summary(view);
+                Assert.Equal(new[] { "MemPro found 1 leak", "1", "1", "512 Bytes" }, new[] { summary.MainMessage, summary.CallstacksWithUnreferencedAllocs, summary.UnreferencedAllocCount, summary.UnreferencedAllocMemory });
+
+                // Without the size heuristic the 32-byte items that grow all session look like a leak.
+                MainFormSession.Get<CheckBox>(view, "m_SizeOfAllocCheckBox").Checked = false;
+                Assert.False(session.Settings.LeakViewAllocSizeCheckBox);
+                Raise(MainFormSession.Get<Button>(view, "button1"), "OnClick");
+                Assert.Equal(new[] { "MemPro found 1 leak and 1 suspect leak", "320 Bytes" }, new[] { summary.MainMessage, summary.SuspectLeakedMemory });
+                List<CallstackLeakControl> controls = MainFormSession.Get<List<CallstackLeakControl>>(view, "m_CallstackLeakControls");
+                Assert.Equal(2, controls.Count);
+                MainFormSession.Get<CallstackLeakControl.ExpandHandler>(controls[0], "ExpandAll")();
+                Assert.All(controls, control => Assert.Equal(control.DesiredHeight, control.Height));
+                Assert.True(controls[1].Height > 24 && controls[1].Top == controls[0].Bottom);
+
+                TextBox threshold = MainFormSession.Get<TextBox>(view, "m_MinimumSuspectLeakScoreTextBox");
+                threshold.Text = "100";
+                Raise(threshold, "OnValidated");
+                Assert.Equal(1f, session.Settings.MinSuspectedLeakConfidence);
+                Assert.Equal("MemPro found 1 leak", summary.MainMessage);
+
+                // An exclude filter typed into the grid's empty row drops the leak.
+                HDataGrid exclude = MainFormSession.Get<HDataGrid>(view, "m_ExcludeDataGrid");
+                exclude.BeginEdit(exclude.Rows.Last(), 0);
+                MainFormSession.Get<TextBox>(exclude, "m_EditBox").Text = "Leaky";
+                exclude.EndEdit(true);
+                Assert.Equal(new[] { "Leaky" }, session.Settings.LeakViewFilter);
+                Raise(MainFormSession.Get<Button>(view, "button1"), "OnClick");
+                Assert.Equal("Congratulations! MemPro did not find any leaks", summary.MainMessage);
+            }
+        }
+
+        static MemProCLR.CallstackGraph Graph(long unreferenced_count, long unreferenced_size, float confidence, long outstanding)
+        {
+            return new MemProCLR.CallstackGraph { m_UnreferencedAllocCount = unreferenced_count, m_UnreferencedAllocSize = unreferenced_size, m_SuspectLeakCondifence = confidence, m_OutstandingMemory = outstanding };
+        }
+
+        [Fact]
+        public void LeakSummaryCountsLeaksAndSuspectsOnceAndSaysSo()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                LeakView view = session.Show<LeakView>("ShowLeakView");
+                LeakSummaryControl summary = Summary(view);
+                Action<MemProCLR.CallstackGraph[]> initialise = graphs => typeof(LeakView).GetMethod("InitialiseSummary", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(view, new object[] { graphs.ToList() });
+
+                initialise(new MemProCLR.CallstackGraph[0]);
+                Assert.Equal("Congratulations! MemPro did not find any leaks", summary.MainMessage);
+
+                // A graph with unreferenced allocations is a leak only; a suspect needs more than the threshold (0.5).
+                initialise(new[] { Graph(2, 64, 0.9f, 100), Graph(0, 0, 0.9f, 1000), Graph(0, 0, 0.5f, 5000) });
+                Assert.Equal(new[] { "MemPro found 1 leak and 1 suspect leak", "1", "1,000 Bytes" }, new[] { summary.MainMessage, summary.CallstacksThatLookLikeLeaks, summary.SuspectLeakedMemory });
+                // Not a full or shutdown snapshot: the unreferenced figures can't be known.
+                Assert.Equal(new[] { "unknown", "unknown", "unknown" }, new[] { summary.CallstacksWithUnreferencedAllocs, summary.UnreferencedAllocCount, summary.UnreferencedAllocMemory });
+
+                initialise(new[] { Graph(1, 8, 0, 8), Graph(3, 24, 0, 24) });
+                Assert.Equal("MemPro found 2 leaks", summary.MainMessage);
+                initialise(new[] { Graph(0, 0, 0.6f, 8), Graph(0, 0, 1, 24) });
+                Assert.Equal(new[] { "MemPro found 2 suspected leaks", "32 Bytes" }, new[] { summary.MainMessage, summary.SuspectLeakedMemory });
+            }
+        }
+
+        [Fact]
+        public void MemoryViewShowsThePagesAndTheAllocationsOnTheSelectedOne()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                session.Call("ShowMemoryView");
+                MemoryView view = Descendants(session.Form).OfType<MemoryView>().Single();
+                PageBar bar = view.Controls.OfType<PageBar>().Single();
+                List<MemProCLR.Page> pages = MainFormSession.Get<List<MemProCLR.Page>>(bar, "m_Pages");
+                Assert.Equal(session.Form.SelSnapshot.Pages.Count, pages.Count);
+                int heap = pages.FindIndex(page => page.Addr == 0x10000000);
+                bar.SetSelPageIndex(heap);
+                Assert.Equal(pages[heap].Allocs.Count, Grid(view).Rows.Count);
+                Row config = Grid(view).Rows[0];
+                Assert.Equal(new[] { "0x10000000", "100 Bytes" }, Texts(config).Skip(1));
+                Assert.Equal(new[] { "Load", "main" }, config.Rows.Select(row => row.Tag));
+            }
+        }
+
+        [Fact]
+        public void ColoursGiveEachPageStateItsColourThroughTheFilter()
+        {
+            EngineSession.Reset();
+            Func<MemProCLR.PageState, MemProCLR.PageType, int, PageFilter, System.Drawing.Color> colour = (state, type, usage, filter) =>
+                ((System.Drawing.SolidBrush)Colours.GetBrush(new MemProCLR.Page(0x1000, state, type, 0, -1, usage), filter)).Color;
+            PageFilter all = new PageFilter();
+            Assert.Equal(Colours.Free, colour(MemProCLR.PageState.PAGE_FREE, MemProCLR.PageType.MEM_PRIVATE, 0, all));
+            Assert.Equal(Colours.Reserved, colour(MemProCLR.PageState.PAGE_RESERVED, MemProCLR.PageType.MEM_PRIVATE, 0, all));
+            Assert.Equal(Colours.Image, colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_IMAGE, 0, all));
+            Assert.Equal(Utils.Lerp(Colours.Committed, Colours.Allocated, 0.5f), colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 2048, all));
+            Assert.Equal(System.Drawing.Color.Red, colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 8192, all));
+            Assert.Equal(Colours.Committed, colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_IMAGE, 0, new PageFilter { m_ShowImage = false }));
+            Assert.Equal(Colours.Committed, colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 4096, new PageFilter { m_ShowAllocated = false }));
+            Assert.Equal(Colours.Reserved, colour(MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 4096, new PageFilter { m_ShowCommitted = false }));
+            Assert.Equal(System.Drawing.Color.Gray, ((System.Drawing.SolidBrush)Colours.GetBrush(null, all)).Color);
+        }
+
+        [Fact]
+        public void PageBarMapsPixelsToPagesAndScrollsToPageAddresses()
+        {
+            List<MemProCLR.Page> pages = Enumerable.Range(0, 10).Select(i => new MemProCLR.Page(0x10000000 + (ulong)i * 4096, MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 0, -1, 0)).ToList();
+            PageBar bar = new PageBar { Size = new System.Drawing.Size(41, 60) };
+            bar.Initialise(null, pages, new PageFilter());
+            List<int> selected = new List<int>();
+            bar.PageSelected += index => selected.Add(index);
+            Assert.Equal(6, bar.VisiblePageCount);
+
+            bar.ScrollToPageIndex(3);
+            Assert.Equal(0x10003000ul, bar.ScrollAddr);
+            // Pixel 20 past a scroll of 3 pages (24 pixels) is on page 5.
+            typeof(PageBar).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(bar, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 20, 30, 0) });
+            bar.SetSelPageIndex(5);
+            bar.SetSelPageIndex(-4);
+            bar.SetSelPageIndex(99);
+            Assert.Equal(new[] { 5, 0, 9 }, selected);
+
+            bar.ScrollToPageIndex(20);
+            Assert.Equal(0x10009000ul, bar.ScrollAddr);
+        }
+
+        [Fact]
+        public void VMemViewSumsTheHeapsOfEachKind()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                session.Call("ShowVMemView");
+                HDataGrid grid = Grid(session.Field<List<Control>>("m_Views").OfType<VMemView>().Single());
+                Assert.Equal(new[] { "Internal", "Page", "FSA", "Coalesce", "Large" }, grid.Rows.Select(row => (string)row.Cells[0].Value));
+                Assert.Equal("4,196 Bytes", grid.Rows[3].Cells[1].Text);
+                Assert.Equal("40,000 Bytes", grid.Rows[4].Cells[1].Text);
+            }
+        }
+
+        [Fact]
+        public void RewindViewStepsThroughTheAllocationsAndFreesInARange()
+        {
+            using (MainFormSession session = new MainFormSession(Script))
+            {
+                session.Call("ShowRewindView");
+                RewindView view = session.Field<List<Control>>("m_Views").OfType<RewindView>().Single();
+                HDataGrid grid = Grid(view);
+                TrackBar track_bar = view.Controls.OfType<TrackBar>().Single();
+                Assert.Equal(7, track_bar.Maximum);
+                Assert.Equal(5, grid.Rows.Count);
+                // One step back undoes the free of f.
+                track_bar.Value = 6;
+                Assert.Equal(6, grid.Rows.Count);
+                track_bar.Value = 1;
+                Assert.Equal(new[] { "0x10000000", "100 Bytes" }, Texts(Find(grid.Rows, "Config::Config")).Skip(1).Take(2));
+                Assert.Single(grid.Rows);
+
+                view.SetRange("0x10000000", "0x10000070");
+                Assert.Equal("0x10000000", Texts(Assert.Single(grid.Rows))[1]);
+            }
+        }
     }
 }
