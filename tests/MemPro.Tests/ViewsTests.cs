@@ -1,4 +1,3 @@
-extern alias mempro;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,7 +7,6 @@ using System.Threading;
 using System.Windows.Forms;
 using BRIVOBEX;
 using Xunit;
-using mempro::MemPro;
 
 namespace MemPro.Tests
 {
