@@ -8,6 +8,10 @@ using Xunit;
 
 namespace MemPro.Tests
 {
+    // The library's own, not MemPro's classes of the same names.
+    using RegistrationForm = Registration.RegistrationForm;
+    using Utils = Registration.Utils;
+
     public class RegistrationTests
     {
         private static readonly string[] m_RegTypes = { "Basic", "Professional" };

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
 using BRIVOBEX;
 using Xunit;
@@ -11,59 +9,34 @@ using Xunit;
 namespace MemPro.Tests
 {
     /// <summary>
-    /// What Program.Main does past the install check (engine set-up, a MainForm), then a session with
-    /// the stand-in client through MainForm's own connect.
+    /// MemPro as Program.Main starts it past the install check (MemProHarness), connected to the
+    /// stand-in playing script, whose last line asks for the snapshot the views show.
     /// </summary>
     sealed class MainFormSession : IDisposable
     {
-        public readonly MainForm Form;
-        public readonly Settings Settings;
-        Thread m_Client;
+        public readonly MainForm Form = MemProHarness.Start(MemProHarness.NewFolder(), settings => settings.Units = Units.Bytes);
 
         public MainFormSession(string script)
         {
-            EngineSession.Reset();
-            MemProCLR.MemPro.SetUserLocalFolder(EngineSession.TempDir);
-            Settings = new Settings(Path.Combine(EngineSession.TempDir, "MemPro.settings")) { ShownReadme = true, Units = Units.Bytes };
-            // Never shown: showing starts the registration verification, which ends the process on
-            // a machine without an install. Handles let the hidden form work as a shown one.
-            Form = new MainForm(null, Settings, EngineSession.TempDir);
-            CreateHandles(Form);
-            MemProClient.Client client = new MemProClient.Client(EngineSession.Script(script), 0);
-            m_Client = new Thread(client.Run) { IsBackground = true };
-            m_Client.Start();
-            Settings.ConnectIP = "127.0.0.1";
-            Settings.ConnectPort = client.Port.ToString();
-            Call("Connect");
-            // The script ends by asking for a snapshot, and the session stays connected.
-            Pump(() =>
+            MemProHarness.Connect(Form, script);
+            Assert.True(MemProHarness.WaitFor(() =>
             {
                 if (MemProCLR.MemPro.SnapshotCount != 0)
                     Form.SelectSnapshot(MemProCLR.MemPro.GetSnapshot(MemProCLR.MemPro.SnapshotCount - 1));
                 return Form.SelSnapshot != null;
-            });
+            }));
         }
 
-        static void CreateHandles(Control control)
+        public Settings Settings { get { return Form.Settings; } }
+
+        public void Call(string name)
         {
-            GC.KeepAlive(control.Handle);
-            foreach (Control child in control.Controls)
-                CreateHandles(child);
+            MemProHarness.Call(Form, name);
         }
 
-        public object Call(string name, params object[] args)
+        public T View<T>() where T : Control
         {
-            return typeof(MainForm).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null, args.Select(arg => arg.GetType()).ToArray(), null).Invoke(Form, args);
-        }
-
-        public T Field<T>(string name)
-        {
-            return Get<T>(Form, name);
-        }
-
-        public static T Get<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+            return MemProHarness.All<T>(Form).Single();
         }
 
         /// <summary>
@@ -72,29 +45,12 @@ namespace MemPro.Tests
         public T Show<T>(string show) where T : Control
         {
             Call(show);
-            Application.DoEvents();
-            return Field<List<Control>>("m_Views").OfType<T>().Single();
-        }
-
-        public void Pump(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (!done() && DateTime.Now < end)
-            {
-                // A hidden window gets no messages of its own; the engine's callbacks wait for one.
-                Message message = Message.Create(Form.Handle, 0, IntPtr.Zero, IntPtr.Zero);
-                typeof(MainForm).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { message });
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            Assert.True(done());
+            return View<T>();
         }
 
         public void Dispose()
         {
-            MemProCLR.MemPro.Disconnect();
-            m_Client.Join(10000);
-            Form.Dispose();
+            MemProHarness.Close(Form);
         }
     }
 
@@ -160,7 +116,7 @@ namespace MemPro.Tests
             using (MainFormSession session = new MainFormSession(Script))
             {
                 session.Form.OpenButterflyView(session.Form.SelSnapshot, "Node::Node");
-                ButterflyView view = session.Field<List<Control>>("m_Views").OfType<ButterflyView>().Single();
+                ButterflyView view = session.View<ButterflyView>();
                 Row node = Assert.Single(Grid(view).Rows);
                 Assert.Equal(new[] { "Node::Node", "3", "4,096 Bytes" }, Texts(node));
                 Assert.Equal(new[] { "Render", "Parse" }, Find(node.Rows, "Callers").Rows.Select(row => row.Tag));
@@ -187,14 +143,9 @@ namespace MemPro.Tests
             }
         }
 
-        static IEnumerable<Control> Descendants(Control control)
-        {
-            return control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
-        }
-
         static LeakSummaryControl Summary(LeakView view)
         {
-            return MainFormSession.Get<LeakSummaryControl>(view, "m_SummaryControl");
+            return MemProHarness.Get<LeakSummaryControl>(view, "m_SummaryControl");
         }
 
         static void Raise(Control control, string on)
@@ -216,29 +167,29 @@ namespace MemPro.Tests
                 Assert.Equal(new[] { "MemPro found 1 leak", "1", "1", "512 Bytes" }, new[] { summary.MainMessage, summary.CallstacksWithUnreferencedAllocs, summary.UnreferencedAllocCount, summary.UnreferencedAllocMemory });
 
                 // Without the size heuristic the 32-byte items that grow all session look like a leak.
-                MainFormSession.Get<CheckBox>(view, "m_SizeOfAllocCheckBox").Checked = false;
+                MemProHarness.Get<CheckBox>(view, "m_SizeOfAllocCheckBox").Checked = false;
                 Assert.False(session.Settings.LeakViewAllocSizeCheckBox);
-                Raise(MainFormSession.Get<Button>(view, "button1"), "OnClick");
+                Raise(MemProHarness.Get<Button>(view, "button1"), "OnClick");
                 Assert.Equal(new[] { "MemPro found 1 leak and 1 suspect leak", "320 Bytes" }, new[] { summary.MainMessage, summary.SuspectLeakedMemory });
-                List<CallstackLeakControl> controls = MainFormSession.Get<List<CallstackLeakControl>>(view, "m_CallstackLeakControls");
+                List<CallstackLeakControl> controls = MemProHarness.Get<List<CallstackLeakControl>>(view, "m_CallstackLeakControls");
                 Assert.Equal(2, controls.Count);
-                MainFormSession.Get<CallstackLeakControl.ExpandHandler>(controls[0], "ExpandAll")();
+                MemProHarness.Get<CallstackLeakControl.ExpandHandler>(controls[0], "ExpandAll")();
                 Assert.All(controls, control => Assert.Equal(control.DesiredHeight, control.Height));
                 Assert.True(controls[1].Height > 24 && controls[1].Top == controls[0].Bottom);
 
-                TextBox threshold = MainFormSession.Get<TextBox>(view, "m_MinimumSuspectLeakScoreTextBox");
+                TextBox threshold = MemProHarness.Get<TextBox>(view, "m_MinimumSuspectLeakScoreTextBox");
                 threshold.Text = "100";
                 Raise(threshold, "OnValidated");
                 Assert.Equal(1f, session.Settings.MinSuspectedLeakConfidence);
                 Assert.Equal("MemPro found 1 leak", summary.MainMessage);
 
                 // An exclude filter typed into the grid's empty row drops the leak.
-                HDataGrid exclude = MainFormSession.Get<HDataGrid>(view, "m_ExcludeDataGrid");
+                HDataGrid exclude = MemProHarness.Get<HDataGrid>(view, "m_ExcludeDataGrid");
                 exclude.BeginEdit(exclude.Rows.Last(), 0);
-                MainFormSession.Get<TextBox>(exclude, "m_EditBox").Text = "Leaky";
+                MemProHarness.Get<TextBox>(exclude, "m_EditBox").Text = "Leaky";
                 exclude.EndEdit(true);
                 Assert.Equal(new[] { "Leaky" }, session.Settings.LeakViewFilter);
-                Raise(MainFormSession.Get<Button>(view, "button1"), "OnClick");
+                Raise(MemProHarness.Get<Button>(view, "button1"), "OnClick");
                 Assert.Equal("Congratulations! MemPro did not find any leaks", summary.MainMessage);
             }
         }
@@ -278,10 +229,9 @@ namespace MemPro.Tests
         {
             using (MainFormSession session = new MainFormSession(Script))
             {
-                session.Call("ShowMemoryView");
-                MemoryView view = Descendants(session.Form).OfType<MemoryView>().Single();
+                MemoryView view = session.Show<MemoryView>("ShowMemoryView");
                 PageBar bar = view.Controls.OfType<PageBar>().Single();
-                List<MemProCLR.Page> pages = MainFormSession.Get<List<MemProCLR.Page>>(bar, "m_Pages");
+                List<MemProCLR.Page> pages = MemProHarness.Get<List<MemProCLR.Page>>(bar, "m_Pages");
                 Assert.Equal(session.Form.SelSnapshot.Pages.Count, pages.Count);
                 int heap = pages.FindIndex(page => page.Addr == 0x10000000);
                 bar.SetSelPageIndex(heap);
@@ -338,8 +288,7 @@ namespace MemPro.Tests
         {
             using (MainFormSession session = new MainFormSession(Script))
             {
-                session.Call("ShowVMemView");
-                HDataGrid grid = Grid(session.Field<List<Control>>("m_Views").OfType<VMemView>().Single());
+                HDataGrid grid = Grid(session.Show<VMemView>("ShowVMemView"));
                 Assert.Equal(new[] { "Internal", "Page", "FSA", "Coalesce", "Large" }, grid.Rows.Select(row => (string)row.Cells[0].Value));
                 Assert.Equal("4,196 Bytes", grid.Rows[3].Cells[1].Text);
                 Assert.Equal("40,000 Bytes", grid.Rows[4].Cells[1].Text);
@@ -351,8 +300,7 @@ namespace MemPro.Tests
         {
             using (MainFormSession session = new MainFormSession(Script))
             {
-                session.Call("ShowRewindView");
-                RewindView view = session.Field<List<Control>>("m_Views").OfType<RewindView>().Single();
+                RewindView view = session.Show<RewindView>("ShowRewindView");
                 HDataGrid grid = Grid(view);
                 TrackBar track_bar = view.Controls.OfType<TrackBar>().Single();
                 Assert.Equal(7, track_bar.Maximum);
