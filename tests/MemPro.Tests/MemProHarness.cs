@@ -19,9 +19,16 @@ namespace MemPro.Tests
 	{
 		public const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
+		static readonly string m_Root = Path.Combine(Path.GetTempPath(), "mempro_tests_" + Process.GetCurrentProcess().Id);
+
+		static MemProHarness()
+		{
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => { try { Directory.Delete(m_Root, true); } catch (Exception) { } };
+		}
+
 		public static string NewFolder()
 		{
-			string folder = Path.Combine(Path.GetTempPath(), "mempro_test_" + Guid.NewGuid().ToString("N"));
+			string folder = Path.Combine(m_Root, Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(folder);
 			return folder;
 		}
