@@ -102,9 +102,12 @@ namespace Registration
 	{
 		Passed,
 		DemoCheckFailed,
+		DemoCodeCheckFailed = DemoCheckFailed,
 		RegistrationCheckFailed,
+		RegistrationKeyCheckFailed = RegistrationCheckFailed,
 		NotInternetConnection,
-		Expired
+		Expired,
+		DemoExpired = Expired
 	};
 
 	public enum RegVerifyResult

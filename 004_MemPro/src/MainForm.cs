@@ -152,12 +152,13 @@ namespace MemPro
 		enum CustomMessages : int
 		{
 			/// <summary>
-			/// Custom messages start just above WM_USER (0x400), at 0x401 to 0x403, so they do not
-			/// clash with system message numbers.
+			/// Custom messages start just above WM_APP (0x8000), at 0x8001 to 0x8003, so they do not
+			/// clash with system message numbers (under Mono the window system's own messages use
+			/// 0x401 to 0x405).
 			/// </summary>
-			WM_DEMO_CODE_CHECK_FAILED = 0x400 + 1,
-			WM_REGISTRATION_FAILED = 0x400 + 2,
-			WM_DEMO_EXPIRED = 0x400 + 3
+			WM_DEMO_CODE_CHECK_FAILED = 0x8000 + 1,
+			WM_REGISTRATION_FAILED = 0x8000 + 2,
+			WM_DEMO_EXPIRED = 0x8000 + 3
 
 		}
 
@@ -854,8 +855,9 @@ namespace MemPro
 		void PostMessage(CustomMessages msg)
 		{
 			// Uses the handle cached in OnShown, not Handle, so the verification callback can post
-			// from any thread. PostMessage only queues the message, and WndProc handles it later.
-			PostMessage(m_HWnd, (uint)msg, 0, 0);
+			// from any thread. The message is only queued (through BeginInvoke, as user32's
+			// PostMessage is not there under Mono), and WndProc handles it later.
+			BeginInvoke(new MethodInvoker(() => { Message m = Message.Create(m_HWnd, (int)msg, IntPtr.Zero, IntPtr.Zero); WndProc(ref m); }));
 		}
 
 		void UpdateRecentFilesMenuItems()
@@ -1995,7 +1997,7 @@ namespace MemPro
 
 		void ShowLeakView()
 		{
-			if (!OpenSnapshotView<LeakView>(m_CallTreeButton.ProOnly))
+			if (!OpenSnapshotView<LeakView>(m_LeakViewButton.ProOnly))
 			{
 				return;
 			}
@@ -2183,14 +2185,20 @@ namespace MemPro
 
 		private void OutputPanelResize(object sender, EventArgs e)
 		{
+			// Not while the form scales its layout to the font in InitializeComponent.
+			if (!m_SizeAndLocationInitialised)
+			{
+				return;
+			}
 			m_Settings.OutputPanelHeight = m_OutputPanel.Height;
 			WriteSettings();
 		}
 
 		private void SidePanelResize(object sender, EventArgs e)
 		{
-			// Settings are written only when the width actually changes.
-			if (m_Settings.SidePanelWidth != m_SidePanel.Width)
+			// Settings are written only when the width actually changes, and not while the form
+			// scales its layout to the font in InitializeComponent.
+			if (m_SizeAndLocationInitialised && m_Settings.SidePanelWidth != m_SidePanel.Width)
 			{
 				m_Settings.SidePanelWidth = m_SidePanel.Width;
 				WriteSettings();
@@ -2583,6 +2591,7 @@ namespace MemPro
 			this.m_LeaksViewMenuItem.Name = "m_LeaksViewMenuItem";
 			this.m_LeaksViewMenuItem.Size = new System.Drawing.Size(159, 22);
 			this.m_LeaksViewMenuItem.Text = "Leaks";
+			this.m_LeaksViewMenuItem.Click += new System.EventHandler(this.LeakViewMenuItemClick);
 			// 
 			// m_GraphViewMenuItem
 			// 
@@ -2651,12 +2660,14 @@ namespace MemPro
 			this.vMemViewToolStripMenuItem.Name = "vMemViewToolStripMenuItem";
 			this.vMemViewToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
 			this.vMemViewToolStripMenuItem.Text = "VMem View";
+			this.vMemViewToolStripMenuItem.Click += new System.EventHandler(this.VMemViewMenuItemClick);
 			// 
 			// saveAscsvToolStripMenuItem
 			// 
 			this.saveAscsvToolStripMenuItem.Name = "saveAscsvToolStripMenuItem";
 			this.saveAscsvToolStripMenuItem.Size = new System.Drawing.Size(208, 22);
 			this.saveAscsvToolStripMenuItem.Text = "Save Graph as .csv...";
+			this.saveAscsvToolStripMenuItem.Click += new System.EventHandler(this.SaveAsCSVMenuItemClick);
 			// 
 			// exportFunctionsTocsvToolStripMenuItem
 			// 
@@ -2707,6 +2718,7 @@ namespace MemPro
 			this.m_BytesMenuItem.Name = "m_BytesMenuItem";
 			this.m_BytesMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_BytesMenuItem.Text = "Bytes";
+			this.m_BytesMenuItem.Click += new System.EventHandler(this.BytesMenuItemClick);
 			// 
 			// m_KMenuItem
 			// 
@@ -2716,6 +2728,7 @@ namespace MemPro
 			this.m_KMenuItem.Name = "m_KMenuItem";
 			this.m_KMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_KMenuItem.Text = "K";
+			this.m_KMenuItem.Click += new System.EventHandler(this.KMenuItemButtonClick);
 			// 
 			// m_MBMenuItem
 			// 
@@ -2725,6 +2738,7 @@ namespace MemPro
 			this.m_MBMenuItem.Name = "m_MBMenuItem";
 			this.m_MBMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_MBMenuItem.Text = "MB";
+			this.m_MBMenuItem.Click += new System.EventHandler(this.MBMenuItemClick);
 			// 
 			// m_GBMenuItem
 			// 
@@ -2734,6 +2748,7 @@ namespace MemPro
 			this.m_GBMenuItem.Name = "m_GBMenuItem";
 			this.m_GBMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_GBMenuItem.Text = "GB";
+			this.m_GBMenuItem.Click += new System.EventHandler(this.GBMenuItemClick);
 			// 
 			// preferencesToolStripMenuItem
 			// 
