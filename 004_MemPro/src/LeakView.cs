@@ -63,6 +63,8 @@ namespace MemPro
             m_AgeDistributionCheckBox.Checked = m_Settings.LeakViewAgeDistributionChecked;
             m_SizeOfAllocCheckBox.Checked = m_Settings.LeakViewAllocSizeCheckBox;
             m_IgnoreCheckBoxChangedEvents = false;
+            if (!m_Settings.LeakViewSettingsVisible)
+                m_MinimisedPanel.Minimise(m_SettingsPanel);
 
             Initialise();
             Text = snapshot.Name + " Leaks";
@@ -619,6 +621,7 @@ namespace MemPro
             this.minimisePanelButton1.Size = new System.Drawing.Size(16, 16);
             this.minimisePanelButton1.TabIndex = 12;
             this.minimisePanelButton1.Text = "minimisePanelButton1";
+            this.minimisePanelButton1.Click += new System.EventHandler(this.HideButtonClicked);
             // 
             // m_MinimisedPanel
             // 
@@ -630,6 +633,7 @@ namespace MemPro
             this.m_MinimisedPanel.TabIndex = 11;
             this.m_MinimisedPanel.Text = "minimisedPanelBox1";
             this.m_MinimisedPanel.Visible = false;
+            this.m_MinimisedPanel.Click += new System.EventHandler(this.SettingsButtonClicked);
             // 
             // m_SummaryControl
             // 
