@@ -56,6 +56,7 @@ namespace MemPro
 
 			m_ToolTipTimer.Interval		= c_ToolTipDelay;
 			m_ToolTipTimer.Tick			+= ToolTipTimerTick;
+			Disposed					+= ( _sender, _e ) => m_ToolTipTimer.Dispose();
 			SetupContextMenu();
 		}
 
