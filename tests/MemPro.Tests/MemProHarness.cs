@@ -24,6 +24,9 @@ namespace MemPro.Tests
 		static MemProHarness()
 		{
 			AppDomain.CurrentDomain.ProcessExit += (sender, e) => { try { Directory.Delete(m_Root, true); } catch (Exception) { } };
+			// Mono's file dialogs start in the folder they were last left in (~/.mono/mwf_config), or
+			// on the Desktop when that is gone, and refuse to save or open while that folder is missing.
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 		}
 
 		public static string NewFolder()
@@ -178,6 +181,7 @@ namespace MemPro.Tests
 		{
 			List<string> seen = new List<string>();
 			HashSet<Form> handled = new HashSet<Form>();
+			Exception failure = null;
 			Timer timer = new Timer { Interval = 100 };
 			timer.Tick += (sender, e) =>
 			{
@@ -193,14 +197,26 @@ namespace MemPro.Tests
 						text += ": " + message.GetValue(dialog);
 					}
 					seen.Add(dialog.GetType().Name + ": " + text);
-					if (on_dialog != null)
+					// Mono does not fire a timer again while its tick runs, so a box that on_dialog
+					// opens in turn would wait for ever: the dialog is answered after the tick.
+					dialog.BeginInvoke((Action)(() =>
 					{
-						on_dialog(dialog);
-					}
-					if (!dialog.IsDisposed && dialog.Visible)
-					{
-						dialog.Close();
-					}
+						try
+						{
+							if (on_dialog != null)
+							{
+								on_dialog(dialog);
+							}
+						}
+						catch (Exception exception)
+						{
+							failure = failure ?? exception;
+						}
+						if (!dialog.IsDisposed && dialog.Visible)
+						{
+							dialog.Close();
+						}
+					}));
 				}
 			};
 			timer.Start();
@@ -211,6 +227,10 @@ namespace MemPro.Tests
 			finally
 			{
 				timer.Dispose();
+			}
+			if (failure != null)
+			{
+				throw failure;
 			}
 			return seen;
 		}
