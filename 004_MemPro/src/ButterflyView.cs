@@ -21,7 +21,7 @@ namespace MemPro
         public void SetFunction(string function)
         {
             m_Function = function;
-            m_Title.Text = m_Snapshot.Name + " Butterfly: " + function;
+            Text = m_Title.Text = m_Snapshot.Name + " Butterfly: " + function;
             m_Grid.Rows.Clear();
             BRIVOBEX.Row callers = new BRIVOBEX.Row("Callers");
             BRIVOBEX.Row callees = new BRIVOBEX.Row("Callees");

@@ -164,15 +164,11 @@ namespace MemPro
 		}
 
 		/// <summary>
-		/// Seconds from the session's start to a time on the engine's clock. The engine takes sample i
-		/// at i + 1 graph intervals after the start, so the start is the current time less one
-		/// interval per sample, to within one interval.
+		/// Seconds from the session's start to a time on the engine's clock, which counts from the start.
 		/// </summary>
 		public static double SessionSeconds(long time)
 		{
-			long ticks_per_second = Math.Max(1, MemProCLR.MemPro.TicksPerSecond);
-			long start = MemProCLR.MemPro.CurTime - (long)MemProCLR.MemPro.GraphSampleCount * MemProCLR.MemPro.GraphUpdateInterval * ticks_per_second / 1000;
-			return (time - start) / (double)ticks_per_second;
+			return time / (double)Math.Max(1, MemProCLR.MemPro.TicksPerSecond);
 		}
 
 		/// <summary>

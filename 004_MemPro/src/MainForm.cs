@@ -1719,6 +1719,17 @@ namespace MemPro
 			{
 				return;
 			}
+			// The snapshot's open butterfly view shows the function instead.
+			foreach (var view in m_Views)
+			{
+				var butterfly_view = view as ButterflyView;
+				if (butterfly_view != null && butterfly_view.Snapshot == snapshot)
+				{
+					butterfly_view.SetFunction(function);
+					m_DockManager.SetActiveControl(view);
+					return;
+				}
+			}
 			if (!OpenSnapshotView<ButterflyView>(false))
 			{
 				return;

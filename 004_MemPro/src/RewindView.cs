@@ -8,7 +8,7 @@ using System.Windows.Forms;
 namespace MemPro
 {
     /// <summary>
-    /// The session's allocations and frees in an address range, stepped through in time order: the
+    /// The session's allocations and frees in an address range, stepped through in recorded order: the
     /// grid shows the allocations live in the range after the chosen number of events.
     /// </summary>
     class RewindView : UserControl, IMemoryView
@@ -81,10 +81,7 @@ namespace MemPro
             m_MinAddr.Text = Utils.ToHexString(min_addr);
             m_MaxAddr.Text = Utils.ToHexString(max_addr);
             MemProCLR.MemPro.SetHistoryRange(min_addr, max_addr);
-            // At one time, allocations come before frees.
-            m_Events = m_History.Allocs.Select(alloc => new KeyValuePair<Alloc, bool>(alloc, false))
-                .Concat(m_History.Frees.Select(free => new KeyValuePair<Alloc, bool>(free, true)))
-                .OrderBy(e => e.Key.Time).ThenBy(e => e.Value).ToList();
+            m_Events = m_History.Events;
             m_TrackBar.Maximum = m_Events.Count;
             m_TrackBar.Value = m_Events.Count;
             ShowStep(m_Events.Count);

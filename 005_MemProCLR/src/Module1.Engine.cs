@@ -363,9 +363,11 @@ internal partial class Module1
 			s_PointerSize = pointer_size;
 			s_PageSize = page_size;
 			s_TicksPerSecond = ticks_per_second;
-			s_StartTime = s_CurTime = start_time;
-			s_NextSampleTime = start_time + IntervalTicks(s_GraphUpdateInterval);
-			s_NextSizesSampleTime = start_time + IntervalTicks(s_AllocSizesInterval);
+			// The program's clock as it was at the hello; the engine's times count from it.
+			s_StartTime = start_time;
+			s_CurTime = 0;
+			s_NextSampleTime = IntervalTicks(s_GraphUpdateInterval);
+			s_NextSizesSampleTime = IntervalTicks(s_AllocSizesInterval);
 		}
 		return ConnectResult.Ok;
 	}
@@ -484,7 +486,7 @@ internal partial class Module1
 		int remote_snapshot = -1;
 		lock (s_Lock)
 		{
-			long time = reader.ReadInt64();
+			long time = reader.ReadInt64() - s_StartTime;
 			AdvanceTime(time);
 			Event e = new Event();
 			e.m_Kind = kind;
@@ -886,7 +888,7 @@ internal partial class Module1
 						return -1;
 					}
 				}
-				SnapshotData data = Replay(ms < 0 ? long.MaxValue : s_StartTime + ms * s_TicksPerSecond / 1000, true);
+				SnapshotData data = Replay(ms < 0 ? long.MaxValue : ms * s_TicksPerSecond / 1000, true);
 				return data == null ? -1 : AddSnapshot(data);
 			}
 		}

@@ -11,13 +11,8 @@ internal partial class Module1
 {
 	const int LeakSpans = 10;
 
-	class HistoryData
-	{
-		public List<Alloc> m_Allocs = new List<Alloc>();
-		public List<Alloc> m_Frees = new List<Alloc>();
-	}
-
-	static Dictionary<int, HistoryData> s_Histories = new Dictionary<int, HistoryData>();
+	// Each history's allocations and frees (true) in the order they were recorded.
+	static Dictionary<int, List<KeyValuePair<Alloc, bool>>> s_Histories = new Dictionary<int, List<KeyValuePair<Alloc, bool>>>();
 	static ulong s_HistoryMin, s_HistoryMax;
 
 	static void ResetHistory()
@@ -175,11 +170,11 @@ internal partial class Module1
 		allocs.Sort((a, b) => a.Time.CompareTo(b.Time));
 		graph.Allocs = new CallstackGraphAlloc[allocs.Count];
 		int[] spans = new int[LeakSpans];
-		double length = Math.Max(1, time - s_StartTime);
+		double length = Math.Max(1, time);
 		for (int i = 0; i < allocs.Count; ++i)
 		{
 			Alloc alloc = allocs[i];
-			spans[Math.Max(0, Math.Min(LeakSpans - 1, (int)((alloc.Time - s_StartTime) * LeakSpans / length)))] += 1;
+			spans[Math.Max(0, Math.Min(LeakSpans - 1, (int)(alloc.Time * LeakSpans / length)))] += 1;
 			graph.m_OutstandingAllocCount += 1;
 			graph.m_OutstandingMemory += (long)alloc.Size;
 			graph.Allocs[i] = new CallstackGraphAlloc();
@@ -271,7 +266,7 @@ internal partial class Module1
 	{
 		lock (s_Lock)
 		{
-			HistoryData data = new HistoryData();
+			List<KeyValuePair<Alloc, bool>> data = new List<KeyValuePair<Alloc, bool>>();
 			Dictionary<ulong, Alloc> live = new Dictionary<ulong, Alloc>();
 			foreach (Event e in s_Events)
 			{
@@ -282,11 +277,11 @@ internal partial class Module1
 				}
 				if (e.m_Kind == MsgAlloc)
 				{
-					data.m_Allocs.Add(live[e.m_Addr]);
+					data.Add(new KeyValuePair<Alloc, bool>(live[e.m_Addr], false));
 				}
 				else if (freed != null)
 				{
-					data.m_Frees.Add(new Alloc(freed.Addr, freed.Size, freed.StackID, e.m_Time));
+					data.Add(new KeyValuePair<Alloc, bool>(new Alloc(freed.Addr, freed.Size, freed.StackID, e.m_Time), true));
 				}
 			}
 			ElroTia.MemPro.History* history = (ElroTia.MemPro.History*)Marshal.AllocHGlobal(sizeof(ElroTia.MemPro.History));
@@ -326,12 +321,11 @@ internal partial class Module1
 		}
 	}
 
-	internal unsafe static List<Alloc> GetHistoryEvents(ElroTia.MemPro.History* history, bool frees)
+	internal unsafe static List<KeyValuePair<Alloc, bool>> GetHistoryEvents(ElroTia.MemPro.History* history)
 	{
 		lock (s_Lock)
 		{
-			HistoryData data = s_Histories[history->m_ID];
-			return (frees ? data.m_Frees : data.m_Allocs).FindAll(alloc => alloc.Addr >= s_HistoryMin && alloc.Addr < s_HistoryMax);
+			return s_Histories[history->m_ID].FindAll(e => e.Key.Addr >= s_HistoryMin && e.Key.Addr < s_HistoryMax);
 		}
 	}
 }

@@ -126,7 +126,7 @@ internal partial class Module1
 
 	static List<ulong> VisibleFrames(int id)
 	{
-		return new List<ulong>(s_Stacks[id]).FindAll(addr => !Matches(s_Filters, Symbol(addr)));
+		return new List<ulong>(s_Stacks[id]).FindAll(addr => !Matches(s_Filters, FunctionName(Symbol(addr))));
 	}
 
 	/// <summary>

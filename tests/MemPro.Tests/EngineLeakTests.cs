@@ -101,10 +101,10 @@ namespace MemPro.Tests
                 using (History history = MemProCLR.MemPro.GetHistory(0x10000000, 0x10010000))
                 {
                     Assert.Equal(new ulong[] { 100, 5000 }, history.Allocs.ConvertAll(alloc => alloc.Size));
-                    Assert.Equal(0x10000000ul, Assert.Single(history.Frees).Addr);
+                    Assert.Equal(0x10000000ul, Assert.Single(history.Events, e => e.Value).Key.Addr);
                     MemProCLR.MemPro.SetHistoryRange(0x10000070, ulong.MaxValue);
                     Assert.Equal(5000ul, Assert.Single(history.Allocs).Size);
-                    Assert.Empty(history.Frees);
+                    Assert.DoesNotContain(history.Events, e => e.Value);
                 }
             }
         }

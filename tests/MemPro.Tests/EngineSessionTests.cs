@@ -145,8 +145,8 @@ namespace MemPro.Tests
             Alloc texture = EngineSession.Allocs(MemProCLR.MemPro.GetSnapshot(1)).Find(alloc => alloc.Size == 40000);
             Assert.Equal("Texture", MemProCLR.MemPro.GetCallstack(texture.StackID).TypeName);
 
-            // "main" alone matches no whole symbol; "*Texture::*" drops the allocating frame.
-            MemProCLR.MemPro.SetCallstackFilters(new[] { "*Texture::*", "main" });
+            // "mai" alone matches no whole function; "*Texture::*" drops the allocating frame.
+            MemProCLR.MemPro.SetCallstackFilters(new[] { "*Texture::*", "mai" });
             MemProCLR.MemPro.UpdateTypeNames();
             Callstack callstack = MemProCLR.MemPro.GetCallstack(texture.StackID);
             Assert.Equal(2, callstack.Symbols.Length);

@@ -227,15 +227,17 @@ namespace MemPro.Tests
 		[Fact]
 		public void Job09_Job18_SnapshotListRenameAndSubtract()
 		{
-			MainForm form = Start(NewFolder());
+			// The info box's time counts from the session's start, whatever the graph's interval.
+			MainForm form = Start(NewFolder(), settings => settings.GraphUpdateInterval = 1000);
 			try
 			{
-				Connect(form, LiveScript);
-				Get<MemProButton>(form, "m_SnapshotButton").PerformPress();
+				Connect(form, LiveScript + "snapshot\n");
+				Assert.True(WaitFor(() => MemProCLR.MemPro.SnapshotCount == 1));
 				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
 				SnapshotListView list = SnapshotList(form);
 				list.SelectedIndex = 0;
 				Assert.Contains("Name: " + MemProCLR.MemPro.GetSnapshot(0).Name, Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
+				Assert.Contains("Time: 0.5 s", Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
 
 				// Rename: the edited label names the snapshot.
 				ListView view = All<ListView>(list).Single();
@@ -333,7 +335,7 @@ namespace MemPro.Tests
 				Assert.Equal(new[] { folder }, form.Settings.SymbolPaths);
 				Assert.Contains("SymbolPaths=" + folder, File.ReadAllLines(Path.Combine(folder, "MemPro.settings")));
 
-				// A filter without a wildcard matches anywhere in the frame's symbol, one with a
+				// A filter without a wildcard matches anywhere in the frame's function, one with a
 				// wildcard as it stands.
 				Connect(form, LiveScript);
 				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
@@ -345,6 +347,9 @@ namespace MemPro.Tests
 				Assert.StartsWith("Parse (", node_stack()[0]);
 				form.AddCallstackFilter("arse*");
 				Assert.Equal(new[] { "Node::Node", "arse*" }, form.Settings.CallstackFilters);
+				Assert.StartsWith("Parse (", node_stack()[0]);
+				// Not the source file beside it: every function is in script.txt.
+				form.AddCallstackFilter("script");
 				Assert.StartsWith("Parse (", node_stack()[0]);
 			}
 			finally

@@ -123,7 +123,10 @@ namespace MemPro.Tests
                 Assert.Equal(new[] { "2", "96 Bytes" }, Texts(Find(Find(node.Rows, "Callers").Rows, "Parse")).Skip(1));
                 Assert.Empty(Find(node.Rows, "Callees").Rows);
 
-                view.SetFunction("Load");
+                // Another function's butterfly shows in the snapshot's open view.
+                session.Form.OpenButterflyView(session.Form.SelSnapshot, "Load");
+                Assert.Same(view, session.View<ButterflyView>());
+                Assert.Contains(session.Form.SelSnapshot.Name + " Butterfly: Load", MemProHarness.Tabs(session.Form));
                 Row load = Assert.Single(Grid(view).Rows);
                 Assert.Equal(new[] { "2", "40,100 Bytes" }, Texts(Find(load.Rows, "Callers").Rows.Single()).Skip(1));
                 Assert.Equal(new[] { "Texture::Texture", "Config::Config" }, Find(load.Rows, "Callees").Rows.Select(row => row.Tag));
@@ -298,14 +301,18 @@ namespace MemPro.Tests
         [Fact]
         public void RewindViewStepsThroughTheAllocationsAndFreesInARange()
         {
-            using (MainFormSession session = new MainFormSession(Script))
+            // g takes the address f frees at the same time: the free comes first, as recorded.
+            using (MainFormSession session = new MainFormSession(Script.Replace("free f\n", "free f\nalloc g 16 main>Load>Config::Config\n")))
             {
                 RewindView view = session.Show<RewindView>("ShowRewindView");
                 HDataGrid grid = Grid(view);
                 TrackBar track_bar = view.Controls.OfType<TrackBar>().Single();
-                Assert.Equal(7, track_bar.Maximum);
+                Assert.Equal(8, track_bar.Maximum);
+                Assert.Equal(6, grid.Rows.Count);
+                Assert.Equal(6, session.Form.SelSnapshot.AllocsByCallstack.Values.Sum(allocs => allocs.Count));
+                // One step back undoes the allocation of g, one more the free of f.
+                track_bar.Value = 7;
                 Assert.Equal(5, grid.Rows.Count);
-                // One step back undoes the free of f.
                 track_bar.Value = 6;
                 Assert.Equal(6, grid.Rows.Count);
                 track_bar.Value = 1;

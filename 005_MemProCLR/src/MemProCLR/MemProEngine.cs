@@ -55,7 +55,7 @@ namespace MemProCLR
         }
 
         /// <summary>
-        /// Frames whose symbol matches one of the filters ('*' matches anything) are left out of the
+        /// Frames whose function matches one of the filters ('*' matches anything) are left out of the
         /// callstacks the views get.
         /// </summary>
         public static void SetCallstackFilters(IEnumerable<string> filters)
@@ -139,7 +139,7 @@ namespace MemProCLR
         }
 
         /// <summary>
-        /// In ticks of MemPro.TicksPerSecond, on the same clock as CurTime and Alloc.Time.
+        /// In ticks of MemPro.TicksPerSecond from the session's start, on the same clock as CurTime and Alloc.Time.
         /// </summary>
         public unsafe long Time
         {
@@ -201,18 +201,19 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetHistoryEvents(mp_History, false);
+                return Events.FindAll(e => !e.Value).ConvertAll(e => e.Key);
             }
         }
 
         /// <summary>
-        /// The frees, as the freed allocation with the time of the free.
+        /// The allocations and the frees (true; the freed allocation with the time of the free) in
+        /// the order they were recorded, narrowed as Allocs.
         /// </summary>
-        public unsafe List<Alloc> Frees
+        public unsafe List<KeyValuePair<Alloc, bool>> Events
         {
             get
             {
-                return Module1.GetHistoryEvents(mp_History, true);
+                return Module1.GetHistoryEvents(mp_History);
             }
         }
     }
