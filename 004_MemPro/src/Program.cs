@@ -137,6 +137,8 @@ namespace MemPro
 								// the next number. The stream is kept in a static field and never
 								// closed, so the slot stays claimed until the process exits.
 								m_LockFile = new FileStream(fille_path, FileMode.Create);
+								// Under Mono the share mode holds only within one process; the lock holds across processes.
+								m_LockFile.Lock(0, 1);
 								if (m_LockFile != null)
 								{
 									log.Add($"Succeeded in locking {fille_path}");

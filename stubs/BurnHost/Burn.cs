@@ -210,6 +210,7 @@ namespace BurnHost
 						try
 						{
 							Log(LogLevel.Standard, "Downloading " + url);
+							Directory.CreateDirectory(Path.GetDirectoryName(cache));
 							new WebClient().DownloadFile(url, cache + ".zip");
 							ZipFile.ExtractToDirectory(cache + ".zip", cache + ".download");
 							source = cache + ".download";
@@ -237,6 +238,8 @@ namespace BurnHost
 
 		void Uninstall()
 		{
+			if (!Directory.Exists(InstallFolder))
+				return;
 			string[] files = File.Exists(Marker) ? File.ReadAllLines(Marker).Skip(1).ToArray() : new string[0];
 			for (int i = 0; i < files.Length; i++)
 			{

@@ -79,6 +79,8 @@ namespace MemPro.Tests
 
             Assert.Equal(0, new Burn().Run("-quiet", "-uninstall", folder));
             Assert.False(Directory.Exists(Path.Combine(m_Dir, "inst")));
+            // Nothing installed: nothing to remove.
+            Assert.Equal(0, new Burn().Run("-quiet", "-uninstall", folder));
 
             // A folder that can't be written fails the apply, and the failure is the exit code.
             File.WriteAllText(Path.Combine(m_Dir, "file"), "");
@@ -119,6 +121,10 @@ namespace MemPro.Tests
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();
             Console.SetOut(log);
+            // A clean machine: no download folder left by an earlier run.
+            string downloads = Path.Combine(Path.GetTempPath(), "BurnHost");
+            if (Directory.Exists(downloads))
+                Directory.Delete(downloads, true);
             try
             {
                 Assert.True(new Burn().Run("-quiet", folder, missing, "PayloadDownload=" + new Uri(zip)) < 0);

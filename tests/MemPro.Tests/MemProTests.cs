@@ -23,6 +23,13 @@ namespace MemPro.Tests
 				string log = Path.Combine(clean, "MemPro", "Cache", "1", "MemPro.log");
 				Assert.True(WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("Exit: There is a problem with the MemPro install"), 30000));
 				Assert.True(File.Exists(Path.Combine(clean, "MemPro", "lock1.lock")));
+				// A second copy, while the first holds slot 1, takes slot 2.
+				using (var second = RunMemPro(clean, ""))
+				{
+					string second_log = Path.Combine(clean, "MemPro", "Cache", "2", "MemPro.log");
+					Assert.True(WaitFor(() => File.Exists(second_log) && File.ReadAllText(second_log).Contains("Exit: There is a problem with the MemPro install"), 30000));
+					second.Kill();
+				}
 				if (!process.WaitForExit(500))
 				{
 					process.Kill();  // the error box waits for a click
@@ -433,6 +440,7 @@ namespace MemPro.Tests
 			try
 			{
 				string chm = Path.Combine(Environment.CurrentDirectory, "MemPro.chm");
+				Assert.True(File.Exists(chm));
 				Assert.True(File.Exists(Path.Combine(Environment.CurrentDirectory, "hh.exe")));
 				Call(All<HelpButton>(form).First(), "OnClick", EventArgs.Empty);  // raises nothing when hh.exe starts
 
