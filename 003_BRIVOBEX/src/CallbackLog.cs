@@ -19,14 +19,5 @@ namespace BRIVOBEXCoreCLR
                 handler(text);
             }
         }
-
-        public void DebugWrite(string text)
-        {
-            CallbackLogWriteHandler handler = DebugWriteEvent;
-            if (handler != null)
-            {
-                handler(text);
-            }
-        }
     }
 }

@@ -10,17 +10,14 @@ namespace Docker
     /// </summary>
     public class DockManager : UserControl
     {
-        private Form m_Form;
         private TabControl m_Tabs = new TabControl();
         private ImageList m_Images = new ImageList();
-        private Icon m_Icon;
         private bool m_Maximise;
 
         /// <param name="form">the main window the views belong to</param>
-        /// <param name="user_can_close">the tabs' context menu and a middle click close a view</param>
+        /// <param name="user_can_close">the tabs' context menu closes a view</param>
         public DockManager(Form form, bool user_can_close)
         {
-            m_Form = form;
             m_Tabs.Dock = DockStyle.Fill;
             m_Tabs.ImageList = m_Images;
             Controls.Add(m_Tabs);
@@ -29,7 +26,6 @@ namespace Docker
                 m_Tabs.ContextMenuStrip = new ContextMenuStrip();
                 m_Tabs.ContextMenuStrip.Items.Add("Close", null, (sender, e) => CloseTab(m_Tabs.SelectedTab));
                 m_Tabs.ContextMenuStrip.Opening += TabsMenuOpening;
-                m_Tabs.MouseUp += TabsMouseUp;
             }
         }
 
@@ -38,10 +34,8 @@ namespace Docker
         /// </summary>
         public Icon Icon
         {
-            get { return m_Icon; }
             set
             {
-                m_Icon = value;
                 m_Images.Images.Clear();
                 if (value != null)
                 {
@@ -136,14 +130,6 @@ namespace Docker
                 }
             }
             return null;
-        }
-
-        private void TabsMouseUp(object sender, MouseEventArgs e)
-        {
-            if (e.Button == MouseButtons.Middle)
-            {
-                CloseTab(TabAt(e.Location));
-            }
         }
 
         private void TabsMenuOpening(object sender, System.ComponentModel.CancelEventArgs e)

@@ -40,11 +40,6 @@ namespace BRIVOBEX
 
         public object Value { get; set; }
 
-        public string Text
-        {
-            get { return TextOf(Value); }
-        }
-
         internal static string TextOf(object value)
         {
             if (value == null)
@@ -298,9 +293,6 @@ namespace BRIVOBEX
 
         public List<Column> Columns { get { return m_Columns; } }
         public Row SelectedRow { get { return m_SelectedRow; } set { Select(value, m_SelectedCol); } }
-        public int SelectedColumn { get { return m_SelectedCol; } }
-        public int SortColumn { get { return m_SortColumn; } }
-        public bool SortDescending { get { return m_SortDescending; } }
 
         /// <summary>
         /// Keeps an empty row at the end; the user types a new row into it.
@@ -812,67 +804,12 @@ namespace BRIVOBEX
             SetTopIndex(m_TopIndex - e.Delta / 40);
         }
 
-        protected override bool IsInputKey(Keys keyData)
-        {
-            switch (keyData)
-            {
-                case Keys.Up:
-                case Keys.Down:
-                case Keys.Left:
-                case Keys.Right:
-                    return true;
-            }
-            return base.IsInputKey(keyData);
-        }
-
         protected override void OnKeyDown(KeyEventArgs e)
         {
             base.OnKeyDown(e);
-            Row row = m_SelectedRow;
-            int index = row != null ? VisibleRows.IndexOf(row) : -1;
-            switch (e.KeyCode)
+            if (e.KeyCode == Keys.Delete && CanAddRemoveRows && !ReadOnly && m_SelectedRow != null && m_SelectedRow != m_EmptyRow)
             {
-                case Keys.Up:
-                case Keys.Down:
-                    index = Math.Max(0, Math.Min(VisibleRows.Count - 1, index + (e.KeyCode == Keys.Up ? -1 : 1)));
-                    if (index < VisibleRows.Count)
-                    {
-                        Select(VisibleRows[index], m_SelectedCol);
-                        ScrollIntoView(m_SelectedRow);
-                    }
-                    break;
-                case Keys.Left:
-                case Keys.Right:
-                    if (row != null && row.Rows.Count != 0)
-                    {
-                        row.Expanded = e.KeyCode == Keys.Right;
-                        UpdateScrollBar();
-                    }
-                    break;
-                case Keys.Delete:
-                    if (CanAddRemoveRows && !ReadOnly && row != null && row != m_EmptyRow)
-                    {
-                        RemoveRow(row);
-                    }
-                    break;
-                case Keys.F2:
-                case Keys.Enter:
-                    if (CanEdit && row != null && m_SelectedCol < m_Columns.Count)
-                    {
-                        BeginEdit(row, m_SelectedCol);
-                    }
-                    break;
-            }
-        }
-
-        protected override void OnKeyPress(KeyPressEventArgs e)
-        {
-            base.OnKeyPress(e);
-            if (CanEdit && m_SelectedRow != null && m_SelectedCol < m_Columns.Count && !char.IsControl(e.KeyChar))
-            {
-                BeginEdit(m_SelectedRow, m_SelectedCol);
-                m_EditBox.Text = e.KeyChar.ToString();
-                m_EditBox.SelectionStart = 1;
+                RemoveRow(m_SelectedRow);
             }
         }
         #endregion

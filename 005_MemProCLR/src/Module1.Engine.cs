@@ -46,7 +46,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The managed side of a native ElroTia.MemPro.Snapshot, kept in s_SnapshotData under its id.
+	/// The managed side of a native ElroTia.MemPro.Snapshot, kept in m_SnapshotData under its id.
 	/// </summary>
 	internal class SnapshotData
 	{
@@ -58,44 +58,44 @@ internal partial class Module1
 		public Capture m_Capture;
 	}
 
-	static readonly object s_Lock = new object();
+	static readonly object m_Lock = new object();
 
 	// Settings, kept from session to session.
-	static string s_UserLocalFolder;
-	static string s_AllocsFilename;
-	static int s_GraphUpdateInterval = 100;
-	static int s_AllocSizesInterval = 1000;
-	static Process s_Process;
-	static int s_NextID;
+	static string m_UserLocalFolder;
+	static string m_AllocsFilename;
+	static int m_GraphUpdateInterval = 100;
+	static int m_AllocSizesInterval = 1000;
+	static Process m_Process;
+	static int m_NextID;
 
 	// The session.
-	static List<Event> s_Events;
-	static List<ulong[]> s_Stacks;
-	static Dictionary<string, int> s_StackIDs;
-	static Dictionary<int, IntPtr> s_NativeStacks;
-	static List<IntPtr> s_Snapshots;
-	static Dictionary<int, SnapshotData> s_SnapshotData;
-	static Dictionary<ulong, Alloc> s_Live;
-	static SortedDictionary<ulong, Event> s_Pages;
-	static ulong s_Allocated;
-	static Dictionary<ulong, ulong> s_SizeCounts, s_SizeTotals, s_SampleCounts, s_SampleTotals;
-	static long s_LastSizesSampleTime, s_NextSizesSampleTime, s_NextSampleTime;
-	static List<ulong[]> s_GraphSamples;
-	static List<VMemStats> s_VMemStats;
-	static long s_TicksPerSecond, s_StartTime, s_CurTime;
-	static int s_PageSize, s_PointerSize;
-	static bool s_Shutdown, s_Unpacking, s_HasPageData;
+	static List<Event> m_Events;
+	static List<ulong[]> m_Stacks;
+	static Dictionary<string, int> m_StackIDs;
+	static Dictionary<int, IntPtr> m_NativeStacks;
+	static List<IntPtr> m_Snapshots;
+	static Dictionary<int, SnapshotData> m_SnapshotData;
+	static Dictionary<ulong, Alloc> m_Live;
+	static SortedDictionary<ulong, Event> m_Pages;
+	static ulong m_Allocated;
+	static Dictionary<ulong, ulong> m_SizeCounts, m_SizeTotals, m_SampleCounts, m_SampleTotals;
+	static long m_LastSizesSampleTime, m_NextSizesSampleTime, m_NextSampleTime;
+	static List<ulong[]> m_GraphSamples;
+	static List<VMemStats> m_VMemStats;
+	static long m_TicksPerSecond, m_StartTime, m_CurTime;
+	static int m_PageSize, m_PointerSize;
+	static bool m_Shutdown, m_Unpacking, m_HasPageData;
 
 	// The connection.
-	static TcpClient s_Client;
-	static Thread s_ReaderThread;
-	static FileStream s_AllocsFile;
-	static volatile bool s_Disconnecting, s_ConnectCancelled, s_WantCapture;
-	static int s_CaptureIndex;
+	static TcpClient m_Client;
+	static Thread m_ReaderThread;
+	static FileStream m_AllocsFile;
+	static volatile bool m_Disconnecting, m_ConnectCancelled, m_WantCapture;
+	static int m_CaptureIndex;
 
 	// Progress of the current long task.
-	static volatile int s_Progress;
-	static volatile bool s_Finished, s_Cancelled;
+	static volatile int m_Progress;
+	static volatile bool m_Finished, m_Cancelled;
 
 	internal static void Initialise()
 	{
@@ -104,27 +104,27 @@ internal partial class Module1
 
 	static void ResetSession()
 	{
-		s_Events = new List<Event>();
-		s_Stacks = new List<ulong[]>();
-		s_StackIDs = new Dictionary<string, int>();
-		s_NativeStacks = new Dictionary<int, IntPtr>();
-		s_Snapshots = new List<IntPtr>();
-		s_SnapshotData = new Dictionary<int, SnapshotData>();
-		s_Live = new Dictionary<ulong, Alloc>();
-		s_Pages = new SortedDictionary<ulong, Event>();
-		s_Allocated = 0;
-		s_SizeCounts = new Dictionary<ulong, ulong>();
-		s_SizeTotals = new Dictionary<ulong, ulong>();
-		s_SampleCounts = new Dictionary<ulong, ulong>();
-		s_SampleTotals = new Dictionary<ulong, ulong>();
-		s_LastSizesSampleTime = s_NextSizesSampleTime = s_NextSampleTime = 0;
-		s_GraphSamples = new List<ulong[]>();
-		s_VMemStats = new List<VMemStats>();
-		s_TicksPerSecond = 1000;
-		s_StartTime = s_CurTime = 0;
-		s_PageSize = 4096;
-		s_PointerSize = IntPtr.Size;
-		s_Shutdown = s_Unpacking = s_HasPageData = false;
+		m_Events = new List<Event>();
+		m_Stacks = new List<ulong[]>();
+		m_StackIDs = new Dictionary<string, int>();
+		m_NativeStacks = new Dictionary<int, IntPtr>();
+		m_Snapshots = new List<IntPtr>();
+		m_SnapshotData = new Dictionary<int, SnapshotData>();
+		m_Live = new Dictionary<ulong, Alloc>();
+		m_Pages = new SortedDictionary<ulong, Event>();
+		m_Allocated = 0;
+		m_SizeCounts = new Dictionary<ulong, ulong>();
+		m_SizeTotals = new Dictionary<ulong, ulong>();
+		m_SampleCounts = new Dictionary<ulong, ulong>();
+		m_SampleTotals = new Dictionary<ulong, ulong>();
+		m_LastSizesSampleTime = m_NextSizesSampleTime = m_NextSampleTime = 0;
+		m_GraphSamples = new List<ulong[]>();
+		m_VMemStats = new List<VMemStats>();
+		m_TicksPerSecond = 1000;
+		m_StartTime = m_CurTime = 0;
+		m_PageSize = 4096;
+		m_PointerSize = IntPtr.Size;
+		m_Shutdown = m_Unpacking = m_HasPageData = false;
 		ResetSymbols();
 		ResetHistory();
 	}
@@ -134,9 +134,9 @@ internal partial class Module1
 	/// </summary>
 	internal static void ShutdownMemPro()
 	{
-		if (s_UserLocalFolder != null)
+		if (m_UserLocalFolder != null)
 		{
-			Directory.CreateDirectory(s_UserLocalFolder);
+			Directory.CreateDirectory(m_UserLocalFolder);
 		}
 		ResetStateD();
 	}
@@ -155,13 +155,13 @@ internal partial class Module1
 	internal static void ResetStateD()
 	{
 		ResetBuffers();
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			foreach (IntPtr snapshot in s_Snapshots)
+			foreach (IntPtr snapshot in m_Snapshots)
 			{
 				Marshal.FreeHGlobal(snapshot);
 			}
-			foreach (IntPtr callstack in s_NativeStacks.Values)
+			foreach (IntPtr callstack in m_NativeStacks.Values)
 			{
 				Marshal.FreeHGlobal(callstack);
 			}
@@ -171,12 +171,12 @@ internal partial class Module1
 
 	internal static void SetUserLocalFolder(string folder)
 	{
-		s_UserLocalFolder = folder;
+		m_UserLocalFolder = folder;
 	}
 
 	internal static void SetAllocsFilename(string filename)
 	{
-		s_AllocsFilename = filename;
+		m_AllocsFilename = filename;
 	}
 
 	static void Log(string message)
@@ -206,8 +206,8 @@ internal partial class Module1
 			ProcessStartInfo info = new ProcessStartInfo(exe, args);
 			info.WorkingDirectory = working_dir;
 			info.UseShellExecute = false;
-			s_Process = Process.Start(info);
-			return s_Process != null;
+			m_Process = Process.Start(info);
+			return m_Process != null;
 		}
 		catch (Exception error)
 		{
@@ -223,15 +223,15 @@ internal partial class Module1
 	{
 		try
 		{
-			if (s_Process != null && !s_Process.HasExited)
+			if (m_Process != null && !m_Process.HasExited)
 			{
-				s_Process.Kill();
+				m_Process.Kill();
 			}
 		}
 		catch (InvalidOperationException)
 		{
 		}
-		s_Process = null;
+		m_Process = null;
 	}
 
 	internal static ConnectResult ConnectToRemote(string ip, string port)
@@ -241,8 +241,8 @@ internal partial class Module1
 		{
 			return ConnectResult.NoConnection;
 		}
-		s_ConnectCancelled = false;
-		s_Disconnecting = false;
+		m_ConnectCancelled = false;
+		m_Disconnecting = false;
 		Stopwatch waited = Stopwatch.StartNew();
 		TcpClient client;
 		while (true)
@@ -255,7 +255,7 @@ internal partial class Module1
 			{
 				return ConnectResult.FailedToCreateSocket;
 			}
-			s_Client = client;
+			m_Client = client;
 			try
 			{
 				client.Connect(ip, port_number);
@@ -264,12 +264,12 @@ internal partial class Module1
 			catch (Exception)
 			{
 				client.Close();
-				if (s_ConnectCancelled)
+				if (m_ConnectCancelled)
 				{
 					return ConnectResult.Closed;
 				}
 				// A program just launched may not listen yet: keep trying while it runs, up to 10 s.
-				if (s_Process == null || s_Process.HasExited || waited.ElapsedMilliseconds > 10000)
+				if (m_Process == null || m_Process.HasExited || waited.ElapsedMilliseconds > 10000)
 				{
 					return ConnectResult.NoConnection;
 				}
@@ -294,20 +294,20 @@ internal partial class Module1
 		catch (Exception)
 		{
 			client.Close();
-			return s_ConnectCancelled ? ConnectResult.Closed : ConnectResult.CorruptData;
+			return m_ConnectCancelled ? ConnectResult.Closed : ConnectResult.CorruptData;
 		}
-		s_ReaderThread = new Thread(ReaderThreadMain);
-		s_ReaderThread.IsBackground = true;
-		s_ReaderThread.Start(reader);
+		m_ReaderThread = new Thread(ReaderThreadMain);
+		m_ReaderThread.IsBackground = true;
+		m_ReaderThread.Start(reader);
 		Log("Connected to " + ip + " on port " + port);
 		return ConnectResult.Ok;
 	}
 
 	internal static void CancelConnect()
 	{
-		s_ConnectCancelled = true;
-		TcpClient client = s_Client;
-		if (client != null && s_ReaderThread == null)
+		m_ConnectCancelled = true;
+		TcpClient client = m_Client;
+		if (client != null && m_ReaderThread == null)
 		{
 			client.Close();
 		}
@@ -318,25 +318,25 @@ internal partial class Module1
 	/// </summary>
 	internal static void ResetBuffers()
 	{
-		s_Disconnecting = true;
-		if (s_Client != null)
+		m_Disconnecting = true;
+		if (m_Client != null)
 		{
-			s_Client.Close();
+			m_Client.Close();
 		}
-		Thread reader = s_ReaderThread;
+		Thread reader = m_ReaderThread;
 		if (reader != null && reader != Thread.CurrentThread)
 		{
 			reader.Join();
 		}
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			if (s_AllocsFile != null)
+			if (m_AllocsFile != null)
 			{
-				s_AllocsFile.Close();
-				s_AllocsFile = null;
+				m_AllocsFile.Close();
+				m_AllocsFile = null;
 			}
-			s_Client = null;
-			s_ReaderThread = null;
+			m_Client = null;
+			m_ReaderThread = null;
 		}
 	}
 
@@ -358,16 +358,16 @@ internal partial class Module1
 		{
 			return ConnectResult.CorruptData;
 		}
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_PointerSize = pointer_size;
-			s_PageSize = page_size;
-			s_TicksPerSecond = ticks_per_second;
+			m_PointerSize = pointer_size;
+			m_PageSize = page_size;
+			m_TicksPerSecond = ticks_per_second;
 			// The program's clock as it was at the hello; the engine's times count from it.
-			s_StartTime = start_time;
-			s_CurTime = 0;
-			s_NextSampleTime = IntervalTicks(s_GraphUpdateInterval);
-			s_NextSizesSampleTime = IntervalTicks(s_AllocSizesInterval);
+			m_StartTime = start_time;
+			m_CurTime = 0;
+			m_NextSampleTime = IntervalTicks(m_GraphUpdateInterval);
+			m_NextSizesSampleTime = IntervalTicks(m_AllocSizesInterval);
 		}
 		return ConnectResult.Ok;
 	}
@@ -376,30 +376,30 @@ internal partial class Module1
 	{
 		writer.Write(WireMagic);
 		writer.Write(WireVersion);
-		writer.Write(s_PointerSize);
-		writer.Write(s_PageSize);
-		writer.Write(s_TicksPerSecond);
-		writer.Write(s_StartTime);
+		writer.Write(m_PointerSize);
+		writer.Write(m_PageSize);
+		writer.Write(m_TicksPerSecond);
+		writer.Write(m_StartTime);
 	}
 
 	static Stream OpenAllocsFile()
 	{
-		if (s_AllocsFilename == null)
+		if (m_AllocsFilename == null)
 		{
 			return null;
 		}
 		try
 		{
-			s_AllocsFile = new FileStream(s_AllocsFilename, FileMode.Create, FileAccess.Write, FileShare.Read);
-			BinaryWriter writer = new BinaryWriter(s_AllocsFile);
+			m_AllocsFile = new FileStream(m_AllocsFilename, FileMode.Create, FileAccess.Write, FileShare.Read);
+			BinaryWriter writer = new BinaryWriter(m_AllocsFile);
 			WriteHello(writer);
 			writer.Flush();
-			s_AllocsSource = s_AllocsFilename;
-			return s_AllocsFile;
+			m_AllocsSource = m_AllocsFilename;
+			return m_AllocsFile;
 		}
 		catch (Exception error)
 		{
-			Log("Failed to open the allocs file " + s_AllocsFilename + ": " + error.Message);
+			Log("Failed to open the allocs file " + m_AllocsFilename + ": " + error.Message);
 			return null;
 		}
 	}
@@ -466,11 +466,11 @@ internal partial class Module1
 		{
 			DebugLog(error.ToString());
 		}
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			Monitor.PulseAll(s_Lock);
+			Monitor.PulseAll(m_Lock);
 		}
-		if (!s_Disconnecting)
+		if (!m_Disconnecting)
 		{
 			Log("Disconnected: " + result);
 			MemPro.OnDisconnected(result);
@@ -484,9 +484,9 @@ internal partial class Module1
 	{
 		byte kind = reader.ReadByte();
 		int remote_snapshot = -1;
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			long time = reader.ReadInt64() - s_StartTime;
+			long time = reader.ReadInt64() - m_StartTime;
 			AdvanceTime(time);
 			Event e = new Event();
 			e.m_Kind = kind;
@@ -521,39 +521,39 @@ internal partial class Module1
 					break;
 				case MsgStats:
 					VMemStats stats = ReadVMemStats(reader, time);
-					if (!s_Unpacking)
+					if (!m_Unpacking)
 					{
-						s_VMemStats.Add(stats);
+						m_VMemStats.Add(stats);
 					}
 					break;
 				case MsgTime:
 					break;
 				case MsgSnapshot:
-					if (!s_Unpacking)
+					if (!m_Unpacking)
 					{
 						remote_snapshot = AddSnapshot(Replay(long.MaxValue, false));
 					}
 					break;
 				case MsgCapture:
 					Capture capture = ReadCapture(reader);
-					if (!s_Unpacking)
+					if (!m_Unpacking)
 					{
 						// A full snapshot: the allocations as they are when the memory was read.
 						SnapshotData data = Replay(long.MaxValue, false);
 						data.m_Capture = capture;
-						s_CaptureIndex = AddSnapshot(data);
-						s_WantCapture = false;
-						Monitor.PulseAll(s_Lock);
+						m_CaptureIndex = AddSnapshot(data);
+						m_WantCapture = false;
+						Monitor.PulseAll(m_Lock);
 					}
 					break;
 				case MsgClose:
-					s_Shutdown = true;
+					m_Shutdown = true;
 					return false;
 				default:
 					throw new InvalidDataException("Unknown message " + kind);
 			}
 		}
-		if (remote_snapshot != -1 && Thread.CurrentThread == s_ReaderThread)
+		if (remote_snapshot != -1 && Thread.CurrentThread == m_ReaderThread)
 		{
 			MemPro.OnRemoteSnapshot(remote_snapshot);
 		}
@@ -621,20 +621,20 @@ internal partial class Module1
 
 	static void AddEvent(Event e)
 	{
-		s_Events.Add(e);
-		Alloc freed = Apply(e, s_Live, s_Pages);
+		m_Events.Add(e);
+		Alloc freed = Apply(e, m_Live, m_Pages);
 		if (e.m_Kind == MsgAlloc)
 		{
-			s_Allocated += e.m_Size;
-			CountSize(s_SizeCounts, e.m_Size, true);
-			CountSize(s_SizeTotals, e.m_Size, true);
+			m_Allocated += e.m_Size;
+			CountSize(m_SizeCounts, e.m_Size, true);
+			CountSize(m_SizeTotals, e.m_Size, true);
 		}
 		else if (freed != null)
 		{
-			s_Allocated -= freed.Size;
-			CountSize(s_SizeCounts, freed.Size, false);
+			m_Allocated -= freed.Size;
+			CountSize(m_SizeCounts, freed.Size, false);
 		}
-		s_HasPageData |= e.m_Kind == MsgPages;
+		m_HasPageData |= e.m_Kind == MsgPages;
 	}
 
 	/// <summary>
@@ -657,7 +657,7 @@ internal partial class Module1
 		else
 		{
 			Event page = e;
-			page.m_Size = (ulong)s_PageSize;
+			page.m_Size = (ulong)m_PageSize;
 			for (page.m_Addr = e.m_Addr; page.m_Addr < e.m_Addr + e.m_Size; page.m_Addr += page.m_Size)
 			{
 				if (e.m_StackID == (int)PageState.PAGE_FREE)
@@ -683,7 +683,7 @@ internal partial class Module1
 
 	static long IntervalTicks(int ms)
 	{
-		return Math.Max(1, ms * s_TicksPerSecond / 1000);
+		return Math.Max(1, ms * m_TicksPerSecond / 1000);
 	}
 
 	/// <summary>
@@ -691,30 +691,30 @@ internal partial class Module1
 	/// </summary>
 	static void AdvanceTime(long time)
 	{
-		if (!s_Unpacking)
+		if (!m_Unpacking)
 		{
-			if (time >= s_NextSampleTime)
+			if (time >= m_NextSampleTime)
 			{
-				ulong[] sample = new ulong[] { s_Allocated, GetMemoryUsed(), GetMemoryTotal() };
-				for (; time >= s_NextSampleTime; s_NextSampleTime += IntervalTicks(s_GraphUpdateInterval))
+				ulong[] sample = new ulong[] { m_Allocated, GetMemoryUsed(), GetMemoryTotal() };
+				for (; time >= m_NextSampleTime; m_NextSampleTime += IntervalTicks(m_GraphUpdateInterval))
 				{
-					s_GraphSamples.Add(sample);
+					m_GraphSamples.Add(sample);
 				}
 			}
-			if (time >= s_NextSizesSampleTime)
+			if (time >= m_NextSizesSampleTime)
 			{
-				s_SampleCounts = new Dictionary<ulong, ulong>(s_SizeCounts);
-				s_SampleTotals = new Dictionary<ulong, ulong>(s_SizeTotals);
-				s_LastSizesSampleTime = time;
-				s_NextSizesSampleTime = time + IntervalTicks(s_AllocSizesInterval);
+				m_SampleCounts = new Dictionary<ulong, ulong>(m_SizeCounts);
+				m_SampleTotals = new Dictionary<ulong, ulong>(m_SizeTotals);
+				m_LastSizesSampleTime = time;
+				m_NextSizesSampleTime = time + IntervalTicks(m_AllocSizesInterval);
 			}
 		}
-		s_CurTime = Math.Max(s_CurTime, time);
+		m_CurTime = Math.Max(m_CurTime, time);
 	}
 
 	internal static ulong GetAllocatedBytes()
 	{
-		return s_Allocated;
+		return m_Allocated;
 	}
 
 	/// <summary>
@@ -722,18 +722,18 @@ internal partial class Module1
 	/// </summary>
 	internal static ulong GetMemoryUsed()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return (ulong)s_Pages.Count * (ulong)s_PageSize;
+			return (ulong)m_Pages.Count * (ulong)m_PageSize;
 		}
 	}
 
 	internal static ulong GetMemoryTotal()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			ulong committed = 0;
-			foreach (Event page in s_Pages.Values)
+			foreach (Event page in m_Pages.Values)
 			{
 				if (page.m_StackID == (int)PageState.PAGE_COMMITTED)
 				{
@@ -746,95 +746,95 @@ internal partial class Module1
 
 	internal static long GetTimestampB()
 	{
-		return s_CurTime;
+		return m_CurTime;
 	}
 
 	internal static long GetTimestampA()
 	{
-		return s_TicksPerSecond;
+		return m_TicksPerSecond;
 	}
 
 	internal static int GetRecordCount()
 	{
-		return s_PageSize;
+		return m_PageSize;
 	}
 
 	internal static bool IsRecordingActive()
 	{
-		return s_HasPageData;
+		return m_HasPageData;
 	}
 
 	internal static bool IsAdEmpty()
 	{
-		return s_PointerSize == 8;
+		return m_PointerSize == 8;
 	}
 
 	internal static int GetCounterMax()
 	{
-		return s_GraphUpdateInterval;
+		return m_GraphUpdateInterval;
 	}
 
 	internal static void SetCounter(int value)
 	{
-		s_GraphUpdateInterval = Math.Max(1, value);
+		m_GraphUpdateInterval = Math.Max(1, value);
 	}
 
 	internal static int GetCounter()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_GraphSamples.Count;
+			return m_GraphSamples.Count;
 		}
 	}
 
 	internal static ulong GetOffsetForIndex(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_GraphSamples[index][0];
+			return m_GraphSamples[index][0];
 		}
 	}
 
 	internal static ulong GetSizeForIndex(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_GraphSamples[index][1];
+			return m_GraphSamples[index][1];
 		}
 	}
 
 	internal static ulong GetCommittedGraphSample(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_GraphSamples[index][2];
+			return m_GraphSamples[index][2];
 		}
 	}
 
 	internal static long GetLastAllocSizesSampleTime()
 	{
-		return s_LastSizesSampleTime;
+		return m_LastSizesSampleTime;
 	}
 
 	internal static int GetThreadCount()
 	{
-		return s_AllocSizesInterval;
+		return m_AllocSizesInterval;
 	}
 
 	internal static void SetAllocSizesGraphUpdateInterval(int value)
 	{
-		s_AllocSizesInterval = Math.Max(1, value);
+		m_AllocSizesInterval = Math.Max(1, value);
 	}
 
 	internal static void GetAllocSizesSample(Dictionary<ulong, ulong> counts, Dictionary<ulong, ulong> totals)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			foreach (KeyValuePair<ulong, ulong> count in s_SampleCounts)
+			foreach (KeyValuePair<ulong, ulong> count in m_SampleCounts)
 			{
 				counts[count.Key] = count.Value;
 			}
-			foreach (KeyValuePair<ulong, ulong> total in s_SampleTotals)
+			foreach (KeyValuePair<ulong, ulong> total in m_SampleTotals)
 			{
 				totals[total.Key] = total.Value;
 			}
@@ -843,17 +843,17 @@ internal partial class Module1
 
 	internal static int GetAdCount()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_VMemStats.Count;
+			return m_VMemStats.Count;
 		}
 	}
 
 	internal static VMemStats GetVMemStats(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_VMemStats[index];
+			return m_VMemStats[index];
 		}
 	}
 
@@ -870,31 +870,31 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
-				if (capture_memory && ms < 0 && s_ReaderThread != null && s_ReaderThread.IsAlive && SendCaptureRequest())
+				if (capture_memory && ms < 0 && m_ReaderThread != null && m_ReaderThread.IsAlive && SendCaptureRequest())
 				{
-					while (s_WantCapture && s_ReaderThread.IsAlive && !s_Cancelled)
+					while (m_WantCapture && m_ReaderThread.IsAlive && !m_Cancelled)
 					{
-						Monitor.Wait(s_Lock, 50);
+						Monitor.Wait(m_Lock, 50);
 					}
-					if (!s_WantCapture)
+					if (!m_WantCapture)
 					{
-						return s_CaptureIndex;
+						return m_CaptureIndex;
 					}
-					s_WantCapture = false;
-					if (s_Cancelled)
+					m_WantCapture = false;
+					if (m_Cancelled)
 					{
 						return -1;
 					}
 				}
-				SnapshotData data = Replay(ms < 0 ? long.MaxValue : ms * s_TicksPerSecond / 1000, true);
+				SnapshotData data = Replay(ms < 0 ? long.MaxValue : ms * m_TicksPerSecond / 1000, true);
 				return data == null ? -1 : AddSnapshot(data);
 			}
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
@@ -902,13 +902,13 @@ internal partial class Module1
 	{
 		try
 		{
-			s_WantCapture = true;
-			s_Client.GetStream().WriteByte(RequestCapture);
+			m_WantCapture = true;
+			m_Client.GetStream().WriteByte(RequestCapture);
 			return true;
 		}
 		catch (Exception)
 		{
-			s_WantCapture = false;
+			m_WantCapture = false;
 			return false;
 		}
 	}
@@ -924,21 +924,21 @@ internal partial class Module1
 		{
 			if (report && (i & 1023) == 0)
 			{
-				if (s_Cancelled)
+				if (m_Cancelled)
 				{
 					return null;
 				}
-				s_Progress = (int)(100L * i / Math.Max(1, s_Events.Count));
+				m_Progress = (int)(100L * i / Math.Max(1, m_Events.Count));
 			}
-			if (i == s_Events.Count || s_Events[i].m_Time > time)
+			if (i == m_Events.Count || m_Events[i].m_Time > time)
 			{
 				break;
 			}
-			Apply(s_Events[i], live, pages);
+			Apply(m_Events[i], live, pages);
 		}
 		SnapshotData data = new SnapshotData();
-		data.m_Time = Math.Min(time, s_CurTime);
-		data.m_Shutdown = s_Shutdown && time == long.MaxValue;
+		data.m_Time = Math.Min(time, m_CurTime);
+		data.m_Shutdown = m_Shutdown && time == long.MaxValue;
 		data.m_Allocs = new List<Alloc>(live.Values);
 		data.m_Pages = pages;
 		return data;
@@ -947,37 +947,37 @@ internal partial class Module1
 	static unsafe int AddSnapshot(SnapshotData data)
 	{
 		IntPtr snapshot = Marshal.AllocHGlobal(sizeof(ElroTia.MemPro.Snapshot));
-		((ElroTia.MemPro.Snapshot*)snapshot)->m_UniqueID = ++s_NextID;
+		((ElroTia.MemPro.Snapshot*)snapshot)->m_UniqueID = ++m_NextID;
 		if (data.m_Name == null)
 		{
-			data.m_Name = "Snapshot " + (s_Snapshots.Count + 1);
+			data.m_Name = "Snapshot " + (m_Snapshots.Count + 1);
 		}
-		s_SnapshotData[s_NextID] = data;
-		s_Snapshots.Add(snapshot);
-		return s_Snapshots.Count - 1;
+		m_SnapshotData[m_NextID] = data;
+		m_Snapshots.Add(snapshot);
+		return m_Snapshots.Count - 1;
 	}
 
 	internal unsafe static SnapshotData GetSnapshotData(ElroTia.MemPro.Snapshot* snapshot)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_SnapshotData[snapshot->m_UniqueID];
+			return m_SnapshotData[snapshot->m_UniqueID];
 		}
 	}
 
 	internal static int GetSnapshotCount()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_Snapshots.Count;
+			return m_Snapshots.Count;
 		}
 	}
 
 	internal unsafe static ElroTia.MemPro.Snapshot* GetSnapshot(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return (ElroTia.MemPro.Snapshot*)s_Snapshots[index];
+			return (ElroTia.MemPro.Snapshot*)m_Snapshots[index];
 		}
 	}
 
@@ -995,10 +995,10 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static ElroTia.MemPro.Snapshot* DiffSnapshots(ElroTia.MemPro.Snapshot* a, ElroTia.MemPro.Snapshot* b)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			SnapshotData data_a = s_SnapshotData[a->m_UniqueID];
-			SnapshotData data_b = s_SnapshotData[b->m_UniqueID];
+			SnapshotData data_a = m_SnapshotData[a->m_UniqueID];
+			SnapshotData data_b = m_SnapshotData[b->m_UniqueID];
 			HashSet<KeyValuePair<ulong, long>> in_b = new HashSet<KeyValuePair<ulong, long>>();
 			foreach (Alloc alloc in data_b.m_Allocs)
 			{
@@ -1009,7 +1009,7 @@ internal partial class Module1
 			diff.m_Time = data_a.m_Time;
 			diff.m_Allocs = data_a.m_Allocs.FindAll(alloc => !in_b.Contains(new KeyValuePair<ulong, long>(alloc.Addr, alloc.Time)));
 			diff.m_Pages = data_a.m_Pages;
-			return (ElroTia.MemPro.Snapshot*)s_Snapshots[AddSnapshot(diff)];
+			return (ElroTia.MemPro.Snapshot*)m_Snapshots[AddSnapshot(diff)];
 		}
 	}
 
@@ -1022,9 +1022,9 @@ internal partial class Module1
 	/// </summary>
 	internal static void ResetStateB()
 	{
-		s_Progress = 0;
-		s_Finished = false;
-		s_Cancelled = false;
+		m_Progress = 0;
+		m_Finished = false;
+		m_Cancelled = false;
 	}
 
 	/// <summary>
@@ -1032,22 +1032,22 @@ internal partial class Module1
 	/// </summary>
 	internal static void ResetStateA()
 	{
-		s_Cancelled = true;
+		m_Cancelled = true;
 	}
 
 	internal static bool IsEmptyState()
 	{
-		return s_Cancelled;
+		return m_Cancelled;
 	}
 
 	internal static bool IsStateEnabled()
 	{
-		return s_Finished;
+		return m_Finished;
 	}
 
 	internal static int GetStateCode()
 	{
-		return s_Progress;
+		return m_Progress;
 	}
 
 	#endregion

@@ -12,13 +12,13 @@ internal partial class Module1
 	const int LeakSpans = 10;
 
 	// Each history's allocations and frees (true) in the order they were recorded.
-	static Dictionary<int, List<KeyValuePair<Alloc, bool>>> s_Histories = new Dictionary<int, List<KeyValuePair<Alloc, bool>>>();
-	static ulong s_HistoryMin, s_HistoryMax;
+	static Dictionary<int, List<KeyValuePair<Alloc, bool>>> m_Histories = new Dictionary<int, List<KeyValuePair<Alloc, bool>>>();
+	static ulong m_HistoryMin, m_HistoryMax;
 
 	static void ResetHistory()
 	{
-		s_HistoryMin = 0;
-		s_HistoryMax = ulong.MaxValue;
+		m_HistoryMin = 0;
+		m_HistoryMax = ulong.MaxValue;
 	}
 
 	/// <summary>
@@ -26,18 +26,18 @@ internal partial class Module1
 	/// </summary>
 	internal static bool IsFlagSet()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_Events.Count != 0;
+			return m_Events.Count != 0;
 		}
 	}
 
 	internal static ulong GetSnapshotMemoryCaptureSize()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			ulong size = 0;
-			foreach (SnapshotData data in s_SnapshotData.Values)
+			foreach (SnapshotData data in m_SnapshotData.Values)
 			{
 				if (data.m_Capture != null)
 				{
@@ -69,9 +69,9 @@ internal partial class Module1
 
 	internal unsafe static Dictionary<int, List<Alloc>> GetAllocsByCallstack(ElroTia.MemPro.Snapshot* snapshot)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return GroupByCallstack(s_SnapshotData[snapshot->m_UniqueID].m_Allocs);
+			return GroupByCallstack(m_SnapshotData[snapshot->m_UniqueID].m_Allocs);
 		}
 	}
 
@@ -108,9 +108,9 @@ internal partial class Module1
 			byte[] bytes;
 			if (data.m_Capture.m_Blocks.TryGetValue(starts[index], out bytes))
 			{
-				for (int offset = 0; offset + s_PointerSize <= bytes.Length; offset += s_PointerSize)
+				for (int offset = 0; offset + m_PointerSize <= bytes.Length; offset += m_PointerSize)
 				{
-					pointers.Push(s_PointerSize == 8 ? BitConverter.ToUInt64(bytes, offset) : BitConverter.ToUInt32(bytes, offset));
+					pointers.Push(m_PointerSize == 8 ? BitConverter.ToUInt64(bytes, offset) : BitConverter.ToUInt32(bytes, offset));
 				}
 			}
 		}
@@ -134,18 +134,18 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
 				graphs.Clear();
-				SnapshotData data = s_SnapshotData[snapshot->m_UniqueID];
+				SnapshotData data = m_SnapshotData[snapshot->m_UniqueID];
 				HashSet<ulong> unreferenced = (flags & LeakFlags.MarkReachable) != 0 ? FindUnreferenced(data) : new HashSet<ulong>();
 				List<Regex> exclude = new List<string>(filters).ConvertAll(filter => Wildcard(filter.Contains("*") ? filter : "*" + filter + "*"));
 				Dictionary<int, List<Alloc>> stacks = GroupByCallstack(data.m_Allocs);
 				int done = 0;
 				foreach (KeyValuePair<int, List<Alloc>> stack in stacks)
 				{
-					s_Progress = 100 * done++ / stacks.Count;
-					if (!Array.Exists(s_Stacks[stack.Key], addr => Matches(exclude, Symbol(addr))))
+					m_Progress = 100 * done++ / stacks.Count;
+					if (!Array.Exists(m_Stacks[stack.Key], addr => Matches(exclude, Symbol(addr))))
 					{
 						CallstackGraph graph = ScoreCallstack(stack.Key, stack.Value, data.m_Time, unreferenced, flags);
 						if (graph.m_UnreferencedAllocCount != 0 || graph.m_SuspectLeakCondifence >= min_score)
@@ -159,7 +159,7 @@ internal partial class Module1
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
@@ -219,10 +219,10 @@ internal partial class Module1
 
 	internal unsafe static List<Page> GetPages(ElroTia.MemPro.Snapshot* snapshot)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			SnapshotData data = s_SnapshotData[snapshot->m_UniqueID];
-			ulong page_size = (ulong)s_PageSize;
+			SnapshotData data = m_SnapshotData[snapshot->m_UniqueID];
+			ulong page_size = (ulong)m_PageSize;
 			Dictionary<ulong, List<Alloc>> on_page = new Dictionary<ulong, List<Alloc>>();
 			foreach (Alloc alloc in data.m_Allocs)
 			{
@@ -264,11 +264,11 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static ElroTia.MemPro.History* CreateHistory(ulong start, ulong end)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			List<KeyValuePair<Alloc, bool>> data = new List<KeyValuePair<Alloc, bool>>();
 			Dictionary<ulong, Alloc> live = new Dictionary<ulong, Alloc>();
-			foreach (Event e in s_Events)
+			foreach (Event e in m_Events)
 			{
 				Alloc freed = e.m_Kind != MsgPages ? Apply(e, live, null) : null;
 				if (e.m_Kind == MsgPages || e.m_Addr < start || e.m_Addr >= end)
@@ -285,10 +285,10 @@ internal partial class Module1
 				}
 			}
 			ElroTia.MemPro.History* history = (ElroTia.MemPro.History*)Marshal.AllocHGlobal(sizeof(ElroTia.MemPro.History));
-			history->m_ID = ++s_NextID;
+			history->m_ID = ++m_NextID;
 			history->m_MinAddr = start;
 			history->m_MaxAddr = end;
-			s_Histories[history->m_ID] = data;
+			m_Histories[history->m_ID] = data;
 			return history;
 		}
 	}
@@ -298,9 +298,9 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void xc(ElroTia.MemPro.History* history)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_Histories.Remove(history->m_ID);
+			m_Histories.Remove(history->m_ID);
 		}
 	}
 
@@ -314,18 +314,18 @@ internal partial class Module1
 	/// </summary>
 	internal static void SetHistoryRange(ulong min_addr, ulong max_addr)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_HistoryMin = min_addr;
-			s_HistoryMax = max_addr;
+			m_HistoryMin = min_addr;
+			m_HistoryMax = max_addr;
 		}
 	}
 
 	internal unsafe static List<KeyValuePair<Alloc, bool>> GetHistoryEvents(ElroTia.MemPro.History* history)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_Histories[history->m_ID].FindAll(e => e.Key.Addr >= s_HistoryMin && e.Key.Addr < s_HistoryMax);
+			return m_Histories[history->m_ID].FindAll(e => e.Key.Addr >= m_HistoryMin && e.Key.Addr < m_HistoryMax);
 		}
 	}
 }

@@ -35,28 +35,28 @@ internal partial class Module1
 		public int m_Line;
 	}
 
-	static List<string> s_SymbolPaths = new List<string>();
-	static List<string> s_SourcePaths = new List<string>();
-	static List<Regex> s_Filters = new List<Regex>();
-	static List<ModuleData> s_Modules;
-	static Dictionary<ulong, string> s_Symbols;
-	static Dictionary<int, string> s_TypeNames;
-	static bool s_SymbolFilesLoaded;
-	static string s_AllocsSource;
-	static ReadResult s_ReadResult;
+	static List<string> m_SymbolPaths = new List<string>();
+	static List<string> m_SourcePaths = new List<string>();
+	static List<Regex> m_Filters = new List<Regex>();
+	static List<ModuleData> m_Modules;
+	static Dictionary<ulong, string> m_Symbols;
+	static Dictionary<int, string> m_TypeNames;
+	static bool m_SymbolFilesLoaded;
+	static string m_AllocsSource;
+	static ReadResult m_ReadResult;
 
 	static void ResetSymbols()
 	{
-		s_Modules = new List<ModuleData>();
-		s_Symbols = new Dictionary<ulong, string>();
-		s_TypeNames = new Dictionary<int, string>();
-		s_SymbolFilesLoaded = false;
-		s_AllocsSource = null;
+		m_Modules = new List<ModuleData>();
+		m_Symbols = new Dictionary<ulong, string>();
+		m_TypeNames = new Dictionary<int, string>();
+		m_SymbolFilesLoaded = false;
+		m_AllocsSource = null;
 	}
 
 	static void CheckCancelled()
 	{
-		if (s_Cancelled)
+		if (m_Cancelled)
 		{
 			throw new OperationCanceledException();
 		}
@@ -64,7 +64,7 @@ internal partial class Module1
 
 	static string LocalFolder()
 	{
-		return s_UserLocalFolder != null ? s_UserLocalFolder : Path.GetTempPath();
+		return m_UserLocalFolder != null ? m_UserLocalFolder : Path.GetTempPath();
 	}
 
 	#region Callstacks and symbols
@@ -72,15 +72,15 @@ internal partial class Module1
 	static ModuleData AddModule(string path, ulong base_addr, ulong size)
 	{
 		// Unpacking a saved session's allocs meets the modules it already read.
-		ModuleData module = s_Modules.Find(m => m.m_Path == path && m.m_Base == base_addr);
+		ModuleData module = m_Modules.Find(m => m.m_Path == path && m.m_Base == base_addr);
 		if (module == null)
 		{
 			module = new ModuleData();
 			module.m_Path = path;
 			module.m_Base = base_addr;
 			module.m_Size = size;
-			s_Modules.Add(module);
-			s_SymbolFilesLoaded = false;
+			m_Modules.Add(module);
+			m_SymbolFilesLoaded = false;
 		}
 		return module;
 	}
@@ -89,25 +89,25 @@ internal partial class Module1
 	{
 		string key = string.Join(",", frames);
 		int id;
-		if (!s_StackIDs.TryGetValue(key, out id))
+		if (!m_StackIDs.TryGetValue(key, out id))
 		{
-			id = s_Stacks.Count;
-			s_Stacks.Add(frames);
-			s_StackIDs[key] = id;
+			id = m_Stacks.Count;
+			m_Stacks.Add(frames);
+			m_StackIDs[key] = id;
 		}
 		return id;
 	}
 
 	internal unsafe static ElroTia.MemPro.Callstack* GetCallstack(int index)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			IntPtr callstack;
-			if (!s_NativeStacks.TryGetValue(index, out callstack))
+			if (!m_NativeStacks.TryGetValue(index, out callstack))
 			{
 				callstack = Marshal.AllocHGlobal(sizeof(ElroTia.MemPro.Callstack));
 				((ElroTia.MemPro.Callstack*)callstack)->m_ID = index;
-				s_NativeStacks[index] = callstack;
+				m_NativeStacks[index] = callstack;
 			}
 			return (ElroTia.MemPro.Callstack*)callstack;
 		}
@@ -115,18 +115,18 @@ internal partial class Module1
 
 	internal static void GetCallstackFrames(int id, out ulong[] addresses, out string[] symbols, out string type_name)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			List<ulong> frames = VisibleFrames(id);
 			addresses = frames.ToArray();
 			symbols = frames.ConvertAll(Symbol).ToArray();
-			s_TypeNames.TryGetValue(id, out type_name);
+			m_TypeNames.TryGetValue(id, out type_name);
 		}
 	}
 
 	static List<ulong> VisibleFrames(int id)
 	{
-		return new List<ulong>(s_Stacks[id]).FindAll(addr => !Matches(s_Filters, FunctionName(Symbol(addr))));
+		return new List<ulong>(m_Stacks[id]).FindAll(addr => !Matches(m_Filters, FunctionName(Symbol(addr))));
 	}
 
 	/// <summary>
@@ -135,7 +135,7 @@ internal partial class Module1
 	static string Symbol(ulong addr)
 	{
 		string symbol;
-		return s_Symbols.TryGetValue(addr, out symbol) ? symbol : "0x" + addr.ToString("X");
+		return m_Symbols.TryGetValue(addr, out symbol) ? symbol : "0x" + addr.ToString("X");
 	}
 
 	static string FunctionName(string symbol)
@@ -156,26 +156,26 @@ internal partial class Module1
 
 	internal static void SetCallstackFilters(IEnumerable<string> filters)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_Filters = new List<string>(filters).ConvertAll(Wildcard);
+			m_Filters = new List<string>(filters).ConvertAll(Wildcard);
 		}
 	}
 
 	internal static void SetSymbolPaths(IEnumerable<string> paths)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_SymbolPaths = new List<string>(paths);
-			s_SymbolFilesLoaded = false;
+			m_SymbolPaths = new List<string>(paths);
+			m_SymbolFilesLoaded = false;
 		}
 	}
 
 	internal static void SetSourceFilePaths(IEnumerable<string> paths)
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_SourcePaths = new List<string>(paths);
+			m_SourcePaths = new List<string>(paths);
 		}
 	}
 
@@ -185,7 +185,7 @@ internal partial class Module1
 	static string FindSymbolFile(ModuleData module)
 	{
 		string name = Path.GetFileNameWithoutExtension(module.m_Path) + ".sym";
-		foreach (string dir in s_SymbolPaths)
+		foreach (string dir in m_SymbolPaths)
 		{
 			string file = Path.Combine(dir, name);
 			if (File.Exists(file))
@@ -230,10 +230,10 @@ internal partial class Module1
 
 	static void LoadModules(ref string error)
 	{
-		for (int i = 0; i < s_Modules.Count; ++i)
+		for (int i = 0; i < m_Modules.Count; ++i)
 		{
-			s_Progress = 50 * i / s_Modules.Count;
-			ModuleData module = s_Modules[i];
+			m_Progress = 50 * i / m_Modules.Count;
+			ModuleData module = m_Modules[i];
 			if (module.m_Lines != null)
 			{
 				continue;
@@ -254,21 +254,21 @@ internal partial class Module1
 				error += "Failed to read the symbol file " + file + "\n";
 			}
 		}
-		s_SymbolFilesLoaded = true;
+		m_SymbolFilesLoaded = true;
 	}
 
 	internal static void LoadSymbolFiles(ref string error)
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
 				LoadModules(ref error);
 			}
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
@@ -276,18 +276,18 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
 				LoadModules(ref error);
-				for (int i = 0; i < s_Stacks.Count; ++i)
+				for (int i = 0; i < m_Stacks.Count; ++i)
 				{
-					s_Progress = 50 + 50 * i / s_Stacks.Count;
-					foreach (ulong addr in s_Stacks[i])
+					m_Progress = 50 + 50 * i / m_Stacks.Count;
+					foreach (ulong addr in m_Stacks[i])
 					{
-						string symbol = s_Symbols.ContainsKey(addr) ? null : Resolve(addr);
+						string symbol = m_Symbols.ContainsKey(addr) ? null : Resolve(addr);
 						if (symbol != null)
 						{
-							s_Symbols[addr] = symbol;
+							m_Symbols[addr] = symbol;
 						}
 					}
 				}
@@ -295,13 +295,13 @@ internal partial class Module1
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
 	static string Resolve(ulong addr)
 	{
-		foreach (ModuleData module in s_Modules)
+		foreach (ModuleData module in m_Modules)
 		{
 			if (module.m_Lines == null || addr < module.m_Base || addr >= module.m_Base + module.m_Size)
 			{
@@ -334,7 +334,7 @@ internal partial class Module1
 
 	static string SourceFile(string file)
 	{
-		foreach (string dir in s_SourcePaths)
+		foreach (string dir in m_SourcePaths)
 		{
 			string path = Path.Combine(dir, file);
 			if (File.Exists(path))
@@ -347,7 +347,7 @@ internal partial class Module1
 
 	internal static bool AreSymbolFilesLoaded()
 	{
-		return s_SymbolFilesLoaded;
+		return m_SymbolFilesLoaded;
 	}
 
 	/// <summary>
@@ -355,18 +355,18 @@ internal partial class Module1
 	/// </summary>
 	internal static int GetProcessCount()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			return s_Modules.FindAll(m => m.m_Lines != null).Count;
+			return m_Modules.FindAll(m => m.m_Lines != null).Count;
 		}
 	}
 
 	internal static ulong GetSymbolFileFilesSizes()
 	{
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			ulong size = 0;
-			foreach (ModuleData module in s_Modules)
+			foreach (ModuleData module in m_Modules)
 			{
 				size += module.m_SymbolText != null ? (ulong)Encoding.UTF8.GetByteCount(module.m_SymbolText) : 0;
 			}
@@ -383,21 +383,21 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
-				for (int id = 0; id < s_Stacks.Count; ++id)
+				for (int id = 0; id < m_Stacks.Count; ++id)
 				{
-					s_Progress = 100 * id / s_Stacks.Count;
+					m_Progress = 100 * id / m_Stacks.Count;
 					List<ulong> frames = VisibleFrames(id);
 					string function = frames.Count != 0 ? FunctionName(Symbol(frames[0])) : "";
 					int index = function.LastIndexOf("::");
-					s_TypeNames[id] = index > 0 ? function.Substring(0, index) : "Unknown";
+					m_TypeNames[id] = index > 0 ? function.Substring(0, index) : "Unknown";
 				}
 			}
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
@@ -410,7 +410,7 @@ internal partial class Module1
 	/// </summary>
 	internal static ReadResult ReadMemoryResult()
 	{
-		return s_ReadResult;
+		return m_ReadResult;
 	}
 
 	static void WriteSection(BinaryWriter writer, Action<BinaryWriter> write)
@@ -441,27 +441,27 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
 				using (BinaryWriter writer = new BinaryWriter(File.Create(path)))
 				{
 					writer.Write(FileMagic);
 					writer.Write(FileVersion);
 					writer.Write(IntPtr.Size);
-					writer.Write(s_TicksPerSecond);
-					writer.Write(s_StartTime);
-					writer.Write(s_CurTime);
-					writer.Write(s_PageSize);
-					writer.Write(s_PointerSize);
-					writer.Write(s_Shutdown);
-					writer.Write(s_HasPageData);
+					writer.Write(m_TicksPerSecond);
+					writer.Write(m_StartTime);
+					writer.Write(m_CurTime);
+					writer.Write(m_PageSize);
+					writer.Write(m_PointerSize);
+					writer.Write(m_Shutdown);
+					writer.Write(m_HasPageData);
 					WriteSection(writer, w => WriteSymbols(w, embed_pdbs));
 					WriteSection(writer, w => WriteSnapshots(w, embed_memory_capture));
-					bool embed = embed_allocs && s_AllocsSource != null && File.Exists(s_AllocsSource);
+					bool embed = embed_allocs && m_AllocsSource != null && File.Exists(m_AllocsSource);
 					writer.Write(embed);
 					if (embed)
 					{
-						byte[] allocs = File.ReadAllBytes(s_AllocsSource);
+						byte[] allocs = File.ReadAllBytes(m_AllocsSource);
 						WriteSection(writer, w => w.Write(allocs));
 					}
 				}
@@ -475,14 +475,14 @@ internal partial class Module1
 		}
 		finally
 		{
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
 	static void WriteSymbols(BinaryWriter writer, bool embed_pdbs)
 	{
-		writer.Write(s_Modules.Count);
-		foreach (ModuleData module in s_Modules)
+		writer.Write(m_Modules.Count);
+		foreach (ModuleData module in m_Modules)
 		{
 			writer.Write(module.m_Path);
 			writer.Write(module.m_Base);
@@ -493,14 +493,14 @@ internal partial class Module1
 				writer.Write(module.m_SymbolText);
 			}
 		}
-		writer.Write(s_Symbols.Count);
-		foreach (KeyValuePair<ulong, string> symbol in s_Symbols)
+		writer.Write(m_Symbols.Count);
+		foreach (KeyValuePair<ulong, string> symbol in m_Symbols)
 		{
 			writer.Write(symbol.Key);
 			writer.Write(symbol.Value);
 		}
-		writer.Write(s_TypeNames.Count);
-		foreach (KeyValuePair<int, string> type_name in s_TypeNames)
+		writer.Write(m_TypeNames.Count);
+		foreach (KeyValuePair<int, string> type_name in m_TypeNames)
 		{
 			writer.Write(type_name.Key);
 			writer.Write(type_name.Value);
@@ -527,28 +527,28 @@ internal partial class Module1
 		int symbol_count = reader.ReadInt32();
 		for (int i = 0; i < symbol_count; ++i)
 		{
-			s_Symbols[reader.ReadUInt64()] = reader.ReadString();
+			m_Symbols[reader.ReadUInt64()] = reader.ReadString();
 		}
 		int type_count = reader.ReadInt32();
 		for (int i = 0; i < type_count; ++i)
 		{
-			s_TypeNames[reader.ReadInt32()] = reader.ReadString();
+			m_TypeNames[reader.ReadInt32()] = reader.ReadString();
 		}
-		s_SymbolFilesLoaded = all_loaded;
+		m_SymbolFilesLoaded = all_loaded;
 	}
 
 	static void WriteSnapshots(BinaryWriter writer, bool embed_memory_capture)
 	{
-		writer.Write(s_Stacks.Count);
-		foreach (ulong[] frames in s_Stacks)
+		writer.Write(m_Stacks.Count);
+		foreach (ulong[] frames in m_Stacks)
 		{
 			writer.Write(frames.Length);
 			Array.ForEach(frames, writer.Write);
 		}
-		writer.Write(s_Snapshots.Count);
-		foreach (IntPtr snapshot in s_Snapshots)
+		writer.Write(m_Snapshots.Count);
+		foreach (IntPtr snapshot in m_Snapshots)
 		{
-			SnapshotData data = s_SnapshotData[Marshal.ReadInt32(snapshot)];
+			SnapshotData data = m_SnapshotData[Marshal.ReadInt32(snapshot)];
 			writer.Write(data.m_Name);
 			writer.Write(data.m_Time);
 			writer.Write(data.m_Shutdown);
@@ -583,13 +583,13 @@ internal partial class Module1
 				}
 			}
 		}
-		writer.Write(s_GraphSamples.Count);
-		foreach (ulong[] sample in s_GraphSamples)
+		writer.Write(m_GraphSamples.Count);
+		foreach (ulong[] sample in m_GraphSamples)
 		{
 			Array.ForEach(sample, writer.Write);
 		}
-		writer.Write(s_VMemStats.Count);
-		foreach (VMemStats stats in s_VMemStats)
+		writer.Write(m_VMemStats.Count);
+		foreach (VMemStats stats in m_VMemStats)
 		{
 			writer.Write(stats.m_Time);
 			WriteHeaps(writer, Array.ConvertAll(stats.m_InternalHeaps, h => new KeyValuePair<int[], Stats>(new int[2], h.m_Stats)));
@@ -630,7 +630,7 @@ internal partial class Module1
 		for (int i = 0; i < snapshot_count; ++i)
 		{
 			CheckCancelled();
-			s_Progress = 100 * i / snapshot_count;
+			m_Progress = 100 * i / snapshot_count;
 			SnapshotData data = new SnapshotData();
 			data.m_Name = reader.ReadString();
 			data.m_Time = reader.ReadInt64();
@@ -646,7 +646,7 @@ internal partial class Module1
 				Event page = new Event();
 				page.m_Kind = MsgPages;
 				page.m_Addr = reader.ReadUInt64();
-				page.m_Size = (ulong)s_PageSize;
+				page.m_Size = (ulong)m_PageSize;
 				page.m_StackID = reader.ReadInt32();
 				page.m_Type = reader.ReadInt32();
 				page.m_Protection = reader.ReadUInt32();
@@ -661,12 +661,12 @@ internal partial class Module1
 		int sample_count = reader.ReadInt32();
 		for (int i = 0; i < sample_count; ++i)
 		{
-			s_GraphSamples.Add(new ulong[] { reader.ReadUInt64(), reader.ReadUInt64(), reader.ReadUInt64() });
+			m_GraphSamples.Add(new ulong[] { reader.ReadUInt64(), reader.ReadUInt64(), reader.ReadUInt64() });
 		}
 		int stats_count = reader.ReadInt32();
 		for (int i = 0; i < stats_count; ++i)
 		{
-			s_VMemStats.Add(ReadVMemStats(reader, reader.ReadInt64()));
+			m_VMemStats.Add(ReadVMemStats(reader, reader.ReadInt64()));
 		}
 	}
 
@@ -675,29 +675,29 @@ internal partial class Module1
 	/// </summary>
 	internal static void ReadSession(string path)
 	{
-		s_ReadResult = ReadResult.Ok;
+		m_ReadResult = ReadResult.Ok;
 		try
 		{
 			ResetStateD();
-			s_ReadResult = path.ToLower().EndsWith(".mempro_dump") ? ReplayDump(path) : ReadMemProFile(path);
+			m_ReadResult = path.ToLower().EndsWith(".mempro_dump") ? ReplayDump(path) : ReadMemProFile(path);
 		}
 		catch (OperationCanceledException)
 		{
-			s_ReadResult = ReadResult.Cancelled;
+			m_ReadResult = ReadResult.Cancelled;
 		}
 		catch (Exception error)
 		{
 			DebugLog(error.ToString());
-			s_ReadResult = ReadResult.FailedToOpenFile;
+			m_ReadResult = ReadResult.FailedToOpenFile;
 		}
 		finally
 		{
-			s_Unpacking = false;
-			if (s_ReadResult != ReadResult.Ok)
+			m_Unpacking = false;
+			if (m_ReadResult != ReadResult.Ok)
 			{
 				ResetStateD();
 			}
-			s_Finished = true;
+			m_Finished = true;
 		}
 	}
 
@@ -718,13 +718,13 @@ internal partial class Module1
 			{
 				return ReadResult.FailedBecauseWrongBitness;
 			}
-			s_TicksPerSecond = reader.ReadInt64();
-			s_StartTime = reader.ReadInt64();
-			s_CurTime = reader.ReadInt64();
-			s_PageSize = reader.ReadInt32();
-			s_PointerSize = reader.ReadInt32();
-			s_Shutdown = reader.ReadBoolean();
-			s_HasPageData = reader.ReadBoolean();
+			m_TicksPerSecond = reader.ReadInt64();
+			m_StartTime = reader.ReadInt64();
+			m_CurTime = reader.ReadInt64();
+			m_PageSize = reader.ReadInt32();
+			m_PointerSize = reader.ReadInt32();
+			m_Shutdown = reader.ReadBoolean();
+			m_HasPageData = reader.ReadBoolean();
 			symbols = ReadSection(reader);
 			snapshots = ReadSection(reader);
 			if (reader.ReadBoolean())
@@ -732,7 +732,7 @@ internal partial class Module1
 				allocs = ReadSection(reader);
 			}
 		}
-		lock (s_Lock)
+		lock (m_Lock)
 		{
 			try
 			{
@@ -750,7 +750,7 @@ internal partial class Module1
 			return ReadResult.Ok;
 		}
 		// The embedded allocs file is unpacked to the allocs path and replayed for the session's events.
-		string file = s_AllocsFilename != null ? s_AllocsFilename : Path.Combine(LocalFolder(), "MemPro.mempro_dump");
+		string file = m_AllocsFilename != null ? m_AllocsFilename : Path.Combine(LocalFolder(), "MemPro.mempro_dump");
 		try
 		{
 			File.WriteAllBytes(file, allocs.ReadBytes((int)allocs.BaseStream.Length));
@@ -760,7 +760,7 @@ internal partial class Module1
 			Log("Failed to unpack the allocs file to " + file + ": " + error.Message);
 			return ReadResult.FailedToUnpackAllocs;
 		}
-		s_Unpacking = true;
+		m_Unpacking = true;
 		return ReplayDump(file);
 	}
 
@@ -782,7 +782,7 @@ internal partial class Module1
 				while (file.Position < file.Length && ProcessMessage(reader))
 				{
 					CheckCancelled();
-					s_Progress = (int)(100 * file.Position / file.Length);
+					m_Progress = (int)(100 * file.Position / file.Length);
 				}
 			}
 			catch (OperationCanceledException)
@@ -795,10 +795,10 @@ internal partial class Module1
 				return ReadResult.FailedToUnpackAllocs;
 			}
 		}
-		lock (s_Lock)
+		lock (m_Lock)
 		{
-			s_AllocsSource = path;
-			if (!s_Unpacking)
+			m_AllocsSource = path;
+			if (!m_Unpacking)
 			{
 				AddSnapshot(Replay(long.MaxValue, false));
 			}
@@ -812,11 +812,11 @@ internal partial class Module1
 	{
 		try
 		{
-			lock (s_Lock)
+			lock (m_Lock)
 			{
 				// Each function counts an allocation once, however often it is on its callstack.
 				Dictionary<string, ulong[]> functions = new Dictionary<string, ulong[]>();
-				List<Alloc> allocs = s_Snapshots.Count != 0 ? s_SnapshotData[Marshal.ReadInt32(s_Snapshots[s_Snapshots.Count - 1])].m_Allocs : new List<Alloc>();
+				List<Alloc> allocs = m_Snapshots.Count != 0 ? m_SnapshotData[Marshal.ReadInt32(m_Snapshots[m_Snapshots.Count - 1])].m_Allocs : new List<Alloc>();
 				foreach (Alloc alloc in allocs)
 				{
 					HashSet<string> counted = new HashSet<string>();

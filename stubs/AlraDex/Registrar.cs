@@ -20,7 +20,6 @@ namespace ElroTia.AlraDex
 		private int m_DemoLength;
 		private int m_MaxVerifyFailDays;
 		private string m_FirstUseFilename;
-		private bool m_RegisterUsingGUID;
 		private CallbackLog m_Log;
 		private bool m_Installed;
 		private DateTime m_FirstUse;
@@ -44,7 +43,6 @@ namespace ElroTia.AlraDex
 			m_DemoLength = demo_length;
 			m_MaxVerifyFailDays = max_verify_fail_days;
 			m_FirstUseFilename = Path.Combine(data_folder, "ElroTiaReg", product_name + ".first_use");
-			m_RegisterUsingGUID = register_using_guid;
 			m_Log = log;
 		}
 
@@ -111,9 +109,11 @@ namespace ElroTia.AlraDex
 			m_Log.Write("ElroTiaReg: Destroy\n");
 		}
 
+		/// <summary>
+		/// How a registration would identify the machine; nothing registers here.
+		/// </summary>
 		public void SetRegisterUsingGUID(bool register_using_guid)
 		{
-			m_RegisterUsingGUID = register_using_guid;
 		}
 
 		public bool Installed => m_Installed;

@@ -56,7 +56,7 @@ namespace BurnHost
 			for (int i = 0; i < args.Length; i++)
 			{
 				string arg = args[i].TrimStart('-', '/').ToLowerInvariant();
-				if (arg == "quiet" || arg == "q" || arg == "silent" || arg == "s")
+				if (arg == "quiet")
 					display = Display.None;
 				else if (arg == "passive")
 					display = Display.Passive;

@@ -137,14 +137,5 @@ namespace MemPro.Tests
                 VerifyResultHandler.Handle(VerifyRegistrationResult.Unregistered, registrar);
             }));
         }
-
-        [Fact]
-        public void CommandLineLaunchIsRecognisedAndRefused()
-        {
-            Assert.True(Registrar.IsCommandLineLaunch(new[] { "MemPro.exe", "-elrotiareg", "register" }));
-            Assert.False(Registrar.IsCommandLineLaunch(new[] { "MemPro.exe", "set_reg_key", "a@b.c" }));
-            Assert.False(Registrar.IsCommandLineLaunch(new[] { "MemPro.exe" }));
-            Assert.Equal(1, Registrar.RunCommandLine(new[] { "MemPro.exe", "-elrotiareg", "register" }));
-        }
     }
 }

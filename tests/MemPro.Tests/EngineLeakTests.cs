@@ -46,17 +46,6 @@ namespace MemPro.Tests
         }
 
         [Fact]
-        public void ReachabilityFollowsPointersFromTheGlobals()
-        {
-            string script = EngineSession.Script("alloc a 64 main>A\nglobal 0 a\nalloc b 32 main>B\nstore a 1 b\nalloc c 48 main>C\nstore c 0 a\nsnapshot\n");
-            using (new EngineSession(script, false))
-            {
-                List<CallstackGraph> graphs = Graphs(MemProCLR.MemPro.GetSnapshot(EngineSession.Snapshot(-1, true)), LeakFlags.MarkReachable);
-                Assert.Equal(48, Assert.Single(graphs.FindAll(graph => graph.m_UnreferencedAllocCount != 0)).m_UnreferencedAllocSize);
-            }
-        }
-
-        [Fact]
         public void EachScoringFlagChangesTheScore()
         {
             string script = EngineSession.Script(

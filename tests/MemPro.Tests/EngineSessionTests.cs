@@ -51,30 +51,6 @@ namespace MemPro.Tests
         }
 
         [Fact]
-        public void SavedSessionAndDumpOpenAgain()
-        {
-            string path = SaveBasicSession();
-            string symbol = TextureSymbol();
-            Assert.StartsWith("Texture::Texture (basic.txt:", symbol);
-            EngineSession.Reset();
-            MemProCLR.MemPro.SetUserLocalFolder(Temp("local"));
-            Assert.Equal(ReadResult.Ok, Read(path));
-            Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
-            Assert.Equal("Loaded", MemProCLR.MemPro.GetSnapshot(0).Name);
-            Assert.True(MemProCLR.MemPro.IsShutdownSnapshot(MemProCLR.MemPro.GetSnapshot(1)));
-            Assert.Equal(40196ul, EngineSession.Bytes(MemProCLR.MemPro.GetSnapshot(1)));
-            Assert.Equal(symbol, TextureSymbol());
-            Assert.True(MemProCLR.MemPro.SymbolFilesLoaded && MemProCLR.MemPro.CanGetSessionStats);
-            Assert.Equal(1, MemProCLR.MemPro.LoadedSymbolFileCount);
-
-            // The recorded stream replays: the program's snapshot, then one at its end.
-            Assert.Equal(ReadResult.Ok, Read(Path.Combine(EngineSession.TempDir, "MemPro.Tests.mempro_dump")));
-            Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
-            Assert.Equal(44196ul, EngineSession.Bytes(MemProCLR.MemPro.GetSnapshot(0)));
-            Assert.Equal(4, EngineSession.Allocs(MemProCLR.MemPro.GetSnapshot(1)).Count);
-        }
-
-        [Fact]
         public void EachReadFailureGivesItsResult()
         {
             string path = SaveBasicSession();

@@ -72,7 +72,7 @@ namespace MemPro.Tests
             Assert.Equal(new[] { "p", "c", "q" }, Names(grid.VisibleRows));
             grid.LeftDown(60, 2); // the text of the first row only selects it
             Assert.True(parent.Expanded);
-            grid.Press(Keys.Left);
+            grid.LeftDown(6, 2);
             Assert.Equal(new[] { "p", "q" }, Names(grid.VisibleRows));
 
             grid.ScrollIntoView(grandchild);

@@ -282,6 +282,10 @@ namespace MemPro.Tests
 				Connect(form, LiveScript);
 				Assert.Equal(new[] { "MessageBoxForm: : Please disconnect before saving." }, Dialogs(() => Get<ToolStripMenuItem>(form, "saveToolStripMenuItem").PerformClick()));
 				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				// The snapshot comes back as it was saved: its name, time and figures.
+				Call(All<ListView>(SnapshotList(form)).Single(), "OnAfterLabelEdit", new LabelEditEventArgs(0, "Loaded"));
+				string[] saved = Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines;
+				Assert.Contains("Name: Loaded", saved);
 				List<string> seen = Dialogs(() => Get<ToolStripMenuItem>(form, "saveAsToolStripMenuItem").PerformClick(), dialog => SaveAs(dialog, session));
 				Assert.Single(seen);
 				Assert.True(File.Exists(session));
@@ -294,6 +298,7 @@ namespace MemPro.Tests
 				Assert.Empty(Dialogs(() => recent.PerformClick()));
 				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
 				Assert.Equal(0, SnapshotList(form).SelectedIndex);
+				Assert.Equal(saved, Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
 				Assert.True(Get<MemProButton>(form, "m_CallTreeButton").Enabled);
 
 				// The recorded stream replays as a connected session, from the Open dialog, once the
@@ -313,6 +318,7 @@ namespace MemPro.Tests
 				seen = Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), answer);
 				Assert.Equal(2, seen.Count);
 				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
+				Assert.Contains("Allocations: 2", Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
 				Assert.True(Get<bool>(form, "m_Connected"));
 
 				// A read error is told.

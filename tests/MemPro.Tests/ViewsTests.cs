@@ -68,7 +68,7 @@ namespace MemPro.Tests
 
         static string[] Texts(Row row)
         {
-            return row.Cells.ConvertAll(cell => cell.Text).ToArray();
+            return row.Cells.ConvertAll(cell => Cell.TextOf(cell.Value)).ToArray();
         }
 
         static Row Find(RowCollection rows, string name)
@@ -90,7 +90,7 @@ namespace MemPro.Tests
                 Assert.Equal(new[] { "2", "96 Bytes" }, Texts(Find(Find(main.Rows, "Parse").Rows, "Node::Node")).Skip(1));
 
                 session.Call("CycleToNextUnit");
-                Assert.Equal("43 K", main.Cells[2].Text);
+                Assert.Equal("43 K", Cell.TextOf(main.Cells[2].Value));
             }
         }
 
@@ -293,8 +293,8 @@ namespace MemPro.Tests
             {
                 HDataGrid grid = Grid(session.Show<VMemView>("ShowVMemView"));
                 Assert.Equal(new[] { "Internal", "Page", "FSA", "Coalesce", "Large" }, grid.Rows.Select(row => (string)row.Cells[0].Value));
-                Assert.Equal("4,196 Bytes", grid.Rows[3].Cells[1].Text);
-                Assert.Equal("40,000 Bytes", grid.Rows[4].Cells[1].Text);
+                Assert.Equal("4,196 Bytes", Cell.TextOf(grid.Rows[3].Cells[1].Value));
+                Assert.Equal("40,000 Bytes", Cell.TextOf(grid.Rows[4].Cells[1].Value));
             }
         }
 
