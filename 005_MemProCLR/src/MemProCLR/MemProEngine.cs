@@ -197,7 +197,7 @@ namespace MemProCLR
         /// The allocations made in the history's address range, oldest first, narrowed to the range
         /// MemPro.SetHistoryRange last set.
         /// </summary>
-        public unsafe List<Alloc> Allocs
+        public List<Alloc> Allocs
         {
             get
             {
