@@ -116,6 +116,11 @@ namespace Docker
             {
                 return;
             }
+            if (page.ContainsFocus)
+            {
+                // Mono's tab control fails to find its selected tab when the focus leaves with the removed page.
+                m_Tabs.Focus();
+            }
             m_Tabs.TabPages.Remove(page);
             page.Dispose();
         }

@@ -576,7 +576,12 @@ namespace BRIVOBEX
 
         private void EditBoxKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape)
+            if (!m_Editing)
+            {
+                // Under Mono the hidden edit box keeps the focus after an edit; its keys are the grid's.
+                OnKeyDown(e);
+            }
+            else if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Escape)
             {
                 e.SuppressKeyPress = true;
                 EndEdit(e.KeyCode == Keys.Enter);

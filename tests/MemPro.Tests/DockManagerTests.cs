@@ -36,6 +36,18 @@ namespace MemPro.Tests
                 Assert.True(destroyed);
                 Assert.Equal(1, tabs.TabCount);
                 Assert.Same(second.Parent, tabs.SelectedTab);
+
+                // The selected, last view closes with the focus inside it.
+                Control third = new UserControl { Text = "Functions" };
+                TextBox box = new TextBox();
+                third.Controls.Add(box);
+                dock.AddMdiChild(third);
+                box.Focus();
+                Assert.True(box.Focused);
+                dock.CloseControl(third);
+                Assert.True(third.IsDisposed);
+                Assert.Equal(1, tabs.TabCount);
+                Assert.Same(second.Parent, tabs.SelectedTab);
             }
         }
     }

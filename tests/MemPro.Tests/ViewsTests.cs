@@ -192,6 +192,14 @@ namespace MemPro.Tests
                 MemProHarness.Get<TextBox>(exclude, "m_EditBox").Text = "Leaky";
                 exclude.EndEdit(true);
                 Assert.Equal(new[] { "Leaky" }, session.Settings.LeakViewFilter);
+                // A second one goes again with Delete, the key sent where the window's focus is.
+                exclude.BeginEdit(exclude.Rows.Last(), 0);
+                MemProHarness.Get<TextBox>(exclude, "m_EditBox").Text = "Bar";
+                exclude.EndEdit(true);
+                exclude.SelectedRow = exclude.Rows[1];
+                Control focused = MemProHarness.All<Control>(session.Form).Single(control => control.Focused);
+                typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(focused, new object[] { new KeyEventArgs(Keys.Delete) });
+                Assert.Equal(new[] { "Leaky" }, session.Settings.LeakViewFilter);
                 Raise(MemProHarness.Get<Button>(view, "button1"), "OnClick");
                 Assert.Equal("Congratulations! MemPro did not find any leaks", summary.MainMessage);
             }
