@@ -98,13 +98,33 @@ namespace MemPro
 			long[] allocated = new long[count];
 			long[] reserved = new long[count];
 			long[] committed = new long[count];
+			// Each snapshot with its name and time.
+			List<Tuple<MemProCLR.Snapshot, string, double>> snapshots = new List<Tuple<MemProCLR.Snapshot, string, double>>();
+			MemProCLR.Snapshot selected = null;
 			long max = 1;
-			for (int i = 0; i < count; ++i)
+			try
 			{
-				allocated[i] = MemProCLR.MemPro.GetAllocatedGraphSample(i);
-				reserved[i] = MemProCLR.MemPro.GetReservedGraphSample(i);
-				committed[i] = MemProCLR.MemPro.GetCommittedGraphSample(i);
-				max = Math.Max(max, Math.Max(allocated[i], Math.Max(reserved[i], committed[i])));
+				for (int i = 0; i < count; ++i)
+				{
+					allocated[i] = MemProCLR.MemPro.GetAllocatedGraphSample(i);
+					reserved[i] = MemProCLR.MemPro.GetReservedGraphSample(i);
+					committed[i] = MemProCLR.MemPro.GetCommittedGraphSample(i);
+					max = Math.Max(max, Math.Max(allocated[i], Math.Max(reserved[i], committed[i])));
+				}
+				for (int i = 0; i < MemProCLR.MemPro.SnapshotCount; ++i)
+				{
+					MemProCLR.Snapshot snapshot = MemProCLR.MemPro.GetSnapshot(i);
+					snapshots.Add(Tuple.Create(snapshot, snapshot.Name, SessionSeconds(snapshot.Time)));
+				}
+				selected = MainForm.Inst.SelSnapshot;
+			}
+			catch (Exception exception) when (exception is ArgumentOutOfRangeException || exception is KeyNotFoundException)
+			{
+				// A file that fails to read is cleared by the reading thread, maybe while this reads it: draw
+				// an empty graph, the next paint draws what is left.
+				count = 0;
+				allocated = reserved = committed = new long[0];
+				snapshots.Clear();
 			}
 			max += max / 10;
 
@@ -141,15 +161,13 @@ namespace MemPro
 
 			// Snapshot marks, the selected one in red.
 			m_SnapshotMarks.Clear();
-			MemProCLR.Snapshot selected = MainForm.Inst.SelSnapshot;
-			for (int i = 0; i < MemProCLR.MemPro.SnapshotCount; ++i)
+			foreach (var snapshot in snapshots)
 			{
-				MemProCLR.Snapshot snapshot = MemProCLR.MemPro.GetSnapshot(i);
-				int x = x_of_seconds(SessionSeconds(snapshot.Time));
-				m_SnapshotMarks.Add(new KeyValuePair<int, MemProCLR.Snapshot>(x, snapshot));
-				Color colour = snapshot == selected ? Color.Red : Color.White;
+				int x = x_of_seconds(snapshot.Item3);
+				m_SnapshotMarks.Add(new KeyValuePair<int, MemProCLR.Snapshot>(x, snapshot.Item1));
+				Color colour = snapshot.Item1 == selected ? Color.Red : Color.White;
 				graphics.DrawLine(Colours.GetPen(colour), x, m_Top, x, axis_y);
-				graphics.DrawString(snapshot.Name, Font, Colours.GetBrush(colour), x + 2, m_Top - Font.Height - 2);
+				graphics.DrawString(snapshot.Item2, Font, Colours.GetBrush(colour), x + 2, m_Top - Font.Height - 2);
 			}
 
 			// Key

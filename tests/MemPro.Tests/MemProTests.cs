@@ -333,6 +333,46 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
+		public void Job20_ACutDumpIsToldAndMemProGoesOn()
+		{
+			// Many graph samples, drawn every 20 ms while the cut stream is read and then cleared.
+			string folder = NewFolder();
+			MainForm form = Start(folder, settings => settings.GraphUpdateInterval = 20);
+			try
+			{
+				Connect(form, "wait 600000\nrepeat 5000\nalloc a# 32 main>Load>Node::Node\nfree a#\nend\nsnapshot\n");
+				Assert.True(WaitFor(() => MemProCLR.MemPro.SnapshotCount != 0));
+				Get<MemProButton>(form, "m_DisconnectButton").PerformPress();
+				string dump = Path.Combine(folder, "cut.mempro_dump");
+				// Cut into a message, a byte past the middle.
+				byte[] stream = File.ReadAllBytes(form.Settings.AllocsPath);
+				File.WriteAllBytes(dump, stream.Take(stream.Length / 2 + 1).ToArray());
+				Action<Form> answer = dialog =>
+				{
+					if (dialog.GetType().Name == "DialogForm")
+					{
+						All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = dump;
+						Press(dialog, "Open");
+					}
+					else
+					{
+						Press(dialog, dialog.Text == "New Session" ? "No" : "OK");
+					}
+				};
+				for (int i = 0; i < 3; ++i)
+				{
+					Assert.Equal("MessageBoxForm: : Failed to unpack allocs file.", Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), answer).Last());
+				}
+				Assert.False(form.IsDisposed);
+				Assert.Equal(0, MemProCLR.MemPro.SnapshotCount);
+			}
+			finally
+			{
+				Close(form);
+			}
+		}
+
+		[Fact]
 		public void Job22_SymbolPathsAndCallstackFilters()
 		{
 			string folder = NewFolder();
