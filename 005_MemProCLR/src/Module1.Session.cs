@@ -15,7 +15,7 @@ using MemProCLR.MemProVMemStats;
 internal partial class Module1
 {
 	const uint FileMagic = 0x46505250;
-	const int FileVersion = 1;
+	const int FileVersion = 2;
 
 	internal class ModuleData
 	{
@@ -435,7 +435,7 @@ internal partial class Module1
 	/// <summary>
 	/// A .mempro file: a header, then sections each led by its length: symbols (modules, their symbol files
 	/// when embedded, resolved frames, type names), the session (callstacks, snapshots with their memory
-	/// capture when embedded, graph samples, heap stats), and the allocs file when embedded.
+	/// capture when embedded, the graph interval and its samples, heap stats), and the allocs file when embedded.
 	/// </summary>
 	internal static bool WriteSession(string path, bool embed_allocs, bool embed_pdbs, bool embed_memory_capture)
 	{
@@ -583,6 +583,7 @@ internal partial class Module1
 				}
 			}
 		}
+		writer.Write(m_GraphUpdateInterval);
 		writer.Write(m_GraphSamples.Count);
 		foreach (ulong[] sample in m_GraphSamples)
 		{
@@ -658,6 +659,8 @@ internal partial class Module1
 			}
 			AddSnapshot(data);
 		}
+		// The samples are one recorded interval apart, whatever the settings' interval is now.
+		m_GraphUpdateInterval = reader.ReadInt32();
 		int sample_count = reader.ReadInt32();
 		for (int i = 0; i < sample_count; ++i)
 		{

@@ -276,7 +276,7 @@ namespace MemPro.Tests
 		{
 			string folder = NewFolder();
 			string session = Path.Combine(folder, "session.mempro");
-			MainForm form = Start(folder);
+			MainForm form = Start(folder, settings => settings.GraphUpdateInterval = 100);
 			try
 			{
 				Connect(form, LiveScript);
@@ -286,19 +286,22 @@ namespace MemPro.Tests
 				Call(All<ListView>(SnapshotList(form)).Single(), "OnAfterLabelEdit", new LabelEditEventArgs(0, "Loaded"));
 				string[] saved = Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines;
 				Assert.Contains("Name: Loaded", saved);
+				double graph_seconds = MemoryGraph.SampleSeconds(MemProCLR.MemPro.GraphSampleCount - 1);
 				List<string> seen = Dialogs(() => Get<ToolStripMenuItem>(form, "saveAsToolStripMenuItem").PerformClick(), dialog => SaveAs(dialog, session));
 				Assert.Single(seen);
 				Assert.True(File.Exists(session));
 				Assert.Equal(session, form.Settings.RecentFiles[0]);
 				Assert.True(Get<bool>(form, "m_Saved"));
 
-				// Open it again from the recent files.
+				// Open it again from the recent files, its graph as long as it was at another interval now.
+				form.Settings.GraphUpdateInterval = 1000;
 				ToolStripMenuItem recent = (ToolStripMenuItem)Get<ToolStripMenuItem>(form, "m_RecentFilesMenuItem").DropDownItems[0];
 				Assert.Equal(session, recent.Text);
 				Assert.Empty(Dialogs(() => recent.PerformClick()));
 				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
 				Assert.Equal(0, SnapshotList(form).SelectedIndex);
 				Assert.Equal(saved, Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
+				Assert.Equal(graph_seconds, MemoryGraph.SampleSeconds(MemProCLR.MemPro.GraphSampleCount - 1));
 				Assert.True(Get<MemProButton>(form, "m_CallTreeButton").Enabled);
 
 				// The recorded stream replays as a connected session, from the Open dialog, once the
@@ -320,6 +323,7 @@ namespace MemPro.Tests
 				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
 				Assert.Contains("Allocations: 2", Get<SnapshotInfo>(form, "m_SnapshotInfoBox").Lines);
 				Assert.True(Get<bool>(form, "m_Connected"));
+				Assert.Equal(1000, MemProCLR.MemPro.GraphUpdateInterval);
 
 				// A read error is told.
 				Call(form, "AddRecentFile", Path.Combine(folder, "missing.mempro"));
