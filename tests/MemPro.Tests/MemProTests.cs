@@ -188,6 +188,22 @@ namespace MemPro.Tests
 			Press(dialog, "Save");
 		}
 
+		/// <summary>
+		/// Lets the open session go and opens path from the Open dialog.
+		/// </summary>
+		static void OpenFile(Form dialog, string path)
+		{
+			if (dialog.Text == "New Session")
+			{
+				Press(dialog, "No");
+			}
+			else if (dialog.GetType().Name == "DialogForm")
+			{
+				All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+				Press(dialog, "Open");
+			}
+		}
+
 		[Fact]
 		public void Job07_Job08_SnapshotsAndDisconnect()
 		{
@@ -306,18 +322,7 @@ namespace MemPro.Tests
 
 				// The recorded stream replays as a connected session, from the Open dialog, once the
 				// open session is let go.
-				Action<Form> answer = dialog =>
-				{
-					if (dialog.Text == "New Session")
-					{
-						Press(dialog, "No");
-					}
-					else if (dialog.GetType().Name == "DialogForm")
-					{
-						All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = form.Settings.AllocsPath;
-						Press(dialog, "Open");
-					}
-				};
+				Action<Form> answer = dialog => OpenFile(dialog, form.Settings.AllocsPath);
 				seen = Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), answer);
 				Assert.Equal(2, seen.Count);
 				Assert.Equal(1, MemProCLR.MemPro.SnapshotCount);
@@ -351,21 +356,9 @@ namespace MemPro.Tests
 				// Cut into a message, a byte past the middle.
 				byte[] stream = File.ReadAllBytes(form.Settings.AllocsPath);
 				File.WriteAllBytes(dump, stream.Take(stream.Length / 2 + 1).ToArray());
-				Action<Form> answer = dialog =>
-				{
-					if (dialog.GetType().Name == "DialogForm")
-					{
-						All<ComboBox>(dialog).First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = dump;
-						Press(dialog, "Open");
-					}
-					else
-					{
-						Press(dialog, dialog.Text == "New Session" ? "No" : "OK");
-					}
-				};
 				for (int i = 0; i < 3; ++i)
 				{
-					Assert.Equal("MessageBoxForm: : Failed to unpack allocs file.", Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), answer).Last());
+					Assert.Equal("MessageBoxForm: : Failed to unpack allocs file.", Dialogs(() => Get<ToolStripMenuItem>(form, "openToolStripMenuItem").PerformClick(), dialog => OpenFile(dialog, dump)).Last());
 				}
 				Assert.False(form.IsDisposed);
 				Assert.Equal(0, MemProCLR.MemPro.SnapshotCount);
