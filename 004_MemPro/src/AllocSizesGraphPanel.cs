@@ -100,6 +100,11 @@ namespace MemPro
 
 		private void SettingsMenuItemClick(object sender, System.EventArgs e)
 		{
+			// Without settings there is nothing to edit, as OnPaint draws nothing.
+			if ( m_Settings == null )
+			{
+				return;
+			}
 			AllocSizesGraphSettings alocSizesGraphSettings = new AllocSizesGraphSettings( m_Settings );
 			alocSizesGraphSettings.ShowDialog();
 			// The settings are written after the dialog closes, however it was closed. Refresh
@@ -135,6 +140,11 @@ namespace MemPro
 
 			// Calculate the maximum interval - only as far as the visible part of the axis
 			int intervalXMaximum = 4 * XAxisLength / m_Settings.AllocSizesBarWidth;
+			// A panel too narrow for one bar has no sizes to mark.
+			if ( intervalXMaximum <= 0 )
+			{
+				return;
+			}
 			long XAxisStep = Utils.GetClosestMarkerStep( intervalXMaximum, m_XAxisMarkerSteps, XAxisLength, m_XAxisIdealStepSizeInPixels );
 			int textY = lineHeight + m_AxisLineLength;
 
@@ -203,7 +213,7 @@ namespace MemPro
 		{
 			// Each bar stands for a 4-byte size step, so a bar index maps to size index*4. With a
 			// bar width of 5 and a width of 550, (550-50)/5 = 100 bars covering sizes 0 to 396.
-			UInt64 maximumX = ( UInt64 ) ( ( Width - m_OriginX ) / m_Settings.AllocSizesBarWidth ) * 4; // Only need to go as far as the visible part
+			UInt64 maximumX = ( UInt64 ) Math.Max( 0, ( Width - m_OriginX ) / m_Settings.AllocSizesBarWidth ) * 4; // Only need to go as far as the visible part
 
 			int currentX = m_OriginX + 1;
 			int axisY = Height - m_OriginY - 1;
@@ -343,7 +353,7 @@ namespace MemPro
 		{
 			base.OnMouseMove( e );
 
-			if ( e.X > m_OriginX )
+			if ( e.X > m_OriginX && m_Settings != null )
 			{
 				// Inverse of the bar layout in DrawGraph: bars start at m_OriginX+1, so x = 51..55
 				// with bar width 5 gives size 0, and 56 gives size 4.
@@ -394,6 +404,7 @@ namespace MemPro
 		{
 			m_ToolTip.Hide( this );
 			m_HighlightSize = UInt64.MaxValue; // Nothing will be highlighted as this value won't show up
+			Refresh();
 
 			base.OnMouseLeave( e );
 		}

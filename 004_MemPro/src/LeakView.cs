@@ -80,6 +80,9 @@ namespace MemPro
         #region Initialise
         private void Initialise()
         {
+            // The last search's controls are disposed; Clear alone only removes them.
+            foreach (Control control in m_Panel.Controls.Cast<Control>().ToList())
+                control.Dispose();
             m_Panel.Controls.Clear();
 
             // MarkReachable is always requested. Each checked heuristic adds its own adjustment

@@ -1006,13 +1006,18 @@ namespace MemPro
 			}
 			RefreshSnapshotListView();
 			// On a controlled close from the remote app, a final snapshot is taken and the
-			// connection closed, but only while still connected.
+			// connection closed, but only while still connected. A lost or corrupt connection is
+			// closed without one.
 			if (result == ConnectResult.ControlledClose)
 			{
 				if (m_Connected == true)
 				{
 					TakeSnapshotAndDisconnect();
 				}
+			}
+			else if (m_Connected == true)
+			{
+				FinaliseDisconnect();
 			}
 		}
 
@@ -1093,6 +1098,12 @@ namespace MemPro
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
+			// An unsaved session is offered for saving first; Cancel, or a failed save, keeps MemPro open.
+			if (!CloseSession())
+			{
+				e.Cancel = true;
+				return;
+			}
 			// Total use is kept in whole seconds across sessions, and the feedback form reads it.
 			m_Settings.UpTime += Environment.TickCount / 1000 - m_StartTime;
 			m_Settings.MainWindowMaximised = WindowState == FormWindowState.Maximized;
@@ -1598,6 +1609,7 @@ namespace MemPro
 				embed_memory_capture = form.EmbedMemoryCapture;
 				m_Settings.EmbedAllocsFileInMemProFile = embed_allocs_file;
 				m_Settings.EmbedPDBsInMemProFile = embed_pdb_files;
+				m_Settings.EmbedMemoryCaptureInMemProFile = embed_memory_capture;
 				WriteSettings();
 			}
 			
@@ -1670,8 +1682,7 @@ namespace MemPro
 				return;
 			}
 			MemoryView view = new MemoryView(SelSnapshot);
-			// Added without AddView, so this view is not tracked in m_Views.
-			m_DockManager.AddMdiChild(view);
+			AddView(view);
 		}
 
 		/// <summary>

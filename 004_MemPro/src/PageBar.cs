@@ -66,7 +66,7 @@ namespace MemPro
                 } return true;
                 case Keys.Right:
                 {
-                    int p = Math.Min(m_SelPageIndex + 1, m_Pages.Count - 1);
+                    int p = m_Pages == null ? m_SelPageIndex : Math.Min(m_SelPageIndex + 1, m_Pages.Count - 1);
                     if (m_SelPageIndex != p)
                     {
                         SetSelPageIndex(p);
@@ -214,7 +214,7 @@ namespace MemPro
                 }
             }
             int p = GetPageIndex(e.X);
-            if (p >= 0 && p < m_Pages.Count)
+            if (m_Pages != null && p >= 0 && p < m_Pages.Count)
             {
                 // The tooltip is rebuilt only when the pointer's x changes, which avoids flicker
                 // from re-showing the same text.

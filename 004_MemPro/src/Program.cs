@@ -160,18 +160,18 @@ namespace MemPro
 							foreach (var x in log) { BRIVOBEXCoreCLR.Log.WriteLine(x); }
 							Environment.Exit(1);
 						}
+						// The claimed slot number picks the subfolder. For example, holding lock2.lock
+						// gives CacheDir\2\, so each running instance has its own log and dump files.
+						m_CacheDir = Path.Combine(settings.CacheDir, count.ToString() + @"\");
 					}
 					else
 					{
 						m_CacheDir = m_UserLocalFolder;
 					}
-					// The claimed slot number picks the subfolder. For example, holding lock2.lock
-					// gives CacheDir\2\, so each running instance has its own log and dump files.
-					m_CacheDir = Path.Combine(settings.CacheDir, count.ToString() + @"\");
 
 					if (!Directory.Exists(m_CacheDir))
 					{
-						BRIVOBEXCoreCLR.Log.WriteLine($"Creating cache dir {m_CacheDir}");
+						log.Add($"Creating cache dir {m_CacheDir}");
 						Directory.CreateDirectory(m_CacheDir);
 					}
 

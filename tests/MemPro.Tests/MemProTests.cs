@@ -111,6 +111,16 @@ namespace MemPro.Tests
 				Assert.Equal("Status: Connected", Get<ToolStripStatusLabel>(form, "m_StatusLabel").Text);
 				Assert.False(Get<MemProButton>(form, "m_LaunchButton").Enabled);
 				Assert.Contains("Launch process", Get<RichTextBox>(form, "m_OutputTextBox").Text);
+
+				// The program ends: MemPro says the connection is lost and disconnects.
+				seen = Dialogs(() =>
+				{
+					MemProCLR.MemPro.TerminateProcess();
+					WaitFor(() => !Get<bool>(form, "m_Connected"));
+				});
+				Assert.Equal(new[] { "MessageBoxForm: : Connection lost." }, seen);
+				Assert.Equal("Status: Disconnected", Get<ToolStripStatusLabel>(form, "m_StatusLabel").Text);
+				Assert.True(Get<MemProButton>(form, "m_LaunchButton").Enabled);
 			}
 			finally
 			{
@@ -172,6 +182,13 @@ namespace MemPro.Tests
 				Assert.True(lines.Length > 5);
 				Assert.StartsWith("0.1,5000,", lines[1]);
 				Assert.StartsWith("0.5,5000,", lines[5]);
+
+				// A panel not given its settings yet takes the mouse and its menu.
+				using (AllocSizesGraphPanel unset = new AllocSizesGraphPanel())
+				{
+					Call(unset, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 80, 10, 0));
+					Call(unset, "SettingsMenuItemClick", unset, EventArgs.Empty);
+				}
 			}
 			finally
 			{
@@ -225,6 +242,11 @@ namespace MemPro.Tests
 				Assert.Equal(3, MemProCLR.MemPro.SnapshotCount);
 				Assert.True(Get<MemProButton>(form, "m_RewindButton").Enabled);
 				Assert.False(Get<MemProButton>(form, "m_SnapshotButton").Enabled);
+
+				// Exit offers the unsaved session for saving; Cancel keeps MemPro open.
+				List<string> seen = Dialogs(() => Get<ToolStripMenuItem>(form, "exitToolStripMenuItem").PerformClick(), dialog => Press(dialog, "Cancel"));
+				Assert.Equal(new[] { "MessageBoxForm: New Session: Save changes to current session?" }, seen);
+				Assert.True(form.Visible);
 			}
 			finally
 			{

@@ -241,6 +241,8 @@ namespace MemPro.Tests
             using (MainFormSession session = new MainFormSession(Script))
             {
                 MemoryView view = session.Show<MemoryView>("ShowMemoryView");
+                // Shown again, the open view comes to the front.
+                Assert.Same(view, session.Show<MemoryView>("ShowMemoryView"));
                 PageBar bar = view.Controls.OfType<PageBar>().Single();
                 List<MemProCLR.Page> pages = MemProHarness.Get<List<MemProCLR.Page>>(bar, "m_Pages");
                 Assert.Equal(session.Form.SelSnapshot.Pages.Count, pages.Count);
@@ -274,6 +276,11 @@ namespace MemPro.Tests
         [Fact]
         public void PageBarMapsPixelsToPagesAndScrollsToPageAddresses()
         {
+            // Before Initialise the bar takes the mouse and the arrow keys.
+            PageBar unset = new PageBar();
+            MemProHarness.Call(unset, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 20, 30, 0));
+            MemProHarness.Call(unset, "ProcessDialogKey", Keys.Right);
+
             List<MemProCLR.Page> pages = Enumerable.Range(0, 10).Select(i => new MemProCLR.Page(0x10000000 + (ulong)i * 4096, MemProCLR.PageState.PAGE_COMMITTED, MemProCLR.PageType.MEM_PRIVATE, 0, -1, 0)).ToList();
             PageBar bar = new PageBar { Size = new System.Drawing.Size(41, 60) };
             bar.Initialise(null, pages, new PageFilter());
