@@ -442,6 +442,7 @@ namespace ElroTia.ElroTiaReg
                     RegisterViaWebsiteButtonClicked(m_KeyNameTextBox.Text, KeyValue, return_code);
                 }
             }
+            register_via_website_form.Dispose();
         }
     }
 }

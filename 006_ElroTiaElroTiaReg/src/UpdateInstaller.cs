@@ -70,12 +70,14 @@ namespace ElroTia.ElroTiaReg
 
 		private bool StartInstaller()
 		{
-			System.Diagnostics.Process process = System.Diagnostics.Process.Start(m_TempInstallerFilename, " -q -launch");
-			process.WaitForInputIdle(1000);
+			using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(m_TempInstallerFilename, " -q -launch"))
+			{
+				process.WaitForInputIdle(1000);
 
-			m_MainForm.Close();
+				m_MainForm.Close();
 
-			return process.HasExited ? process.ExitCode == 0 : true;
+				return process.HasExited ? process.ExitCode == 0 : true;
+			}
 		}
 	}
 }
