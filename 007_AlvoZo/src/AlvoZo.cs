@@ -135,8 +135,8 @@ namespace AlvoZo
 					// the bundle name is available.
 					Process.Start(new ProcessStartInfo
 					{
-						RedirectStandardOutput = true,
-						RedirectStandardError = true,
+						RedirectStandardOutput = false,
+						RedirectStandardError = false,
 						UseShellExecute = false,
 						CreateNoWindow = true,
 						WindowStyle = ProcessWindowStyle.Hidden,
@@ -226,10 +226,6 @@ namespace AlvoZo
 		{
 			base.OnDetectComplete(args);
 
-			// A command-line InstallFolder= argument is read here, but the engine variable below
-			// replaces it whenever that variable exists.
-			this.ParseCommandLine();
-
 			if (Engine.StringVariables.Contains("InstallFolder"))
 			{
 				m_InstallFolder = Engine.FormatString(Engine.StringVariables["InstallFolder"]);
@@ -247,6 +243,9 @@ namespace AlvoZo
 			{
 				m_CodeInstallFolder = "";
 			}
+
+			// A command-line InstallFolder= argument is read last, so it replaces the engine variables.
+			this.ParseCommandLine();
 
 			m_MainForm.SetInstallPath(m_InstallFolder, m_CodeInstallFolder);
 
@@ -286,6 +285,7 @@ namespace AlvoZo
 			else
 			{
 				m_MainForm.ShowPanel(InstallerPanel.InitialiseFailed);
+				QuitQuietRun(args.Status);
 			}
 		}
 
@@ -305,6 +305,7 @@ namespace AlvoZo
 			else
 			{
 				m_InstallationState = InstallationState.Failed;
+				QuitQuietRun(args.Status);
 			}
 		}
 
@@ -408,6 +409,19 @@ namespace AlvoZo
 		private static bool Succeeded(int code)
 		{
 			return 0 <= code;
+		}
+
+		/// <summary>
+		/// A run with no window has no one to close it, so a failed detect or plan ends it here,
+		/// with the failure as its result, as a failed apply does.
+		/// </summary>
+		private void QuitQuietRun(int status)
+		{
+			if (this.Command.Display != Display.Full && this.Command.Display != Display.Passive)
+			{
+				m_Result = status;
+				this.m_Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(m_Dispatcher.InvokeShutdown));
+			}
 		}
 
 		protected override void OnError(Microsoft.Tools.WindowsInstallerXml.Bootstrapper.ErrorEventArgs args)
@@ -551,6 +565,7 @@ namespace AlvoZo
 			m_Progress.m_CacheAquireProgress = e.OverallPercentage;
 
 			UpdateProgress();
+			e.Result = m_Cancelled ? Result.Cancel : e.Result;
 		}
 
 		private void ExecuteProgressEvent(object sender, ExecuteProgressEventArgs e)
@@ -558,6 +573,7 @@ namespace AlvoZo
 			m_Progress.m_ExecuteProgress = e.OverallPercentage;
 
 			UpdateProgress();
+			e.Result = m_Cancelled ? Result.Cancel : e.Result;
 		}
 
 		private void UpdateProgressEvent(object sender, ProgressEventArgs e)
@@ -565,6 +581,7 @@ namespace AlvoZo
 			m_Progress.m_Progress = e.OverallPercentage;
 
 			UpdateProgress();
+			e.Result = m_Cancelled ? Result.Cancel : e.Result;
 		}
 
 		private void UpdateProgress()

@@ -33,6 +33,7 @@ namespace AlvoZo
 
 			m_Timer.Interval = 30;
 			m_Timer.Tick += new EventHandler(this.Update);
+			Disposed += (sender, e) => m_Timer.Dispose();
 		}
 
 		void Update(object sender, EventArgs e)
@@ -106,6 +107,7 @@ namespace AlvoZo
 			{
 				// Each bar holds its own brush, so the new colour has to be passed down to all
 				// three.
+				m_Brush.Dispose();
 				m_Brush = new SolidBrush(value);
 				m_CacheAquireBar.Colour = value;
 				m_ExecuteBar.Colour = value;
@@ -158,6 +160,7 @@ namespace AlvoZo
 			}
 			set
 			{
+				m_Brush.Dispose();
 				m_Brush = new SolidBrush(value);
 			}
 		}

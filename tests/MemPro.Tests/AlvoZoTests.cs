@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using AlvoZo;
@@ -159,9 +160,10 @@ namespace MemPro.Tests
         public void ErrorAnswersFollowTheUIHint()
         {
             Thread thread;
-            Example example = Open(out thread, "InstallFolder=" + Path.Combine(m_Dir, "inst"));
+            Example example = Open(out thread, "InstallFolder=" + Path.Combine(m_Dir, "inst"), "Payload=" + Payload());
             IBootstrapperApplication application = example;
             ExampleForm form = example.m_Form;
+            AlvoZo.ProgressBar progress = form.Controls.OfType<AlvoZo.ProgressBar>().Single();
 
             // The low four bits pick the message box buttons, and its answer goes back to the engine.
             Assert.Equal(Result.Yes, Answer(application, ErrorType.Apply, 0x14, DialogResult.Yes));
@@ -174,7 +176,13 @@ namespace MemPro.Tests
             // After the user cancels, every error cancels.
             form.Invoke((Action)(() => form.Controls.OfType<FlowLayoutPanel>().First().Controls.Cast<Button>().Last().PerformClick()));
             Assert.Equal(Result.Cancel, Answer(application, ErrorType.Apply, 0x14, DialogResult.None));
+            // and the install stops at its first progress.
+            form.Invoke((Action)(() => form.Controls.OfType<FlowLayoutPanel>().First().Controls.Cast<Button>().First().PerformClick()));
+            WaitFor(() => form.m_Panel == InstallerPanel.InstallFailed);
+            Assert.False(File.Exists(Path.Combine(m_Dir, "inst", "readme.txt")));
             Close(example, thread);
+            // The progress bar's timer ends with the window.
+            Assert.False(((System.Windows.Forms.Timer)typeof(AlvoZo.ProgressBar).GetField("m_Timer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(progress)).Enabled);
         }
 
         private string Launched(string launch)
