@@ -38,6 +38,7 @@ namespace Registration
         {
             BusyForm busy_form = new BusyForm(message, title, thread_job, topmost);
             busy_form.ShowDialog();
+            busy_form.Dispose();
 
             return busy_form.m_ThreadJob.Result;
         }
@@ -95,10 +96,10 @@ namespace Registration
 
         private void CreateBars()
         {
-            // With the 438-pixel client width this makes 21 bars, and the first bar starts at x =
-            // (438 - 420) / 2 = 9.
-            int count = this.ClientSize.Width / m_BarWidth;
-            int x = (this.ClientSize.Width - count * m_BarWidth) / 2;
+            // Each bar takes its width and a gap but the last, so the 438-pixel client width makes
+            // 18 bars, 428 pixels in all, and the first bar starts at x = (438 - 428) / 2 = 5.
+            int count = (this.ClientSize.Width + m_BarGap) / (m_BarWidth + m_BarGap);
+            int x = (this.ClientSize.Width - count * (m_BarWidth + m_BarGap) + m_BarGap) / 2;
 
             for (int i = 0; i < count; i++)
             {
