@@ -80,10 +80,10 @@ namespace MemPro
         #region Initialise
         private void Initialise()
         {
-            // The last search's controls are disposed; Clear alone only removes them.
-            foreach (Control control in m_Panel.Controls.Cast<Control>().ToList())
-                control.Dispose();
+            // Clear only removes the last search's controls, so they are disposed after it.
+            List<Control> old_controls = m_Panel.Controls.Cast<Control>().ToList();
             m_Panel.Controls.Clear();
+            old_controls.ForEach(control => control.Dispose());
 
             // MarkReachable is always requested. Each checked heuristic adds its own adjustment
             // flag.
