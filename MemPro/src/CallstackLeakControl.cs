@@ -94,7 +94,7 @@ namespace MemPro
         private void UpdateHeader()
         {
             m_Header.Text = (m_Expanded ? "[-] " : "[+] ") + m_Function
-                + "     Suspect score: " + (int)Math.Round(100 * m_Graph.m_SuspectLeakCondifence) + "%"
+                + "     Suspect score: " + (int)Math.Round(100 * m_Graph.m_SuspectLeakConfidence) + "%"
                 + "     Outstanding: " + m_Graph.m_OutstandingAllocCount + " allocations, " + new MemoryValue(m_Graph.m_OutstandingMemory, true).Text
                 + "     Unreferenced: " + m_Graph.m_UnreferencedAllocCount + " allocations, " + new MemoryValue(m_Graph.m_UnreferencedAllocSize, true).Text;
         }

@@ -212,7 +212,7 @@ namespace MemPro
                     unreferenced_alloc_count += graph.m_UnreferencedAllocCount;
                     m_LeakedMemory += graph.m_UnreferencedAllocSize;
                 }
-                else if (graph.m_SuspectLeakCondifence > m_Settings.MinSuspectedLeakConfidence)
+                else if (graph.m_SuspectLeakConfidence > m_Settings.MinSuspectedLeakConfidence)
                 {
                     ++suspect_count;
                     m_SuspectedLeakedMemory += graph.m_OutstandingMemory;

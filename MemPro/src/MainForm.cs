@@ -2263,10 +2263,10 @@ namespace MemPro
 
 		private void ExportFunctionsToCsvMenuItemClick(object sender, EventArgs e)
 		{
-			ExportFuncionMemoryToCsv();
+			ExportFunctionMemoryToCsv();
 		}
 
-		void ExportFuncionMemoryToCsv()
+		void ExportFunctionMemoryToCsv()
 		{
 			System.Windows.Forms.SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
 			dialog.Filter = "Files (*.csv)|*.csv|All files (*.*)|*.*";
@@ -2274,7 +2274,7 @@ namespace MemPro
 			if (dialog.ShowDialog(this) == System.Windows.Forms.DialogResult.OK)
 			{
 				UpdateSymbols();
-				if (!MemProCLR.MemPro.ExportFuncionMemoryToCsv(dialog.FileName))
+				if (!MemProCLR.MemPro.ExportFunctionMemoryToCsv(dialog.FileName))
 				{
 					MessageBox.Show("Error writing the csv file", "Error",
 						MessageBoxButtons.OK, MessageBoxIcon.Error);

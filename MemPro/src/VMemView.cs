@@ -62,7 +62,7 @@ namespace MemPro
                 heaps[2].Add(new KeyValuePair<string, Stats>("Size " + heap.m_Size, heap.m_Stats));
             foreach (CoalesceHeapStats heap in stats.m_CoalesceHeaps ?? new CoalesceHeapStats[0])
                 heaps[3].Add(new KeyValuePair<string, Stats>("Sizes " + heap.m_MinSize + " - " + heap.m_MaxSize, heap.m_Stats));
-            foreach (LageHeapStats heap in stats.m_LargeHeaps ?? new LageHeapStats[0])
+            foreach (LargeHeapStats heap in stats.m_LargeHeaps ?? new LargeHeapStats[0])
                 heaps[4].Add(new KeyValuePair<string, Stats>("Large", heap.m_Stats));
             return heaps;
         }

@@ -130,31 +130,31 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Create: a fresh engine, with its local folder made.
+	/// A fresh engine, with its local folder made.
 	/// </summary>
-	internal static void ShutdownMemPro()
+	internal static void Create()
 	{
 		if (m_UserLocalFolder != null)
 		{
 			Directory.CreateDirectory(m_UserLocalFolder);
 		}
-		ResetStateD();
+		Clear();
 	}
 
 	/// <summary>
-	/// Destroy: ends the connection and its recording and frees every native snapshot and callstack.
+	/// Ends the connection and its recording and frees every native snapshot and callstack.
 	/// </summary>
-	internal static void StopRecording()
+	internal static void Destroy()
 	{
-		ResetStateD();
+		Clear();
 	}
 
 	/// <summary>
-	/// Clear: disconnects and drops the whole session.
+	/// Disconnects and drops the whole session.
 	/// </summary>
-	internal static void ResetStateD()
+	internal static void Clear()
 	{
-		ResetBuffers();
+		Disconnect();
 		lock (m_Lock)
 		{
 			foreach (IntPtr snapshot in m_Snapshots)
@@ -217,9 +217,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// TerminateProcess: ends the process LaunchProcess started, if it still runs.
+	/// Ends the process LaunchProcess started, if it still runs.
 	/// </summary>
-	internal static void ResetRecords()
+	internal static void TerminateProcess()
 	{
 		try
 		{
@@ -314,9 +314,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Disconnect: closes the connection and the allocs file. The session stays.
+	/// Closes the connection and the allocs file. The session stays.
 	/// </summary>
-	internal static void ResetBuffers()
+	internal static void Disconnect()
 	{
 		m_Disconnecting = true;
 		if (m_Client != null)
@@ -577,7 +577,7 @@ internal partial class Module1
 		stats.m_PageHeaps = Array.ConvertAll(ReadHeaps(reader), h => new PageHeapStats { m_Stats = h.Value });
 		stats.m_FSAHeaps = Array.ConvertAll(ReadHeaps(reader), h => new FSAHeap { m_Size = h.Key[0], m_Stats = h.Value });
 		stats.m_CoalesceHeaps = Array.ConvertAll(ReadHeaps(reader), h => new CoalesceHeapStats { m_MinSize = h.Key[0], m_MaxSize = h.Key[1], m_Stats = h.Value });
-		stats.m_LargeHeaps = Array.ConvertAll(ReadHeaps(reader), h => new LageHeapStats { m_Stats = h.Value });
+		stats.m_LargeHeaps = Array.ConvertAll(ReadHeaps(reader), h => new LargeHeapStats { m_Stats = h.Value });
 		return stats;
 	}
 
@@ -695,7 +695,7 @@ internal partial class Module1
 		{
 			if (time >= m_NextSampleTime)
 			{
-				ulong[] sample = new ulong[] { m_Allocated, GetMemoryUsed(), GetMemoryTotal() };
+				ulong[] sample = new ulong[] { m_Allocated, GetReservedBytes(), GetCommittedBytes() };
 				for (; time >= m_NextSampleTime; m_NextSampleTime += IntervalTicks(m_GraphUpdateInterval))
 				{
 					m_GraphSamples.Add(sample);
@@ -720,7 +720,7 @@ internal partial class Module1
 	/// <summary>
 	/// Reserved bytes: the pages the program reserved or committed.
 	/// </summary>
-	internal static ulong GetMemoryUsed()
+	internal static ulong GetReservedBytes()
 	{
 		lock (m_Lock)
 		{
@@ -728,7 +728,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static ulong GetMemoryTotal()
+	internal static ulong GetCommittedBytes()
 	{
 		lock (m_Lock)
 		{
@@ -744,42 +744,42 @@ internal partial class Module1
 		}
 	}
 
-	internal static long GetTimestampB()
+	internal static long GetCurTime()
 	{
 		return m_CurTime;
 	}
 
-	internal static long GetTimestampA()
+	internal static long GetTicksPerSecond()
 	{
 		return m_TicksPerSecond;
 	}
 
-	internal static int GetRecordCount()
+	internal static int GetSysPageSize()
 	{
 		return m_PageSize;
 	}
 
-	internal static bool IsRecordingActive()
+	internal static bool HasPageData()
 	{
 		return m_HasPageData;
 	}
 
-	internal static bool IsAdEmpty()
+	internal static bool IsProfiling64BitApp()
 	{
 		return m_PointerSize == 8;
 	}
 
-	internal static int GetCounterMax()
+	internal static int GetGraphUpdateInterval()
 	{
 		return m_GraphUpdateInterval;
 	}
 
-	internal static void SetCounter(int value)
+	internal static void SetGraphUpdateInterval(int value)
 	{
 		m_GraphUpdateInterval = Math.Max(1, value);
 	}
 
-	internal static int GetCounter()
+	internal static int GetGraphSampleCount()
 	{
 		lock (m_Lock)
 		{
@@ -787,7 +787,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static ulong GetOffsetForIndex(int index)
+	internal static ulong GetAllocatedGraphSample(int index)
 	{
 		lock (m_Lock)
 		{
@@ -795,7 +795,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static ulong GetSizeForIndex(int index)
+	internal static ulong GetReservedGraphSample(int index)
 	{
 		lock (m_Lock)
 		{
@@ -816,7 +816,7 @@ internal partial class Module1
 		return m_LastSizesSampleTime;
 	}
 
-	internal static int GetThreadCount()
+	internal static int GetAllocSizesGraphUpdateInterval()
 	{
 		return m_AllocSizesInterval;
 	}
@@ -841,7 +841,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static int GetAdCount()
+	internal static int GetVMemStatsCount()
 	{
 		lock (m_Lock)
 		{
@@ -982,9 +982,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// IsShutdownSnapshot: made once the program had closed, so whatever it still holds it never freed.
+	/// Whether the snapshot was made once the program had closed, so whatever it still holds it never freed.
 	/// </summary>
-	internal unsafe static bool IsSnapshotNull(ElroTia.MemPro.Snapshot* snapshot)
+	internal unsafe static bool IsShutdownSnapshot(ElroTia.MemPro.Snapshot* snapshot)
 	{
 		return GetSnapshotData(snapshot).m_Shutdown;
 	}
@@ -1017,35 +1017,29 @@ internal partial class Module1
 
 	#region Progress
 
-	/// <summary>
-	/// ResetProgress.
-	/// </summary>
-	internal static void ResetStateB()
+	internal static void ResetProgress()
 	{
 		m_Progress = 0;
 		m_Finished = false;
 		m_Cancelled = false;
 	}
 
-	/// <summary>
-	/// CancelCurrentTask.
-	/// </summary>
-	internal static void ResetStateA()
+	internal static void CancelCurrentTask()
 	{
 		m_Cancelled = true;
 	}
 
-	internal static bool IsEmptyState()
+	internal static bool IsCurrentTaskCancelled()
 	{
 		return m_Cancelled;
 	}
 
-	internal static bool IsStateEnabled()
+	internal static bool IsProgressFinished()
 	{
 		return m_Finished;
 	}
 
-	internal static int GetStateCode()
+	internal static int GetProgress()
 	{
 		return m_Progress;
 	}

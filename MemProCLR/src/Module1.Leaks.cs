@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 using MemProCLR;
 
 /// <summary>
-/// The engine, part 3: memory capture and leaks, pages and history.
+/// The engine: memory capture and leaks, pages and history.
 /// </summary>
 internal partial class Module1
 {
@@ -22,9 +22,9 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// CanGetSessionStats: the session holds the program's recorded events.
+	/// Whether the session holds the program's recorded events.
 	/// </summary>
-	internal static bool IsFlagSet()
+	internal static bool CanGetSessionStats()
 	{
 		lock (m_Lock)
 		{
@@ -118,7 +118,7 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// GetCallstackLeakGraphs: for each callstack of the snapshot, its outstanding allocations over time and
+	/// For each callstack of the snapshot, its outstanding allocations over time and
 	/// the scores (0 to 1) that make it look like a leak, most suspect first. The session, from its start to
 	/// the snapshot, is cut into 10 equal spans:
 	///   gradient: the share of spans that made allocations still outstanding (steady growth gives 1);
@@ -130,7 +130,7 @@ internal partial class Module1
 	/// Callstacks with no unreferenced allocation scoring under min_score, and those with a frame matching
 	/// a filter ('*' wildcards; text without one matches anywhere), are left out.
 	/// </summary>
-	internal unsafe static void WriteCallstackGraph(ElroTia.MemPro.Snapshot* snapshot, List<CallstackGraph> graphs, float min_score, IEnumerable<string> filters, LeakFlags flags)
+	internal unsafe static void GetCallstackLeakGraphs(ElroTia.MemPro.Snapshot* snapshot, List<CallstackGraph> graphs, float min_score, IEnumerable<string> filters, LeakFlags flags)
 	{
 		try
 		{
@@ -148,13 +148,13 @@ internal partial class Module1
 					if (!Array.Exists(m_Stacks[stack.Key], addr => Matches(exclude, Symbol(addr))))
 					{
 						CallstackGraph graph = ScoreCallstack(stack.Key, stack.Value, data.m_Time, unreferenced, flags);
-						if (graph.m_UnreferencedAllocCount != 0 || graph.m_SuspectLeakCondifence >= min_score)
+						if (graph.m_UnreferencedAllocCount != 0 || graph.m_SuspectLeakConfidence >= min_score)
 						{
 							graphs.Add(graph);
 						}
 					}
 				}
-				graphs.Sort((a, b) => a.m_UnreferencedAllocSize != b.m_UnreferencedAllocSize ? b.m_UnreferencedAllocSize.CompareTo(a.m_UnreferencedAllocSize) : b.m_SuspectLeakCondifence.CompareTo(a.m_SuspectLeakCondifence));
+				graphs.Sort((a, b) => a.m_UnreferencedAllocSize != b.m_UnreferencedAllocSize ? b.m_UnreferencedAllocSize.CompareTo(a.m_UnreferencedAllocSize) : b.m_SuspectLeakConfidence.CompareTo(a.m_SuspectLeakConfidence));
 			}
 		}
 		finally
@@ -213,7 +213,7 @@ internal partial class Module1
 		{
 			confidence *= graph.m_SizeScore;
 		}
-		graph.m_SuspectLeakCondifence = confidence;
+		graph.m_SuspectLeakConfidence = confidence;
 		return graph;
 	}
 
@@ -296,7 +296,7 @@ internal partial class Module1
 	/// <summary>
 	/// The History's destructor: drops its managed data.
 	/// </summary>
-	internal unsafe static void xc(ElroTia.MemPro.History* history)
+	internal unsafe static void DestroyHistory(ElroTia.MemPro.History* history)
 	{
 		lock (m_Lock)
 		{

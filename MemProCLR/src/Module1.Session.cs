@@ -9,7 +9,7 @@ using MemProCLR;
 using MemProCLR.MemProVMemStats;
 
 /// <summary>
-/// The engine, part 2: modules and symbols, callstacks and their filters, type names, the .mempro session
+/// The engine: modules and symbols, callstacks and their filters, type names, the .mempro session
 /// file and the replay of a .mempro_dump, the CSV export.
 /// </summary>
 internal partial class Module1
@@ -350,10 +350,7 @@ internal partial class Module1
 		return m_SymbolFilesLoaded;
 	}
 
-	/// <summary>
-	/// LoadedSymbolFileCount.
-	/// </summary>
-	internal static int GetProcessCount()
+	internal static int GetLoadedSymbolFileCount()
 	{
 		lock (m_Lock)
 		{
@@ -375,11 +372,11 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// UpdateTypeNames. The rule: an allocation's type is the class of its allocating frame (frame 0 once the
+	/// The rule: an allocation's type is the class of its allocating frame (frame 0 once the
 	/// callstack filters have dropped the allocator's own frames), the function's name up to its last "::"
 	/// (Node for Node::Node); a frame with no class or no symbol gives "Unknown".
 	/// </summary>
-	internal static void ResetStateC()
+	internal static void UpdateTypeNames()
 	{
 		try
 		{
@@ -405,10 +402,7 @@ internal partial class Module1
 
 	#region Sessions
 
-	/// <summary>
-	/// LastReadResult.
-	/// </summary>
-	internal static ReadResult ReadMemoryResult()
+	internal static ReadResult GetLastReadResult()
 	{
 		return m_ReadResult;
 	}
@@ -681,7 +675,7 @@ internal partial class Module1
 		m_ReadResult = ReadResult.Ok;
 		try
 		{
-			ResetStateD();
+			Clear();
 			m_ReadResult = path.ToLower().EndsWith(".mempro_dump") ? ReplayDump(path) : ReadMemProFile(path);
 		}
 		catch (OperationCanceledException)
@@ -698,7 +692,7 @@ internal partial class Module1
 			m_Unpacking = false;
 			if (m_ReadResult != ReadResult.Ok)
 			{
-				ResetStateD();
+				Clear();
 			}
 			m_Finished = true;
 		}

@@ -36,7 +36,7 @@ namespace MemPro.Tests
                 List<CallstackGraph> graphs = Graphs(snapshot, LeakFlags.MarkReachable);
                 Assert.Equal(512, graphs[0].m_UnreferencedAllocSize);
                 Assert.Equal(1, graphs.FindAll(graph => graph.m_UnreferencedAllocCount != 0).Count);
-                Assert.True(BySize(graphs, 32).m_SuspectLeakCondifence > BySize(graphs, 256).m_SuspectLeakCondifence);
+                Assert.True(BySize(graphs, 32).m_SuspectLeakConfidence > BySize(graphs, 256).m_SuspectLeakConfidence);
                 Assert.Equal(10, BySize(graphs, 32).m_OutstandingAllocCount);
 
                 Assert.Null(BySize(Graphs(snapshot, LeakFlags.MarkReachable, 0, "Leaky"), 512));
@@ -55,7 +55,7 @@ namespace MemPro.Tests
             using (new EngineSession(script))
             {
                 Snapshot snapshot = MemProCLR.MemPro.GetSnapshot(EngineSession.Snapshot());
-                Func<LeakFlags, ulong, int, float> score = (flags, size, count) => Graphs(snapshot, flags).Find(graph => graph.Allocs[0].m_Size == size && graph.m_OutstandingAllocCount == count).m_SuspectLeakCondifence;
+                Func<LeakFlags, ulong, int, float> score = (flags, size, count) => Graphs(snapshot, flags).Find(graph => graph.Allocs[0].m_Size == size && graph.m_OutstandingAllocCount == count).m_SuspectLeakConfidence;
                 // Uniform growth (16 and 65536 bytes, 10 each), growth that stops halfway (5), one early burst (1).
                 Assert.Equal(new[] { 1f, 1f, 0.5f, 0.1f }, new[] { score(LeakFlags.None, 16, 10), score(LeakFlags.None, 65536, 10), score(LeakFlags.None, 16, 5), score(LeakFlags.None, 16, 1) });
                 Assert.Equal(0f, score(LeakFlags.AdjustForDeceleration, 16, 5));

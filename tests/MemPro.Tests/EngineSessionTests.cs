@@ -139,7 +139,7 @@ namespace MemPro.Tests
             }
             string error = null;
             MemProCLR.MemPro.UpdateSymbols(ref error);
-            Assert.True(MemProCLR.MemPro.ExportFuncionMemoryToCsv(Temp("functions.csv")));
+            Assert.True(MemProCLR.MemPro.ExportFunctionMemoryToCsv(Temp("functions.csv")));
             Assert.Equal(new[] { "Function,Allocations,Bytes", "Node::Node,2,120", "main,2,120", "Walk,1,100" }, File.ReadAllLines(Temp("functions.csv")));
         }
     }

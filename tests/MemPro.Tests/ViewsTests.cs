@@ -207,7 +207,7 @@ namespace MemPro.Tests
 
         static MemProCLR.CallstackGraph Graph(long unreferenced_count, long unreferenced_size, float confidence, long outstanding)
         {
-            return new MemProCLR.CallstackGraph { m_UnreferencedAllocCount = unreferenced_count, m_UnreferencedAllocSize = unreferenced_size, m_SuspectLeakCondifence = confidence, m_OutstandingMemory = outstanding };
+            return new MemProCLR.CallstackGraph { m_UnreferencedAllocCount = unreferenced_count, m_UnreferencedAllocSize = unreferenced_size, m_SuspectLeakConfidence = confidence, m_OutstandingMemory = outstanding };
         }
 
         [Fact]

@@ -16,17 +16,17 @@ namespace MemProCLR
 			ElroTia.MemPro.History* history = this.mp_History;
 			if (history != null)
 			{
-				Module1.xc(history);
-				Module1.delete((void*)history, 48ul);
+				Module1.DestroyHistory(history);
+				Module1.delete(history, 48ul);
 				// Clearing the pointer makes later Dispose calls skip the release, so the native
 				// object is never freed twice.
 				this.mp_History = null;
 			}
 		}
 
-		protected virtual void Dispose(bool p_bool)
+		protected virtual void Dispose(bool p_disposing)
 		{
-			if (p_bool)
+			if (p_disposing)
 			{
 				this.ReleaseNativeHistory();
 			}

@@ -6,7 +6,7 @@ namespace MemProCLR
     public class CallstackGraph
     {
         public int m_CallstackID;
-        public float m_SuspectLeakCondifence;
+        public float m_SuspectLeakConfidence;
         public float m_GradientScore;
         public float m_DecelerationScore;
         public float m_AgeDistributionScore;
@@ -31,11 +31,11 @@ namespace MemProCLR
 
         public static void Create()
         {
-            Module1.ShutdownMemPro();
+            Module1.Create();
         }
         public static void Destroy()
         {
-            Module1.StopRecording();
+            Module1.Destroy();
         }
 
         public static void CancelConnect()
@@ -45,20 +45,20 @@ namespace MemProCLR
 
         public static void Disconnect()
         {
-            Module1.ResetBuffers();
+            Module1.Disconnect();
         }
 
         public static MemProCLR.ReadResult LastReadResult
         {
             get
             {
-                return (MemProCLR.ReadResult)Module1.ReadMemoryResult();
+                return Module1.GetLastReadResult();
             }
         }
 
         public static void Clear()
         {
-            Module1.ResetStateD();
+            Module1.Clear();
         }
 
         public static int MakeSnapshot(int ms, bool capture_memory)
@@ -72,9 +72,7 @@ namespace MemProCLR
         /// </summary>
         public unsafe static Snapshot DiffSnapshots(Snapshot p_snapshot_a, Snapshot p_snapshot_b)
         {
-            ElroTia.MemPro.Snapshot* a = p_snapshot_a.GetNativeSnapshot();
-            ElroTia.MemPro.Snapshot* b = p_snapshot_b.GetNativeSnapshot();
-            return new Snapshot(Module1.DiffSnapshots(a, b));
+            return new Snapshot(Module1.DiffSnapshots(p_snapshot_a.GetNativeSnapshot(), p_snapshot_b.GetNativeSnapshot()));
         }
 
         public static int SnapshotCount
@@ -96,14 +94,14 @@ namespace MemProCLR
 
     public static void TerminateProcess()
         {
-            Module1.ResetRecords();
+            Module1.TerminateProcess();
         }
 
         public static int SysPageSize
         {
             get
             {
-                return Module1.GetRecordCount();
+                return Module1.GetSysPageSize();
             }
         }
 
@@ -111,7 +109,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.IsRecordingActive();
+                return Module1.HasPageData();
             }
         }
 
@@ -127,7 +125,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetMemoryUsed();
+                return Module1.GetReservedBytes();
             }
         }
 
@@ -135,7 +133,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetMemoryTotal();
+                return Module1.GetCommittedBytes();
             }
         }
 
@@ -148,14 +146,14 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetTimestampB();
+                return Module1.GetCurTime();
             }
         }
         public static long TicksPerSecond
         {
             get
             {
-                return Module1.GetTimestampA();
+                return Module1.GetTicksPerSecond();
             }
         }
 
@@ -251,11 +249,11 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetCounterMax();
+                return Module1.GetGraphUpdateInterval();
             }
             set
             {
-                Module1.SetCounter(value);
+                Module1.SetGraphUpdateInterval(value);
             }
         }
 
@@ -263,7 +261,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetCounter();
+                return Module1.GetGraphSampleCount();
             }
         }
 
@@ -272,7 +270,7 @@ namespace MemProCLR
         /// </summary>
         public static long GetAllocatedGraphSample(int index)
         {
-            return (long)Module1.GetOffsetForIndex(index);
+            return (long)Module1.GetAllocatedGraphSample(index);
         }
 
         /// <summary>
@@ -280,7 +278,7 @@ namespace MemProCLR
         /// </summary>
         public static long GetReservedGraphSample(int index)
         {
-            return (long)Module1.GetSizeForIndex(index);
+            return (long)Module1.GetReservedGraphSample(index);
         }
 
         /// <summary>
@@ -293,19 +291,19 @@ namespace MemProCLR
 
         public static void ResetProgress()
         {
-            Module1.ResetStateB();
+            Module1.ResetProgress();
         }
 
         public static void CancelCurrentTask()
         {
-            Module1.ResetStateA();
+            Module1.CancelCurrentTask();
         }
 
         public static bool CurrentTaskCancelled
         {
             get
             {
-                return Module1.IsEmptyState();
+                return Module1.IsCurrentTaskCancelled();
             }
         }
 
@@ -313,7 +311,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.IsStateEnabled();
+                return Module1.IsProgressFinished();
             }
         }
 
@@ -321,7 +319,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetStateCode();
+                return Module1.GetProgress();
             }
         }
 
@@ -334,14 +332,14 @@ namespace MemProCLR
         }
         public static void UpdateTypeNames()
         {
-            Module1.ResetStateC();
+            Module1.UpdateTypeNames();
         }
 
         public static bool CanGetSessionStats
         {
             get
             {
-                return Module1.IsFlagSet();
+                return Module1.CanGetSessionStats();
             }
         }
 
@@ -354,7 +352,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetAdCount();
+                return Module1.GetVMemStatsCount();
             }
         }
 
@@ -362,7 +360,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.IsAdEmpty();
+                return Module1.IsProfiling64BitApp();
             }
         }
 
@@ -383,7 +381,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetThreadCount();
+                return Module1.GetAllocSizesGraphUpdateInterval();
             }
             set
             {
@@ -400,7 +398,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetProcessCount();
+                return Module1.GetLoadedSymbolFileCount();
             }
         }
 
@@ -409,7 +407,7 @@ namespace MemProCLR
         /// </summary>
         public unsafe static bool IsShutdownSnapshot(Snapshot p_snapshot)
         {
-            return Module1.IsSnapshotNull(p_snapshot.GetNativeSnapshot());
+            return Module1.IsShutdownSnapshot(p_snapshot.GetNativeSnapshot());
         }
 
         /// <summary>
@@ -445,7 +443,7 @@ namespace MemProCLR
         {
             get
             {
-                return (uint)(*(int*)this.mp_Snapshot);
+                return (uint)this.mp_Snapshot->m_UniqueID;
             }
         }
 
@@ -461,7 +459,7 @@ namespace MemProCLR
         [SpecialName]
         public unsafe static bool op_Equality(Snapshot p_snapshot1, Snapshot p_snapshot2)
         {
-            return p_snapshot1 == null ? p_snapshot2 == null : p_snapshot2 != null && (int*)p_snapshot1.mp_Snapshot == (int*)p_snapshot2.mp_Snapshot;
+            return p_snapshot1 == null ? p_snapshot2 == null : p_snapshot2 != null && p_snapshot1.mp_Snapshot == p_snapshot2.mp_Snapshot;
         }
 
         /// <summary>
@@ -470,7 +468,7 @@ namespace MemProCLR
         public unsafe override bool Equals(object p_other)
         {
             Snapshot snapshot = p_other as Snapshot;
-            return snapshot != null && (int*)this.mp_Snapshot == (int*)snapshot.mp_Snapshot;
+            return snapshot != null && this.mp_Snapshot == snapshot.mp_Snapshot;
         }
 
         private unsafe ElroTia.MemPro.Snapshot* mp_Snapshot;

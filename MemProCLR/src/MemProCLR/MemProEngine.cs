@@ -93,14 +93,14 @@ namespace MemProCLR
         /// <summary>
         /// One row per function of the last snapshot: name, allocation count, bytes.
         /// </summary>
-        public static bool ExportFuncionMemoryToCsv(string path)
+        public static bool ExportFunctionMemoryToCsv(string path)
         {
             return Module1.ExportFunctionMemoryToCsv(path);
         }
 
         public unsafe static void GetCallstackLeakGraphs(Snapshot snapshot, List<CallstackGraph> graphs, float min_score, IEnumerable<string> filters, LeakFlags flags)
         {
-            Module1.WriteCallstackGraph(snapshot.GetNativeSnapshot(), graphs, min_score, filters, flags);
+            Module1.GetCallstackLeakGraphs(snapshot.GetNativeSnapshot(), graphs, min_score, filters, flags);
         }
 
         /// <summary>

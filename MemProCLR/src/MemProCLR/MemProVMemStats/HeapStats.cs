@@ -34,7 +34,7 @@ namespace MemProCLR.MemProVMemStats
         public Stats m_Stats;
     }
 
-    public class LageHeapStats
+    public class LargeHeapStats
     {
         public Stats m_Stats;
     }

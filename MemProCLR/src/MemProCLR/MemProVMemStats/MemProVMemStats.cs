@@ -39,7 +39,7 @@ namespace MemProCLR.MemProVMemStats
         public PageHeapStats[] m_PageHeaps;
         public FSAHeap[] m_FSAHeaps;
         public CoalesceHeapStats[] m_CoalesceHeaps;
-        public LageHeapStats[] m_LargeHeaps;
+        public LargeHeapStats[] m_LargeHeaps;
     }
 
 }
