@@ -105,8 +105,8 @@ namespace MemPro
 			{
 				return;
 			}
-			AllocSizesGraphSettings alocSizesGraphSettings = new AllocSizesGraphSettings( m_Settings );
-			alocSizesGraphSettings.ShowDialog();
+			AllocSizesGraphSettings allocSizesGraphSettings = new AllocSizesGraphSettings( m_Settings );
+			allocSizesGraphSettings.ShowDialog();
 			// The settings are written after the dialog closes, however it was closed. Refresh
 			// redraws with the new bar width and maximum.
 			m_Settings.Write();
@@ -183,7 +183,7 @@ namespace MemPro
 			{
 				string count = yCount.ToString();
 				SizeF countSize = graphics.MeasureString( count, Font );
-				int lineXOffset = ( int )( m_OriginX - m_AxisLineLength );
+				int lineXOffset = m_OriginX - m_AxisLineLength;
 				// Counts are scaled so that AllocSizesYAxisMaximum reaches the full axis length of
 				// Height - 80. The result can be negative for values above the maximum, so it is
 				// clamped below.
@@ -384,8 +384,8 @@ namespace MemPro
 
 				if ( ClientRectangle.Contains( mousePos ) )
 				{
-					UInt64 count = GetCount( ( UInt64 ) m_HighlightSize );
-					UInt64 countTotal = GetCountTotal( ( UInt64 ) m_HighlightSize );
+					UInt64 count = GetCount( m_HighlightSize );
+					UInt64 countTotal = GetCountTotal( m_HighlightSize );
 
 					string toolTipText = "Size: " + m_HighlightSize.ToString() + 
 											"\nCount: " + count.ToString() +

@@ -219,11 +219,11 @@ namespace MemPro
                 }
             }
 
-            bool containsMemorySnaphot = m_Snapshot.ContainsMemorySnapshot;
+            bool containsMemorySnapshot = m_Snapshot.ContainsMemorySnapshot;
             bool shutdownSnapshot = MemProCLR.MemPro.IsShutdownSnapshot(m_Snapshot);
             // Unreferenced-allocation figures are only shown when the snapshot holds memory or is
             // a shutdown snapshot. Otherwise they read "unknown" and the info text box is shown.
-            m_TrackedUnreferencedAllocs = containsMemorySnaphot || shutdownSnapshot;
+            m_TrackedUnreferencedAllocs = containsMemorySnapshot || shutdownSnapshot;
 
             m_SummaryControl.CallstacksWithUnreferencedAllocs = m_TrackedUnreferencedAllocs ? callstack_count.ToString() : "unknown";
             m_SummaryControl.UnreferencedAllocCount = m_TrackedUnreferencedAllocs ? unreferenced_alloc_count.ToString() : "unknown";

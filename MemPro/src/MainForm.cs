@@ -265,7 +265,7 @@ namespace MemPro
 			ShowConnectDialog();
 		}
 
-		void DisconnectMenuItemCLick(object sender, EventArgs e)
+		void DisconnectMenuItemClick(object sender, EventArgs e)
 		{
 			TakeSnapshotAndDisconnect();
 		}
@@ -321,7 +321,7 @@ namespace MemPro
 			UpdateUnitsButton();
 		}
 
-		void KMenuItemButtonClick(object sender, EventArgs e)
+		void KMenuItemClick(object sender, EventArgs e)
 		{
 			m_Settings.Units = Units.K;
 			UpdateUnitsButton();
@@ -547,8 +547,8 @@ namespace MemPro
 			m_UpdateTimer.Interval = m_UpdateTimerInterval;
 			m_UpdateTimer.Tick += UpdateTick;
 			m_UpdateTimer.Start();
-			m_GraphUpdateTimer.Interval = (int)MemProCLR.MemPro.GraphUpdateInterval;
-			m_GraphUpdateTimer.Tick += UpdateTimerTick;
+			m_GraphUpdateTimer.Interval = MemProCLR.MemPro.GraphUpdateInterval;
+			m_GraphUpdateTimer.Tick += GraphUpdateTimerTick;
 			m_GraphUpdateTimer.Start();
 			m_DebugStartTimer.Interval = 1000;
 			m_DebugStartTimer.Tick += DebugStartTimerTick;
@@ -625,7 +625,7 @@ namespace MemPro
 
 			int up_time_total = cur_session_up_time + m_Settings.UpTime;
 			const int min_up_time = 60 * 60; // ONE HOUR
-			int min_up_time_when_postponed = 60 * 60 * 5;
+			int min_up_time_any_launches = 60 * 60 * 5;
 
 			// The form shows when the postponed time has passed. If it was never postponed, it
 			// also shows after more than 16 launches with over an hour of total use (3600 s), or
@@ -633,7 +633,7 @@ namespace MemPro
 			if (DateTime.Now > m_Settings.FeedbackShowTime ||
 				(
 				(!m_Settings.FeedbackPostponed && m_Settings.Launches > 16 &&  up_time_total > min_up_time) ||
-				(!m_Settings.FeedbackPostponed && up_time_total > min_up_time_when_postponed)
+				(!m_Settings.FeedbackPostponed && up_time_total > min_up_time_any_launches)
 				)
 				)
 			{
@@ -864,7 +864,7 @@ namespace MemPro
 		{
 			foreach (var item in m_RecentFilesMenuItem.DropDownItems)
 			{
-				(item as ToolStripMenuItem).Click -= new EventHandler(RecentFileMenuItem);
+				(item as ToolStripMenuItem).Click -= new EventHandler(RecentFileMenuItemClick);
 			}
 			// Handlers are detached before the items are cleared. The items are then rebuilt from
 			// settings, one per path.
@@ -875,11 +875,11 @@ namespace MemPro
 			}
 			foreach (var item in m_RecentFilesMenuItem.DropDownItems)
 			{
-				(item as ToolStripMenuItem).Click += new EventHandler(RecentFileMenuItem);
+				(item as ToolStripMenuItem).Click += new EventHandler(RecentFileMenuItemClick);
 			}
 		}
 
-		void RecentFileMenuItem(object sender, EventArgs e)
+		void RecentFileMenuItemClick(object sender, EventArgs e)
 		{
 			if (!CloseSession())
 			{
@@ -967,7 +967,7 @@ namespace MemPro
 			m_TaskDispatcher.QueueTask(RefreshSnapshotListView);
 		}
 
-		void UpdateTimerTick(object sender, EventArgs e)
+		void GraphUpdateTimerTick(object sender, EventArgs e)
 		{
 			if (m_Connected)
 			{
@@ -1144,7 +1144,7 @@ namespace MemPro
 			args.m_Port = port;
 			// BusyForm.Show returns only after ConnectThreadMain finishes, so args.m_Result can be
 			// read straight after.
-			BusyForm.Show("Connecting to " + ip_addr + " on port " + port, ConnectThreadMain, (object)args);
+			BusyForm.Show("Connecting to " + ip_addr + " on port " + port, ConnectThreadMain, args);
 			// Only these two results retry on the secondary port. The same args object is reused,
 			// and the second attempt overwrites m_Result.
 			if (args.m_Result == ConnectResult.FailedToLaunchProcess || args.m_Result == ConnectResult.NoConnection)
@@ -1152,7 +1152,7 @@ namespace MemPro
 				// Failed
 				args.m_Port = secondary_port;
 				// try secondary port
-				BusyForm.Show("Connection failed, trying secondary port: " + secondary_port, ConnectThreadMain, (object)args);
+				BusyForm.Show("Connection failed, trying secondary port: " + secondary_port, ConnectThreadMain, args);
 			}
 			if (args.m_Result == ConnectResult.Ok)
 			{
@@ -1544,7 +1544,7 @@ namespace MemPro
 			int time = Environment.TickCount;
 			MemProCLR.MemPro.Read(path);
 			int total_time = Environment.TickCount - time;
-			BRIVOBEXCoreCLR.Log.WriteLine("Read of " + path + " took " + ((double)total_time / 1000.0).ToString() + " seconds");
+			BRIVOBEXCoreCLR.Log.WriteLine("Read of " + path + " took " + (total_time / 1000.0).ToString() + " seconds");
 		}
 
 		/// <summary>
@@ -2062,7 +2062,7 @@ namespace MemPro
 		bool LoadSymbolFiles(string message)
 		{
 			MemProCLR.MemPro.ResetProgress();
-			Utils.StartThread(LoadSymbolsfilesThreadMain);
+			Utils.StartThread(LoadSymbolFilesThreadMain);
 			ShowProgressBar(message);
 			if (m_SymbolsLoadError != null)
 			{
@@ -2072,7 +2072,7 @@ namespace MemPro
 			return true;
 		}
 
-		void LoadSymbolsfilesThreadMain()
+		void LoadSymbolFilesThreadMain()
 		{
 			string error = null;
 			MemProCLR.MemPro.LoadSymbolFiles(ref error);
@@ -2563,7 +2563,7 @@ namespace MemPro
 			this.m_DisconnectMenuItem.Name = "m_DisconnectMenuItem";
 			this.m_DisconnectMenuItem.Size = new System.Drawing.Size(133, 22);
 			this.m_DisconnectMenuItem.Text = "Disconnect";
-			this.m_DisconnectMenuItem.Click += new System.EventHandler(this.DisconnectMenuItemCLick);
+			this.m_DisconnectMenuItem.Click += new System.EventHandler(this.DisconnectMenuItemClick);
 			// 
 			// viewToolStripMenuItem
 			// 
@@ -2750,7 +2750,7 @@ namespace MemPro
 			this.m_KMenuItem.Name = "m_KMenuItem";
 			this.m_KMenuItem.Size = new System.Drawing.Size(102, 22);
 			this.m_KMenuItem.Text = "K";
-			this.m_KMenuItem.Click += new System.EventHandler(this.KMenuItemButtonClick);
+			this.m_KMenuItem.Click += new System.EventHandler(this.KMenuItemClick);
 			// 
 			// m_MBMenuItem
 			// 

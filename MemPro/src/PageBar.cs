@@ -131,13 +131,13 @@ namespace MemPro
             e.Graphics.FillRectangle(Brushes.Black, sel_bar_x - 1, ClientSize.Height - m_SelBarHeight, sel_page_width, m_SelBarHeight);
             e.Graphics.DrawLine(Pens.Black, sel_bar_x - 1, m_BarY, sel_bar_x - 1, m_BarY + ClientSize.Height);
             e.Graphics.DrawLine(Pens.Black, sel_bar_x - 1 + sel_page_width, m_BarY, sel_bar_x - 1 + sel_page_width, m_BarY + ClientSize.Height);
-            string t = "4K Pages";
-            SizeF x_size = e.Graphics.MeasureString(t, Font);
-            e.Graphics.DrawString(t, Font, Brushes.Black, (Width - (int) (x_size.Width)) / 2, 0);
+            string title = "4K Pages";
+            SizeF title_size = e.Graphics.MeasureString(title, Font);
+            e.Graphics.DrawString(title, Font, Brushes.Black, (Width - (int) (title_size.Width)) / 2, 0);
             // First visible page address 
             int first_visible_page = BRIVOBEXCoreCLR.Misc.Clamp(first_page_index, 0, m_Pages.Count - 1);
-            string a = Utils.ToHexString(first_visible_page >= 0 && first_visible_page < m_Pages.Count ? m_Pages[first_visible_page].Addr : 0);
-            e.Graphics.DrawString(a, m_MemFont, Brushes.Black, 0, 0);
+            string first_addr = Utils.ToHexString(first_visible_page >= 0 && first_visible_page < m_Pages.Count ? m_Pages[first_visible_page].Addr : 0);
+            e.Graphics.DrawString(first_addr, m_MemFont, Brushes.Black, 0, 0);
             // Last visible page address
             int last_page_index = first_page_index + Width / m_PageWidth;
             // When the strip is wider than the remaining pages, the label extrapolates past the
@@ -145,9 +145,9 @@ namespace MemPro
             // real address.
             int last_page_extra = last_page_index > m_Pages.Count ? last_page_index - m_Pages.Count : 0;
             last_page_index = BRIVOBEXCoreCLR.Misc.Clamp(last_page_index, 0, m_Pages.Count - 1);
-            string b = Utils.ToHexString((last_page_index >= 0 && last_page_index < m_Pages.Count ? m_Pages[last_page_index].Addr : 0) + ((ulong) last_page_extra * (ulong) MemProCLR.MemPro.SysPageSize));
-            SizeF size = e.Graphics.MeasureString(b, m_MemFont);
-            e.Graphics.DrawString(b, m_MemFont, Brushes.Black, Width - (int) (size.Width), 0);
+            string last_addr = Utils.ToHexString((last_page_index >= 0 && last_page_index < m_Pages.Count ? m_Pages[last_page_index].Addr : 0) + ((ulong) last_page_extra * (ulong) MemProCLR.MemPro.SysPageSize));
+            SizeF size = e.Graphics.MeasureString(last_addr, m_MemFont);
+            e.Graphics.DrawString(last_addr, m_MemFont, Brushes.Black, Width - (int) (size.Width), 0);
         }
         /// <summary>
         /// Clicks in the title and address row above m_BarY are ignored; left selects pages, middle
@@ -222,14 +222,14 @@ namespace MemPro
                 {
                     Page page = m_Pages[p];
                     ulong addr = page.Addr;
-                    string tt = "";
-                    tt += "0x" + addr.ToString("X16") + "\n";
-                    tt += "State: " + page.State.ToString() + "\n";
-                    tt += "Type: " + page.Type.ToString() + "\n";
-                    tt += "Protection: " + page.Protection.ToString() + "\n";
+                    string tool_tip = "";
+                    tool_tip += "0x" + addr.ToString("X16") + "\n";
+                    tool_tip += "State: " + page.State.ToString() + "\n";
+                    tool_tip += "Type: " + page.Type.ToString() + "\n";
+                    tool_tip += "Protection: " + page.Protection.ToString() + "\n";
                     // The tooltip is placed at the lower selection bar so it does not cover the
                     // page strip.
-                    m_AddressToolTip.Show(tt, this, e.X, ClientSize.Height - m_SelBarHeight);
+                    m_AddressToolTip.Show(tool_tip, this, e.X, ClientSize.Height - m_SelBarHeight);
                     m_AddressToolTipX = e.X;
                 }
             }

@@ -126,22 +126,22 @@ namespace MemPro
 						for (; count < 100; count++)
 						{
 							string lock_filename = "lock" + count.ToString() + ".lock";
-							string fille_path = Path.Combine(m_UserLocalFolder, lock_filename);
+							string file_path = Path.Combine(m_UserLocalFolder, lock_filename);
 
 							try
 							{
-								log.Add($"Trying to lock file {fille_path}");
+								log.Add($"Trying to lock file {file_path}");
 								// With FileMode.Create and no FileShare argument, the stream is
 								// opened read/write and shared only for reading. A second instance
 								// that tries the same lock file gets an exception and moves on to
 								// the next number. The stream is kept in a static field and never
 								// closed, so the slot stays claimed until the process exits.
-								m_LockFile = new FileStream(fille_path, FileMode.Create);
+								m_LockFile = new FileStream(file_path, FileMode.Create);
 								// Under Mono the share mode holds only within one process; the lock holds across processes.
 								m_LockFile.Lock(0, 1);
 								if (m_LockFile != null)
 								{
-									log.Add($"Succeeded in locking {fille_path}");
+									log.Add($"Succeeded in locking {file_path}");
 									break;
 								}
 							}
@@ -157,7 +157,7 @@ namespace MemPro
 							log.Add("Failed to find a lock file!");
 							MessageBox.Show("There was an error starting MemPro. Please make sure there are no other instances of MemPro running and try clearing out your Roaming\\MemPro folder. If the problem persists please contact Alex Sample support@examplevendor.example", "MemPro Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 							BRIVOBEXCoreCLR.Log.OpenFile(m_UserLocalFolder + "MemPro.log", m_MaxLogSize);
-							foreach (var x in log) { BRIVOBEXCoreCLR.Log.WriteLine(x); }
+							foreach (var line in log) { BRIVOBEXCoreCLR.Log.WriteLine(line); }
 							Environment.Exit(1);
 						}
 						// The claimed slot number picks the subfolder. For example, holding lock2.lock
@@ -177,7 +177,7 @@ namespace MemPro
 
 					log.Add($"m_CacheDir: {m_CacheDir}");
 					BRIVOBEXCoreCLR.Log.OpenFile(Path.Combine(m_CacheDir, "MemPro.log"), m_MaxLogSize);
-					foreach (var x in log) { BRIVOBEXCoreCLR.Log.WriteLine(x); }
+					foreach (var line in log) { BRIVOBEXCoreCLR.Log.WriteLine(line); }
 
 					BRIVOBEXCoreCLR.Log.WriteLine("-----------------------------------------------");
 					BRIVOBEXCoreCLR.Log.WriteLine("Starting MemPro");

@@ -21,21 +21,21 @@ namespace MemPro
 			if (string.IsNullOrEmpty(version))
 				return null;
 
-			string[] chars = version.Split('.');
-			int[] numbers = new int[chars.Length];
-			for (int i = 0; i < chars.Length; ++i)
+			string[] parts = version.Split('.');
+			int[] numbers = new int[parts.Length];
+			for (int i = 0; i < parts.Length; ++i)
 			{
-				string num = chars[i];
-				for (int k = 0; k < num.Length; ++k)
+				string part = parts[i];
+				for (int k = 0; k < part.Length; ++k)
 				{
-					var c = num[k];
+					var c = part[k];
 					if (c < '0' || c > '9')
 						return null;
 				}
 
 				try
 				{
-					numbers[i] = Convert.ToInt32(chars[i]);
+					numbers[i] = Convert.ToInt32(parts[i]);
 				}
 				catch (Exception)
 				{
@@ -48,29 +48,28 @@ namespace MemPro
 
 		public static void CheckForUpdate(Settings settings)
 		{
-			string response = null;
+			string error = null;
 			string post_data = "";
-			bool secure = false;
+			bool failed_to_connect = false;
 
 			// m_Terminated is passed by ref so Terminate can cancel the request while it runs;
 			// checked again after it returns.
-			string last_response = Registration.Php.Post("https://www.updates.example/update.php", post_data, ref secure, ref response, ref m_Terminated);
+			string response = Registration.Php.Post("https://www.updates.example/update.php", post_data, ref failed_to_connect, ref error, ref m_Terminated);
 
 			if (m_Terminated)
 				return;
 
-			// A non-null response signals failure; the body is then in last_response only on
-			// success.
-			if (response != null)
+			// A non-null error signals failure; response holds the body only on success.
+			if (error != null)
 			{
 				// error
 				return;
 			}
 
-			if (last_response == null)
+			if (response == null)
 				return;
 
-			string new_version = last_response.Trim();
+			string new_version = response.Trim();
 			int[] new_version_array = SplitVersion(new_version);
 
 			if (new_version_array == null)
