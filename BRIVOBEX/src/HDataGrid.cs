@@ -292,7 +292,7 @@ namespace BRIVOBEX
         }
 
         public List<Column> Columns { get { return m_Columns; } }
-        public Row SelectedRow { get { return m_SelectedRow; } set { Select(value, m_SelectedCol); } }
+        public Row SelectedRow { get { return m_SelectedRow; } set { SelectCell(value, m_SelectedCol); } }
 
         /// <summary>
         /// Keeps an empty row at the end; the user types a new row into it.
@@ -499,7 +499,7 @@ namespace BRIVOBEX
             m_Rows.Add(m_EmptyRow);
         }
 
-        private void Select(Row row, int col)
+        private void SelectCell(Row row, int col)
         {
             m_SelectedRow = row;
             m_SelectedCol = col;
@@ -515,7 +515,7 @@ namespace BRIVOBEX
         {
             EndEdit(true);
             ScrollIntoView(row);
-            Select(row, col);
+            SelectCell(row, col);
             LayoutColumns();
             Rectangle bounds = CellBounds(row, col);
             m_Editing = true;
@@ -568,7 +568,7 @@ namespace BRIVOBEX
             int next = VisibleRows.IndexOf(row) + 1;
             if (SelectNextCellAfterEdit && next > 0 && next < VisibleRows.Count)
             {
-                Select(VisibleRows[next], m_EditCell.Col);
+                SelectCell(VisibleRows[next], m_EditCell.Col);
             }
         }
 
@@ -752,7 +752,7 @@ namespace BRIVOBEX
             return index >= 0 && index < VisibleRows.Count ? VisibleRows[index] : null;
         }
 
-        private bool OnGlyph(Row row, int x)
+        private bool IsOnGlyph(Row row, int x)
         {
             return row.Rows.Count != 0 && m_Columns.Count != 0 && x >= m_Columns[0].m_Left && x < CellBounds(row, 0).X;
         }
@@ -776,19 +776,19 @@ namespace BRIVOBEX
             {
                 return;
             }
-            if (e.Button == MouseButtons.Left && OnGlyph(row, e.X))
+            if (e.Button == MouseButtons.Left && IsOnGlyph(row, e.X))
             {
                 row.Expanded = !row.Expanded;
                 UpdateScrollBar();
             }
-            Select(row, Math.Max(col, 0));
+            SelectCell(row, Math.Max(col, 0));
         }
 
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
             Row row = HitRow(e.Y);
-            if (row == null || OnGlyph(row, e.X))
+            if (row == null || IsOnGlyph(row, e.X))
             {
                 return;
             }
