@@ -127,9 +127,9 @@ namespace AlvoZo
 				if (!string.IsNullOrEmpty(m_InstallFolder) && Engine.StringVariables.Contains("WixBundleName"))
 				{
 					string bundleName = Engine.StringVariables["WixBundleName"];
-					string p = Path.Combine(m_InstallFolder, bundleName + ".exe");
+					string exePath = Path.Combine(m_InstallFolder, bundleName + ".exe");
 
-					Engine.Log(LogLevel.Standard, "launching: " + p + " " + launchArg);
+					Engine.Log(LogLevel.Standard, "launching: " + exePath + " " + launchArg);
 
 					// The installed program is started only when an install folder is known and
 					// the bundle name is available.
@@ -140,9 +140,9 @@ namespace AlvoZo
 						UseShellExecute = false,
 						CreateNoWindow = true,
 						WindowStyle = ProcessWindowStyle.Hidden,
-						FileName = p,
+						FileName = exePath,
 						Arguments = launchArg,
-						WorkingDirectory = Path.GetDirectoryName(p)
+						WorkingDirectory = Path.GetDirectoryName(exePath)
 					});
 				}
 			}
@@ -327,9 +327,8 @@ namespace AlvoZo
 		protected override void OnApplyComplete(ApplyCompleteEventArgs args)
 		{
 			base.OnApplyComplete(args);
-			// Burn statuses are HRESULTs, so failures are negative; unchecked keeps the bit
-			// pattern the same.
-			m_Result = unchecked((Int32)args.Status);
+			// Burn statuses are HRESULTs, so failures are negative.
+			m_Result = args.Status;
 
 			if (this.Command.Display != Display.Full)
 			{

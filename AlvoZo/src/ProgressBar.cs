@@ -14,7 +14,7 @@ namespace AlvoZo
 		Timer m_Timer = new Timer();
 		Bar m_CacheAquireBar = new Bar();
 		Bar m_ExecuteBar = new Bar();
-		Bar m_ProgresBar = new Bar();
+		Bar m_ProgressBar = new Bar();
 		SolidBrush m_Brush = new SolidBrush(Color.Orange);
 
 		const int m_BarHeight = 4;
@@ -42,7 +42,7 @@ namespace AlvoZo
 
 			m_CacheAquireBar.Update();
 			m_ExecuteBar.Update();
-			m_ProgresBar.Update();
+			m_ProgressBar.Update();
 
 			m_PulseX += m_PulseSpeed;
 			if (m_PulseX >= this.Width)
@@ -77,7 +77,7 @@ namespace AlvoZo
 			m_ExecuteBar.Render(e.Graphics, this.Width, m_BarHeight, bar_y);
 			bar_y += m_BarHeight * 2;
 
-			m_ProgresBar.Render(e.Graphics, this.Width, m_BarHeight, bar_y);
+			m_ProgressBar.Render(e.Graphics, this.Width, m_BarHeight, bar_y);
 			bar_y += m_BarHeight * 2;
 
 			// A cosine ease maps the linear m_PulseX onto 0..PI; the pulse moves slowly at the
@@ -94,7 +94,7 @@ namespace AlvoZo
 		{
 			m_CacheAquireBar.SetTargetValue(progress.m_CacheAquireProgress);
 			m_ExecuteBar.SetTargetValue(progress.m_ExecuteProgress);
-			m_ProgresBar.SetTargetValue(progress.m_Progress);
+			m_ProgressBar.SetTargetValue(progress.m_Progress);
 		}
 
 		public Color Colour
@@ -111,7 +111,7 @@ namespace AlvoZo
 				m_Brush = new SolidBrush(value);
 				m_CacheAquireBar.Colour = value;
 				m_ExecuteBar.Colour = value;
-				m_ProgresBar.Colour = value;
+				m_ProgressBar.Colour = value;
 			}
 		}
 	}
