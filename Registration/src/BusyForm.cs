@@ -23,9 +23,9 @@ namespace Registration
         private const int m_BarHighlightWidth = 100;
         private const int m_BarGap = 4;
         private const int m_BarBorder = 4;
-        private const int m_Speed = 1000;
-        private Color m_BarColour1 = SystemColors.Control;
-        private Color m_BarColour2 = Color.Orange;
+        private const int m_SweepTime = 1000;
+        private Color m_BarIdleColour = SystemColors.Control;
+        private Color m_BarHighlightColour = Color.Orange;
         private int m_StartTime;
 
         private System.ComponentModel.IContainer components;
@@ -86,8 +86,7 @@ namespace Registration
 
             m_StartTime = System.Environment.TickCount;
 
-            // The interval reuses m_BarHighlightWidth, so the bars are recoloured every 100 ms.
-            m_Timer.Interval = m_BarHighlightWidth;
+            m_Timer.Interval = 100;
             m_Timer.Tick += new EventHandler(TimerTick);
             m_Timer.Start();
 
@@ -125,26 +124,26 @@ namespace Registration
                 return;
             }
 
-            // t bounces between 0 and m_Speed over a 2000 ms cycle. For example, 1300 ms elapsed
+            // t bounces between 0 and m_SweepTime over a 2000 ms cycle. For example, 1300 ms elapsed
             // gives t = 1300, which folds back to 700.
-            int t = (System.Environment.TickCount - m_StartTime) % (m_Speed * 2);
+            int t = (System.Environment.TickCount - m_StartTime) % (m_SweepTime * 2);
 
-            if (t > m_Speed)
-                t = m_Speed * 2 - t;
+            if (t > m_SweepTime)
+                t = m_SweepTime * 2 - t;
 
             // Maps t onto the client width, so pos sweeps from 0 to 438 and back.
-            int pos = t * this.ClientSize.Width / m_Speed;
+            int pos = t * this.ClientSize.Width / m_SweepTime;
             foreach (Panel panel in m_Bars)
             {
                 // The distance from the bar centre to pos is clamped to 100 and then scaled to
                 // 0..1. A bar 25 pixels away gets 0.25, which is mostly orange. Bars 100 or more
                 // pixels away get the plain control colour.
-                float temp = (float)(Math.Min(Math.Abs(panel.Location.X + panel.Width / 2 - pos), m_BarHighlightWidth));
-                temp /= 100f;
+                float blend = Math.Min(Math.Abs(panel.Location.X + panel.Width / 2 - pos), m_BarHighlightWidth);
+                blend /= m_BarHighlightWidth;
                 panel.BackColor = Color.FromArgb(
-                    (int)Lerp(m_BarColour2.R, m_BarColour1.R, temp),
-                    (int)Lerp(m_BarColour2.G, m_BarColour1.G, temp),
-                    (int)Lerp(m_BarColour2.B, m_BarColour1.B, temp));
+                    (int)Lerp(m_BarHighlightColour.R, m_BarIdleColour.R, blend),
+                    (int)Lerp(m_BarHighlightColour.G, m_BarIdleColour.G, blend),
+                    (int)Lerp(m_BarHighlightColour.B, m_BarIdleColour.B, blend));
 
             }
         }
