@@ -14,13 +14,13 @@ internal struct _stat64i32
     /// A long here gives 8-byte alignment; the remaining 40 bytes are opaque padding that managed
     /// code must never read or write.
     /// </summary>
-    private long asu;
+    private long m_Alignment;
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
 internal struct _Mbstatet
 {
-    private int ast;
+    private int m_Alignment;
 }
 
 ////////////////////////////////////////////////////////////////////////////////
@@ -36,37 +36,37 @@ namespace ElroTia
         /// <summary>
         /// Only the first 8 of the 232 bytes are named; the rest belongs to the native object.
         /// </summary>
-        private long asa;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct CriticalSectionScope
     {
-        private long anq;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct NativeRegistrarDelegates
     {
-        private long ana;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct ReadLockScope
     {
-        private long asy;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct WriteLockScope
     {
-        private long asx;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 32), NativeCppClass]
     internal struct FSA
     {
-        private long anl;
+        private long m_Alignment;
     }
 }
 
@@ -75,7 +75,7 @@ namespace ElroTia.ElroTiaReg
     [StructLayout(LayoutKind.Sequential, Size = 48), NativeCppClass, UnsafeValueType]
     internal struct Http
     {
-        private long ase;
+        private long m_Alignment;
 
         /// <summary>
         /// Nested inside Http to match the native class scope; at 16 bytes, it keeps the same
@@ -84,7 +84,7 @@ namespace ElroTia.ElroTiaReg
         [StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass, CLSCompliant(false)]
         public struct HttpArg
         {
-            private long asf;
+            private long m_Alignment;
         }
     }
 }
@@ -98,25 +98,25 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct _Container_base12
     {
-        private long anr;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass]
     internal struct _Container_proxy
     {
-        private long ass;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 16), NativeCppClass]
     internal struct _Iterator_base12
     {
-        private long ans;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct _Atomic_address
     {
-        private long aof;
+        private long m_Alignment;
     }
 
     /// <summary>
@@ -126,67 +126,67 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct _Atomic_ulong
     {
-        private int aoc;
+        private int m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 2), NativeCppClass]
     internal struct _Atomic_ushort
     {
-        private short anx;
+        private short m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 2), NativeCppClass]
     internal struct _Atomic_short
     {
-        private short anw;
+        private short m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct _Atomic_int
     {
-        private int anz;
+        private int m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct _Atomic_uint
     {
-        private int aoa;
+        private int m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct _Atomic_long
     {
-        private int aob;
+        private int m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct _Atomic_llong
     {
-        private long aod;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
     internal struct _Atomic_ullong
     {
-        private long aoe;
+        private long m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 2), NativeCppClass]
     internal struct _Atomic_wchar_t
     {
-        private short anv;
+        private short m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 2), NativeCppClass]
     internal struct _Atomic_char16_t
     {
-        private short ant;
+        private short m_Alignment;
     }
 
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct _Atomic_char32_t
     {
-        private int anu;
+        private int m_Alignment;
     }
 
     /// <summary>
@@ -195,14 +195,14 @@ namespace std
     [StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
     internal struct atomic_flag
     {
-        private int asr;
+        private int m_Alignment;
     }
 }
 
 ////////////////////////////////////////////////////////////////////////////////
 namespace ElroTia.AlraDex
 {
-    /**<summary>是否要调用继续下载。</summary>*/
-    /**<param name="percent_complete">已完成的百分比。</param>*/
+    /// <summary>Called as a download goes on; setting cancel stops it.</summary>
+    /// <param name="percent_complete">The percentage completed.</param>
     public delegate void DownloadFileProgressDelegate(float percent_complete, ref bool cancel);
 }
