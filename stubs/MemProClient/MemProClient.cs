@@ -177,7 +177,7 @@ namespace MemProClient
 		{
 			try
 			{
-				for (int command; (command = stream.ReadByte()) != -1; )
+				while (stream.ReadByte() != -1)
 				{
 					lock (m_Lock)
 					{
