@@ -276,11 +276,6 @@ namespace MemPro.Tests
 			return Get<SnapshotListView>(form, "m_SnapshotListView");
 		}
 
-		public static string[] SnapshotNames()
-		{
-			return Enumerable.Range(0, MemProCLR.MemPro.SnapshotCount).Select(i => MemProCLR.MemPro.GetSnapshot(i).Name).ToArray();
-		}
-
 		public static Process RunMemPro(string folder, string args)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "MemPro.exe") + "\" " + args);

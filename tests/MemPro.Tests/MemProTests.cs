@@ -9,12 +9,12 @@ using static MemPro.Tests.MemProHarness;
 namespace MemPro.Tests
 {
 	/// <summary>
-	/// One test a job of the program (JOBS.md), through MainForm as Program.Main sets it up.
+	/// One test a job of the program, through MainForm as Program.Main sets it up.
 	/// </summary>
 	public class MemProTests
 	{
 		[Fact]
-		public void Job01_StartEndsAtTheInstallCheckOnACleanMachine_BehindItTheMainWindowOpens()
+		public void StartEndsAtTheInstallCheckOnACleanMachine_BehindItTheMainWindowOpens()
 		{
 			// A clean machine: no trial record, so the check ends the program before any window.
 			string clean = NewFolder();
@@ -64,7 +64,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job02_SetRegKeyWithoutAKeyEndsWithExitCode1()
+		public void SetRegKeyWithoutAKeyEndsWithExitCode1()
 		{
 			string folder = NewFolder();
 			using (var process = RunMemPro(folder, "set_reg_key a@b.c"))
@@ -76,7 +76,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job03_RegistrarCommandLineLaunchIsRefused()
+		public void RegistrarCommandLineLaunchIsRefused()
 		{
 			using (var process = RunMemPro(NewFolder(), "-elrotiareg register"))
 			{
@@ -89,7 +89,7 @@ namespace MemPro.Tests
 		const string LiveScript = "alloc a 1000 main>Load>A::A\nalloc b 2000 main>Parse>Node::Node\nalloc c 3000 main>Parse>Node::Node\nfree a\nwait 500\n";
 
 		[Fact]
-		public void Job04_LaunchStartsTheProgramAndConnects()
+		public void LaunchStartsTheProgramAndConnects()
 		{
 			string script = Path.Combine(NewFolder(), "script.txt");
 			File.WriteAllText(script, LiveScript);
@@ -130,7 +130,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job05_ConnectToARunningProgram_AndEachFailureIsReported()
+		public void ConnectToARunningProgram_AndEachFailureIsReported()
 		{
 			MainForm form = Start(NewFolder());
 			try
@@ -161,7 +161,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job06_LiveViewShowsTheProgramsMemory()
+		public void LiveViewShowsTheProgramsMemory()
 		{
 			MainForm form = Start(NewFolder(), settings => { settings.Units = Units.Bytes; settings.GraphUpdateInterval = 100; });
 			try
@@ -222,7 +222,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job07_Job08_SnapshotsAndDisconnect()
+		public void SnapshotsAndDisconnect()
 		{
 			MainForm form = Start(NewFolder());
 			try
@@ -270,7 +270,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job09_Job18_SnapshotListRenameAndSubtract()
+		public void SnapshotListRenameAndSubtract()
 		{
 			// The info box's time counts from the session's start, whatever the graph's interval.
 			MainForm form = Start(NewFolder(), settings => settings.GraphUpdateInterval = 1000);
@@ -310,7 +310,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job19_Job20_SaveAndOpenSessions()
+		public void SaveAndOpenSessions()
 		{
 			string folder = NewFolder();
 			string session = Path.Combine(folder, "session.mempro");
@@ -364,7 +364,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job20_ACutDumpIsToldAndMemProGoesOn()
+		public void ACutDumpIsToldAndMemProGoesOn()
 		{
 			// Many graph samples, drawn every 20 ms while the cut stream is read and then cleared.
 			string folder = NewFolder();
@@ -392,7 +392,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job22_SymbolPathsAndCallstackFilters()
+		public void SymbolPathsAndCallstackFilters()
 		{
 			string folder = NewFolder();
 			MainForm form = Start(folder);
@@ -431,7 +431,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job23_SettingsDialogAppliesAndStores()
+		public void SettingsDialogAppliesAndStores()
 		{
 			string folder = NewFolder();
 			MainForm form = Start(folder);
@@ -466,7 +466,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job24_OutputWindowAndWindowPlaceAreRemembered()
+		public void OutputWindowAndWindowPlaceAreRemembered()
 		{
 			string folder = NewFolder();
 			MainForm form = Start(folder);
@@ -499,7 +499,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job26_HelpStartsTheViewerStandInAndAboutShowsTheVersion()
+		public void HelpStartsTheViewerStandInAndAboutShowsTheVersion()
 		{
 			MainForm form = Start(NewFolder());
 			try
@@ -520,7 +520,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job27_ProductKeyIsRefusedByBothLicenceLibraries()
+		public void ProductKeyIsRefusedByBothLicenceLibraries()
 		{
 			MainForm form = Start(NewFolder());
 			try
@@ -549,7 +549,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job28_CheckForUpdatesFailsOfflineAndSaysSo()
+		public void CheckForUpdatesFailsOfflineAndSaysSo()
 		{
 			MainForm form = Start(NewFolder());
 			try
@@ -569,7 +569,7 @@ namespace MemPro.Tests
 		}
 
 		[Fact]
-		public void Job30_ProViewsAreGatedByTrialAndRegistration()
+		public void ProViewsAreGatedByTrialAndRegistration()
 		{
 			MainForm form = Start(NewFolder());
 			try
