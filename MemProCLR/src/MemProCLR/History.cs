@@ -16,8 +16,8 @@ namespace MemProCLR
 			ElroTia.MemPro.History* history = this.mp_History;
 			if (history != null)
 			{
-				Module1.DestroyHistory(history);
-				Module1.delete(history, 48ul);
+				Engine.DestroyHistory(history);
+				Engine.delete(history, 48ul);
 				// Clearing the pointer makes later Dispose calls skip the release, so the native
 				// object is never freed twice.
 				this.mp_History = null;

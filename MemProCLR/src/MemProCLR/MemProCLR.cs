@@ -31,39 +31,39 @@ namespace MemProCLR
 
         public static void Create()
         {
-            Module1.Create();
+            Engine.Create();
         }
         public static void Destroy()
         {
-            Module1.Destroy();
+            Engine.Destroy();
         }
 
         public static void CancelConnect()
         {
-            Module1.CancelConnect();
+            Engine.CancelConnect();
         }
 
         public static void Disconnect()
         {
-            Module1.Disconnect();
+            Engine.Disconnect();
         }
 
         public static MemProCLR.ReadResult LastReadResult
         {
             get
             {
-                return Module1.GetLastReadResult();
+                return Engine.GetLastReadResult();
             }
         }
 
         public static void Clear()
         {
-            Module1.Clear();
+            Engine.Clear();
         }
 
         public static int MakeSnapshot(int ms, bool capture_memory)
         {
-            return Module1.MakeSnapshot(ms, capture_memory);
+            return Engine.MakeSnapshot(ms, capture_memory);
         }
 
         /// <summary>
@@ -72,14 +72,14 @@ namespace MemProCLR
         /// </summary>
         public unsafe static Snapshot DiffSnapshots(Snapshot p_snapshot_a, Snapshot p_snapshot_b)
         {
-            return new Snapshot(Module1.DiffSnapshots(p_snapshot_a.GetNativeSnapshot(), p_snapshot_b.GetNativeSnapshot()));
+            return new Snapshot(Engine.DiffSnapshots(p_snapshot_a.GetNativeSnapshot(), p_snapshot_b.GetNativeSnapshot()));
         }
 
         public static int SnapshotCount
         {
             get
             {
-                return Module1.GetSnapshotCount();
+                return Engine.GetSnapshotCount();
             }
         }
 
@@ -89,19 +89,19 @@ namespace MemProCLR
         /// </summary>
         public  unsafe static Snapshot GetSnapshot(int index)
         {
-            return new Snapshot(Module1.GetSnapshot(index));
+            return new Snapshot(Engine.GetSnapshot(index));
         }
 
     public static void TerminateProcess()
         {
-            Module1.TerminateProcess();
+            Engine.TerminateProcess();
         }
 
         public static int SysPageSize
         {
             get
             {
-                return Module1.GetSysPageSize();
+                return Engine.GetSysPageSize();
             }
         }
 
@@ -109,7 +109,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.HasPageData();
+                return Engine.HasPageData();
             }
         }
 
@@ -117,7 +117,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetAllocatedBytes();
+                return Engine.GetAllocatedBytes();
             }
         }
 
@@ -125,7 +125,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetReservedBytes();
+                return Engine.GetReservedBytes();
             }
         }
 
@@ -133,27 +133,27 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetCommittedBytes();
+                return Engine.GetCommittedBytes();
             }
         }
 
         public static unsafe History GetHistory(UInt64 min_addr, UInt64 max_addr)
         {
-            return new History(Module1.CreateHistory(min_addr, max_addr));
+            return new History(Engine.CreateHistory(min_addr, max_addr));
         }
 
         public static long CurTime
         {
             get
             {
-                return Module1.GetCurTime();
+                return Engine.GetCurTime();
             }
         }
         public static long TicksPerSecond
         {
             get
             {
-                return Module1.GetTicksPerSecond();
+                return Engine.GetTicksPerSecond();
             }
         }
 
@@ -242,18 +242,18 @@ namespace MemProCLR
         /// </summary>
         public unsafe static Callstack GetCallstack(int stack_id)
         {
-            return new Callstack(Module1.GetCallstack(stack_id));
+            return new Callstack(Engine.GetCallstack(stack_id));
         }
 
         public static int GraphUpdateInterval
         {
             get
             {
-                return Module1.GetGraphUpdateInterval();
+                return Engine.GetGraphUpdateInterval();
             }
             set
             {
-                Module1.SetGraphUpdateInterval(value);
+                Engine.SetGraphUpdateInterval(value);
             }
         }
 
@@ -261,7 +261,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetGraphSampleCount();
+                return Engine.GetGraphSampleCount();
             }
         }
 
@@ -270,7 +270,7 @@ namespace MemProCLR
         /// </summary>
         public static long GetAllocatedGraphSample(int index)
         {
-            return (long)Module1.GetAllocatedGraphSample(index);
+            return (long)Engine.GetAllocatedGraphSample(index);
         }
 
         /// <summary>
@@ -278,7 +278,7 @@ namespace MemProCLR
         /// </summary>
         public static long GetReservedGraphSample(int index)
         {
-            return (long)Module1.GetReservedGraphSample(index);
+            return (long)Engine.GetReservedGraphSample(index);
         }
 
         /// <summary>
@@ -286,24 +286,24 @@ namespace MemProCLR
         /// </summary>
         public static long GetCommittedGraphSample(int index)
         {
-            return (long)Module1.GetCommittedGraphSample(index);
+            return (long)Engine.GetCommittedGraphSample(index);
         }
 
         public static void ResetProgress()
         {
-            Module1.ResetProgress();
+            Engine.ResetProgress();
         }
 
         public static void CancelCurrentTask()
         {
-            Module1.CancelCurrentTask();
+            Engine.CancelCurrentTask();
         }
 
         public static bool CurrentTaskCancelled
         {
             get
             {
-                return Module1.IsCurrentTaskCancelled();
+                return Engine.IsCurrentTaskCancelled();
             }
         }
 
@@ -311,7 +311,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.IsProgressFinished();
+                return Engine.IsProgressFinished();
             }
         }
 
@@ -319,7 +319,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetProgress();
+                return Engine.GetProgress();
             }
         }
 
@@ -327,32 +327,32 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.AreSymbolFilesLoaded();
+                return Engine.AreSymbolFilesLoaded();
             }
         }
         public static void UpdateTypeNames()
         {
-            Module1.UpdateTypeNames();
+            Engine.UpdateTypeNames();
         }
 
         public static bool CanGetSessionStats
         {
             get
             {
-                return Module1.CanGetSessionStats();
+                return Engine.CanGetSessionStats();
             }
         }
 
         public static void SetHistoryRange(UInt64 min_addr, UInt64 max_addr)
         {
-            Module1.SetHistoryRange(min_addr, max_addr);
+            Engine.SetHistoryRange(min_addr, max_addr);
         }
 
         public static int VMemStatsCount
         {
             get
             {
-                return Module1.GetVMemStatsCount();
+                return Engine.GetVMemStatsCount();
             }
         }
 
@@ -360,20 +360,20 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.IsProfiling64BitApp();
+                return Engine.IsProfiling64BitApp();
             }
         }
 
         public static System.UInt64 GetSymbolFileFilesSizes()
         {
-            return Module1.GetSymbolFileFilesSizes();
+            return Engine.GetSymbolFileFilesSizes();
         }
 
         public static long GetLastAllocSizesSampleTime
         {
             get
             {
-                return Module1.GetLastAllocSizesSampleTime();
+                return Engine.GetLastAllocSizesSampleTime();
             }
         }
 
@@ -381,24 +381,24 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetAllocSizesGraphUpdateInterval();
+                return Engine.GetAllocSizesGraphUpdateInterval();
             }
             set
             {
-                Module1.SetAllocSizesGraphUpdateInterval(value);
+                Engine.SetAllocSizesGraphUpdateInterval(value);
             }
         }
 
         public static System.UInt64 GetSnapshotMemoryCaptureSize()
         {
-            return Module1.GetSnapshotMemoryCaptureSize();
+            return Engine.GetSnapshotMemoryCaptureSize();
         }
 
         public static int LoadedSymbolFileCount
         {
             get
             {
-                return Module1.GetLoadedSymbolFileCount();
+                return Engine.GetLoadedSymbolFileCount();
             }
         }
 
@@ -407,7 +407,7 @@ namespace MemProCLR
         /// </summary>
         public unsafe static bool IsShutdownSnapshot(Snapshot p_snapshot)
         {
-            return Module1.IsShutdownSnapshot(p_snapshot.GetNativeSnapshot());
+            return Engine.IsShutdownSnapshot(p_snapshot.GetNativeSnapshot());
         }
 
         /// <summary>

@@ -5,14 +5,14 @@ using MemProCLR.MemProVMemStats;
 namespace MemProCLR
 {
     /// <summary>
-    /// The members of MemPro that MemProCLR.cs does not hold. The engine itself is Module1 (Module1.Engine.cs,
-    /// Module1.Session.cs, Module1.Leaks.cs).
+    /// The members of MemPro that MemProCLR.cs does not hold. The engine itself is the class Engine (Engine.cs,
+    /// Engine.Session.cs, Engine.Leaks.cs).
     /// </summary>
     public partial class MemPro
     {
         private static void Initialise()
         {
-            Module1.Initialise();
+            Engine.Initialise();
         }
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace MemProCLR
         /// </summary>
         public static void SetUserLocalFolder(string folder)
         {
-            Module1.SetUserLocalFolder(folder);
+            Engine.SetUserLocalFolder(folder);
         }
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace MemProCLR
         /// </summary>
         public static void SetAllocsFilename(string filename)
         {
-            Module1.SetAllocsFilename(filename);
+            Engine.SetAllocsFilename(filename);
         }
 
         /// <summary>
@@ -36,22 +36,22 @@ namespace MemProCLR
         /// </summary>
         public static ConnectResult Connect(string ip, string port)
         {
-            return Module1.ConnectToRemote(ip, port);
+            return Engine.ConnectToRemote(ip, port);
         }
 
         public static bool LaunchProcess(string exe, string args, string working_dir)
         {
-            return Module1.LaunchProcess(exe, args, working_dir);
+            return Engine.LaunchProcess(exe, args, working_dir);
         }
 
         public static void SetSymbolPaths(IEnumerable<string> paths)
         {
-            Module1.SetSymbolPaths(paths);
+            Engine.SetSymbolPaths(paths);
         }
 
         public static void SetSourceFilePaths(IEnumerable<string> paths)
         {
-            Module1.SetSourceFilePaths(paths);
+            Engine.SetSourceFilePaths(paths);
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace MemProCLR
         /// </summary>
         public static void SetCallstackFilters(IEnumerable<string> filters)
         {
-            Module1.SetCallstackFilters(filters);
+            Engine.SetCallstackFilters(filters);
         }
 
         /// <summary>
@@ -69,12 +69,12 @@ namespace MemProCLR
         /// </summary>
         public static void UpdateSymbols(ref string error)
         {
-            Module1.UpdateSymbols(ref error);
+            Engine.UpdateSymbols(ref error);
         }
 
         public static void LoadSymbolFiles(ref string error)
         {
-            Module1.LoadSymbolFiles(ref error);
+            Engine.LoadSymbolFiles(ref error);
         }
 
         /// <summary>
@@ -82,12 +82,12 @@ namespace MemProCLR
         /// </summary>
         public static void Read(string path)
         {
-            Module1.ReadSession(path);
+            Engine.ReadSession(path);
         }
 
         public static bool Write(string path, bool embed_allocs, bool embed_pdbs, bool embed_memory_capture)
         {
-            return Module1.WriteSession(path, embed_allocs, embed_pdbs, embed_memory_capture);
+            return Engine.WriteSession(path, embed_allocs, embed_pdbs, embed_memory_capture);
         }
 
         /// <summary>
@@ -95,12 +95,12 @@ namespace MemProCLR
         /// </summary>
         public static bool ExportFunctionMemoryToCsv(string path)
         {
-            return Module1.ExportFunctionMemoryToCsv(path);
+            return Engine.ExportFunctionMemoryToCsv(path);
         }
 
         public unsafe static void GetCallstackLeakGraphs(Snapshot snapshot, List<CallstackGraph> graphs, float min_score, IEnumerable<string> filters, LeakFlags flags)
         {
-            Module1.GetCallstackLeakGraphs(snapshot.GetNativeSnapshot(), graphs, min_score, filters, flags);
+            Engine.GetCallstackLeakGraphs(snapshot.GetNativeSnapshot(), graphs, min_score, filters, flags);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace MemProCLR
         /// </summary>
         public static void GetAllocSizesSample(Dictionary<System.UInt64, System.UInt64> counts, Dictionary<System.UInt64, System.UInt64> totals)
         {
-            Module1.GetAllocSizesSample(counts, totals);
+            Engine.GetAllocSizesSample(counts, totals);
         }
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace MemProCLR
         /// </summary>
         public static VMemStats GetVMemStats(int index)
         {
-            return Module1.GetVMemStats(index);
+            return Engine.GetVMemStats(index);
         }
     }
 
@@ -130,11 +130,11 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetSnapshotData(mp_Snapshot).m_Name;
+                return Engine.GetSnapshotData(mp_Snapshot).m_Name;
             }
             set
             {
-                Module1.GetSnapshotData(mp_Snapshot).m_Name = value;
+                Engine.GetSnapshotData(mp_Snapshot).m_Name = value;
             }
         }
 
@@ -145,7 +145,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetSnapshotData(mp_Snapshot).m_Time;
+                return Engine.GetSnapshotData(mp_Snapshot).m_Time;
             }
         }
 
@@ -153,7 +153,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetSnapshotData(mp_Snapshot).m_Capture != null;
+                return Engine.GetSnapshotData(mp_Snapshot).m_Capture != null;
             }
         }
 
@@ -164,7 +164,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetAllocsByCallstack(mp_Snapshot);
+                return Engine.GetAllocsByCallstack(mp_Snapshot);
             }
         }
 
@@ -175,7 +175,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetPages(mp_Snapshot);
+                return Engine.GetPages(mp_Snapshot);
             }
         }
     }
@@ -187,7 +187,7 @@ namespace MemProCLR
         /// </summary>
         public unsafe Callstack(ElroTia.MemPro.Callstack* p_callstack)
         {
-            Module1.GetCallstackFrames(p_callstack->m_ID, out m_Addresses, out m_Symbols, out mp_TypeName);
+            Engine.GetCallstackFrames(p_callstack->m_ID, out m_Addresses, out m_Symbols, out mp_TypeName);
         }
     }
 
@@ -213,7 +213,7 @@ namespace MemProCLR
         {
             get
             {
-                return Module1.GetHistoryEvents(mp_History);
+                return Engine.GetHistoryEvents(mp_History);
             }
         }
     }

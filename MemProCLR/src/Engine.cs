@@ -9,12 +9,12 @@ using MemProCLR;
 using MemProCLR.MemProVMemStats;
 
 /// <summary>
-/// The engine behind MemProCLR.MemPro, under the names MemProCLR.cs and History.cs call (Module1.cs, out of
+/// The engine behind MemProCLR.MemPro, under the names MemProCLR.cs and History.cs call (Engine.Native.cs, out of
 /// the build, only declares them). This file: the connection, the recorded stream, snapshots, live figures
-/// and progress. Module1.Session.cs: symbols, filters, sessions, CSV. Module1.Leaks.cs: memory capture,
+/// and progress. Engine.Session.cs: symbols, filters, sessions, CSV. Engine.Leaks.cs: memory capture,
 /// leaks, pages, history. The wire format is stated at the top of stubs/MemProClient/MemProClient.cs.
 /// </summary>
-internal partial class Module1
+internal partial class Engine
 {
 	const uint WireMagic = 0x4F52504D;
 	const int WireVersion = 1;

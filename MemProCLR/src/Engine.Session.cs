@@ -12,7 +12,7 @@ using MemProCLR.MemProVMemStats;
 /// The engine: modules and symbols, callstacks and their filters, type names, the .mempro session
 /// file and the replay of a .mempro_dump, the CSV export.
 /// </summary>
-internal partial class Module1
+internal partial class Engine
 {
 	const uint FileMagic = 0x46505250;
 	const int FileVersion = 2;

@@ -7,7 +7,7 @@ using MemProCLR;
 /// <summary>
 /// The engine: memory capture and leaks, pages and history.
 /// </summary>
-internal partial class Module1
+internal partial class Engine
 {
 	const int LeakSpans = 10;
 

@@ -11,7 +11,7 @@ using ElroTia.MemPro;
 using ElroTia.SymLib;
 using std;
 
-internal partial class Module1
+internal partial class Engine
 {
 	[FixedAddressValueType]
 	internal static int ExitFlag;
