@@ -9,10 +9,10 @@ using MemProCLR;
 using MemProCLR.MemProVMemStats;
 
 /// <summary>
-/// The engine behind MemProCLR.MemPro, under the names MemProCLR.cs and History.cs call (Engine.Native.cs, out of
-/// the build, only declares them). This file: the connection, the recorded stream, snapshots, live figures
-/// and progress. Engine.Session.cs: symbols, filters, sessions, CSV. Engine.Leaks.cs: memory capture,
-/// leaks, pages, history. The wire format is stated at the top of stubs/MemProClient/MemProClient.cs.
+/// The engine behind MemProCLR.MemPro, under the names MemProCLR.cs and History.cs call (Engine.Native.cs,
+/// out of the build, only declares them). This file: the connection, the recorded stream, snapshots, live
+/// figures and progress. Engine.Session.cs: symbols, filters, sessions, CSV. Engine.Leaks.cs: memory
+/// capture, leaks, pages, history. The wire format is stated at the top of stubs/MemProClient/MemProClient.cs.
 /// </summary>
 internal partial class Engine
 {
