@@ -441,14 +441,18 @@ internal partial class Engine
 	static void ReaderThreadMain(object arg)
 	{
 		BinaryReader reader = (BinaryReader)arg;
+		Stream copy = ((RecordingStream)reader.BaseStream).m_Copy ?? Stream.Null;
+		long recorded = copy.Position;
 		// A stream that just ends is a lost connection, which MainForm reports under this value.
 		ConnectResult result = ConnectResult.FailedToLaunchProcess;
 		try
 		{
 			while (ProcessMessage(reader))
 			{
+				recorded = copy.Position;
 			}
 			result = ConnectResult.ControlledClose;
+			recorded = copy.Position;
 		}
 		catch (InvalidDataException)
 		{
@@ -466,6 +470,8 @@ internal partial class Engine
 		{
 			DebugLog(error.ToString());
 		}
+		// A connection closed in the middle of a message leaves its start out of the allocs file.
+		copy.SetLength(recorded);
 		lock (m_Lock)
 		{
 			Monitor.PulseAll(m_Lock);

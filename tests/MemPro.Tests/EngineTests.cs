@@ -184,6 +184,28 @@ namespace MemPro.Tests
         }
 
         [Fact]
+        public void DisconnectInAHalfReadMessageLeavesASessionThatOpens()
+        {
+            EngineSession.Reset();
+            ManualResetEvent remote = new ManualResetEvent(false);
+            MemProCLR.MemPro.RemoteSnapshotCallback = index => remote.Set();
+            // A time, a snapshot, and then only the kind byte of the next message.
+            byte[] rest = new byte[] { 6, 1, 0, 0, 0, 0, 0, 0, 0, 7, 2, 0, 0, 0, 0, 0, 0, 0, 6 };
+            Assert.Equal(ConnectResult.Ok, MemProCLR.MemPro.Connect("127.0.0.1", FakeProgram(Hello(1, rest)).ToString()));
+            Assert.True(remote.WaitOne(10000));
+            Thread.Sleep(200);
+            MemProCLR.MemPro.Disconnect();
+            EngineSession.Snapshot();
+
+            string path = Path.Combine(EngineSession.TempDir, "half_read.mempro");
+            Assert.True(MemProCLR.MemPro.Write(path, true, false, false));
+            MemProCLR.MemPro.ResetProgress();
+            MemProCLR.MemPro.Read(path);
+            Assert.Equal(ReadResult.Ok, MemProCLR.MemPro.LastReadResult);
+            Assert.Equal(2, MemProCLR.MemPro.SnapshotCount);
+        }
+
+        [Fact]
         public void GraphAndAllocSizeSamplesFollowTheirIntervals()
         {
             MemProCLR.MemPro.GraphUpdateInterval = 500;
